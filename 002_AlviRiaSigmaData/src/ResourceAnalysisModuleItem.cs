@@ -1,0 +1,46 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace AlviRia.Sigma.Data
+{
+	[Serializable]
+	[GeneratedCode("xsd", "4.8.3928.0")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	[XmlType(AnonymousType = true)]
+	public class ResourceAnalysisModuleItem
+	{
+		private string nameField;
+		
+		private double valueField;
+		
+		[XmlAttribute]
+		public string Name
+		{
+			get
+			{
+				return this.nameField;
+			}
+			set
+			{
+				this.nameField = value;
+			}
+		}
+		
+		[XmlAttribute]
+		public double Value
+		{
+			get
+			{
+				return this.valueField;
+			}
+			set
+			{
+				this.valueField = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace AlviRia.Sigma.Integrations.Revit2019.ExportConfiguration
+{
+    /// <summary>
+    /// Name is the text shown; Value is what is stored or inserted.
+    /// </summary>
+    public class FormulaObject
+    {
+        #region Properties
+
+        public string Name { get; set; }
+
+        public string Value { get; set; }
+
+        #endregion Properties
+    }
+}

@@ -1,0 +1,14 @@
+namespace AlviRia.Sigma.Integrations.Revit2020
+{
+    /// <summary>
+    /// Undefined is zero, so a default-initialized value reads as neither true nor false.
+    /// </summary>
+    public enum TristateBool
+    {
+        False = -1,
+
+        Undefined = 0,
+
+        True = 1
+    }
+}

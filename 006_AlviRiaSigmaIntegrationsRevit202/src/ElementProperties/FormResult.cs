@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace AlviRia.Sigma.Integrations.Revit2021.ElementProperties
+{
+    public class FormResult
+    {
+        public List<AdditionalLibraryMapping> AdditionalLibraryMappings
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// Fields start as empty strings rather than null, so readers can use them without a null
+        /// check.
+        /// </summary>
+        public string PrimaryParameterValue = "";
+        public string SecondaryParameterName = "";
+        public string SecondaryParameterValue = "";
+        public string ThirdParameterName = "";
+        public string ThirdParameterValue = "";
+    }
+}

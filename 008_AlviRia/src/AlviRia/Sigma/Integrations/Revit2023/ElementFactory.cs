@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using Autodesk.Revit.DB;
+using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2023.ImportElement;
+
+// ReSharper disable once CheckNamespace
+namespace AlviRia.Sigma.Integrations.Revit2023
+{
+  /// <summary>
+  /// Factory class for different types of Revit elements
+  /// </summary>
+  public static class ElementFactory
+  {
+    /// <summary>
+    /// Shorthand for the non-library case, so whether each element is itemized depends only on the
+    /// object type's Grouping flag.
+    /// </summary>
+    public static IRevitImportElement GetImportElement(Element revitElement,
+     ExportConfiguration.ExportConfiguration config, Document doc)
+    {
+      return GetImportElement(revitElement, config, false, doc);
+    }
+
+    /// <summary>
+    /// Returns null when the element has no category, no object type settings, or is not exported
+    /// and ExportAllCategories is off.
+    /// </summary>
+    public static IRevitImportElement GetImportElement(Element revitElement,
+      ExportConfiguration.ExportConfiguration config, bool buildLibrary, Document doc)
+    {
+      if (revitElement.Category != null)
+      {
+        // Get the category - get ExportCategory and ObjectType
+        Category elementCategory = revitElement.Category;
+        // The indexer is used, not TryGetValue, so every category id met here must already be
+        // present in config.Categories.
+        ExportCategory cat = config.Categories[elementCategory.Id.IntegerValue];
+        ExportObjectType objectType;
+        if (revitElement.GetTypeId() != null)
+        {
+          // An object type missing for the element's type id falls back to the entry under key -1;
+          // if that is missing too, objectType stays null.
+          if (!cat.ObjectTypes.TryGetValue(revitElement.GetTypeId().IntegerValue, out objectType))
+          {
+            // get the general / default object type
+            cat.ObjectTypes.TryGetValue(-1, out objectType);
+          }
+        }
+        else
+        {
+          cat.ObjectTypes.TryGetValue(-1, out objectType);
+        }
+
+        // Measurement rules
+        if (config.UseMeasurementRules)
+        {
+          // This runs before the null check, so the rule lookup is reached even when objectType is
+          // null.
+          AdjustAccordingToMeasurementRules(revitElement, config, doc, objectType);
+        }
+
+
+        if (objectType == null)
+        {
+          // Don't export if there are no settings for this entity
+          return null;
+        }
+
+        // ExportAllCategories forces export even for object types whose own Export flag is off.
+        if (objectType.Export || config.ExportAllCategories)
+        {
+          // If quantity is Pcs, the only quantity is 1, so we
+          // can use a simpler element...
+          if (String.Compare(objectType.ExportQuantityField, "Pcs",
+            StringComparison.InvariantCultureIgnoreCase) == 0)
+          {
+
+            // The last argument is true only outside library building and only for ungrouped
+            // object types.
+            return new SingleQuantityElement(revitElement, objectType, !buildLibrary && !objectType.Grouping);
+          }
+          else
+          {
+            return new GenericQuantityElement(revitElement, objectType, !buildLibrary && !objectType.Grouping);
+          }
+        }
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Writes the rule's quantity, unit and id into the shared object type, so every later element
+    /// using that type sees the change.
+    /// </summary>
+    private static void AdjustAccordingToMeasurementRules(Element revitElement, ExportConfiguration.ExportConfiguration config,
+      Document doc, ExportObjectType exportObjectType)
+    {
+      // Find measurement rule (instance parameter, type parameter)
+      // Get instance parameter from element
+      Parameter irParam = revitElement?.GetParameters(config.MeasurementRuleInstanceParameter).FirstOrDefault();
+      // A missing parameter or null value is looked up as the empty string, and the instance rule
+      // wins over the type rule.
+      if (MeasurementRules.MeasurementRulesData.MeasurementRules.TryGetValue(irParam?.AsString() ?? "",
+        out MeasurementRules.MeasurementRule rule))
+      {
+        // Instance-wise rule found. Apply it to export object type
+        exportObjectType.ExportQuantityField = rule.Quantity;
+        exportObjectType.ExportUnit = rule.Unit;
+        exportObjectType.MeasurementRuleCustomFieldValue = rule.Id;
+      }
+      else
+      {
+        // Check the type parameter as well
+        Parameter trParam = (doc.GetElement(revitElement.GetTypeId()) as ElementType)?.GetParameters(config.MeasurementRuleTypeParameter)
+          .FirstOrDefault();
+        if (MeasurementRules.MeasurementRulesData.MeasurementRules.TryGetValue(trParam?.AsString() ?? "", out rule))
+        {
+          // Type-wise rule found. Apply it to export object type
+          exportObjectType.ExportQuantityField = rule.Quantity;
+          exportObjectType.ExportUnit = rule.Unit;
+          exportObjectType.MeasurementRuleCustomFieldValue = rule.Id;
+        }
+      }
+    }
+  }
+}

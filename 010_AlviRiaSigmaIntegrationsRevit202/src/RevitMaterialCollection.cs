@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace AlviRia.Sigma.Integrations.Revit2025;
+
+/// <summary>
+/// Named list type for RevitMaterial items.
+/// </summary>
+public class RevitMaterialCollection : List<RevitMaterial>
+{
+}
