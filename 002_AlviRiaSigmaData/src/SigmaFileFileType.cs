@@ -1,0 +1,13 @@
+using System;
+using System.CodeDom.Compiler;
+
+namespace AlviRia.Sigma.Data
+{
+    [Serializable]
+    [GeneratedCode("xsd", "4.8.3928.0")]
+    public enum SigmaFileFileType
+    {
+        Project,
+        Library,
+    }
+}
