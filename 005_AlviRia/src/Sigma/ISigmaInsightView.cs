@@ -12,7 +12,6 @@ namespace Sigma
    /// </summary>
    [ComImport()]
    [Guid("AC261F29-6DB2-49C3-AC22-DB5CE8DF54FA")]
-   [TypeIdentifier()]
    public interface ISigmaInsightView
    {
       /// <summary>

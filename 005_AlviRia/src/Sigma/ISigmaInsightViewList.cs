@@ -11,7 +11,6 @@ namespace Sigma
    /// </summary>
    [ComImport()]
    [Guid("6A02CF13-1E0A-4B37-B76A-766A694DF4DA")]
-   [TypeIdentifier()]
    public interface ISigmaInsightViewList
    {
       /// <summary>

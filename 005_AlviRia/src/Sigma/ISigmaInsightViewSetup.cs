@@ -11,7 +11,6 @@ namespace Sigma
    /// </summary>
    [ComImport()]
    [Guid("2203D3D9-B7CA-48BF-84EA-310654D4B676")]
-   [TypeIdentifier()]
    public interface ISigmaInsightViewSetup
    {
       /// <summary>

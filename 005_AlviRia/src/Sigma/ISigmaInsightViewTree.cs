@@ -11,7 +11,6 @@ namespace Sigma
    /// </summary>
    [ComImport()]
    [Guid("61AD9EE7-CED8-498B-85AC-11A3C9A2DA05")]
-   [TypeIdentifier()]
    public interface ISigmaInsightViewTree
    {
       /// <summary>

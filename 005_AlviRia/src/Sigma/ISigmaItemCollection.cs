@@ -13,7 +13,6 @@ namespace Sigma
    /// </summary>
    [ComImport()]
    [Guid("6A76DD74-AF1E-458E-B312-C63E66C82EBC")]
-   [TypeIdentifier()]
    [DefaultMember("Items")]
    public interface ISigmaItemCollection : IEnumerable
    {

@@ -13,7 +13,6 @@ namespace Sigma
    [DefaultMember("Items")]
    [ComImport()]
    [Guid("3A03AC32-9C5D-4109-85AF-2FE3ACEA6089")]
-   [TypeIdentifier()]
    public interface ISigmaItemInsight : ISigmaItem
    {
       /// <summary>

@@ -14,11 +14,5 @@ namespace Sigma
    [TypeIdentifier()]
    public interface ISigmaKeyfigures
    {
-      /// <summary>
-      /// Returns a SAFEARRAY, which reaches .NET as a System.Array.
-      /// </summary>
-      [DispId(203)]
-      [MethodImpl(MethodImplOptions.InternalCall)]
-      Array EvaluateProjectKeyfigures([In][MarshalAs(UnmanagedType.Interface)] ISigmaItem Context);
    }
 }

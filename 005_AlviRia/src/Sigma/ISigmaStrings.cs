@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 namespace Sigma
 {
 	/// <summary>
-	/// Embedded COM type matched to the host's interface by GUID, so the GUID and DispIds must stay
+	/// COM type matched to the host's interface by GUID, so the GUID and DispIds must stay
 	/// exactly as the host declares them.
 	/// </summary>
-	[TypeIdentifier, ComImport()]
+	[ComImport()]
 	[Guid("A20800E9-2DF6-4A77-AC65-3EEFB9CAE061")]
 	public interface ISigmaStrings : System.Collections.IEnumerable
 	{

@@ -4,15 +4,16 @@ using System.Runtime.InteropServices;
 
 namespace Sigma
 {
-	[TypeIdentifier, ComImport()]
+	[ComImport()]
 	[Guid("37A491E4-8508-45EB-9ACD-F89D62005A37")]
 	public interface ISigmaValue
 	{
 		/// <summary>
 		/// Value crosses as a VARIANT, so any type the host stores may come back, including null.
+		/// It is seen as dynamic, as in an embedded interop type.
 		/// </summary>
 		[DispId(202)]
-		object Value {
+		dynamic Value {
 			[MethodImpl( MethodImplOptions.InternalCall )]
 			[DispId(202)]
 			[return: MarshalAs(UnmanagedType.Struct)]

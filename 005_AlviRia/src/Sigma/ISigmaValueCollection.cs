@@ -8,7 +8,7 @@ namespace Sigma
 	/// Lookups go through the host by DispId 0; the key is passed as a VARIANT, so its accepted
 	/// types depend on the host.
 	/// </summary>
-	[TypeIdentifier, ComImport()]
+	[ComImport()]
 	[Guid("10DC5D38-9ABB-41D8-A586-1898ECBFA263")]
 	public interface ISigmaValueCollection
 	{

@@ -10,7 +10,6 @@ namespace Sigma
     // Enums
     // ---------------------------------------------------------------
 
-    [TypeIdentifier("d81b8840-7942-4f7b-a329-709ab149b9f6", "Sigma.SigmaItemNotification")]
     [Guid("1B17DBA4-0323-44C6-B7CF-D52ECF73A400")]
     public enum SigmaItemNotification
     {
@@ -32,11 +31,6 @@ namespace Sigma
         sinUpdateTree = 11
     }
 
-    /// <summary>
-    /// TypeIdentifier gives this enum the same type identity as any type carrying the same scope
-    /// and name in another assembly. The identifier strings must stay exactly as written.
-    /// </summary>
-    [TypeIdentifier("d81b8840-7942-4f7b-a329-709ab149b9f6", "Sigma.SigmaProjectNotification")]
     [Guid("84754041-9493-454F-A7FB-D819942ABFDF")]
     public enum SigmaProjectNotification
     {
@@ -102,12 +96,11 @@ namespace Sigma
     // ---------------------------------------------------------------
     [ComImport]
     [Guid("E1B33A49-1628-4C53-8EFE-747D1075DD5F")]
-    [DefaultMember("Items")]
     public interface ISigmaItem
     {
         /// <summary>
-        /// DispId 0 together with DefaultMember makes Items the default property for late-bound
-        /// callers.
+        /// DispId 0 makes Items the default property for late-bound COM callers; for .NET the
+        /// indexer below is the default member.
         /// </summary>
         [DispId(0)]
         ISigmaItemCollection Items
@@ -116,6 +109,46 @@ namespace Sigma
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
+
+        /// <summary>
+        /// Holds the custom values attached to this item.
+        /// </summary>
+        [DispId(203)]
+        ISigmaValueCollection CustomValues
+        {
+            [DispId(203)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        /// <summary>
+        /// The index and the value travel as VARIANTs, so the index can be a name or a number. Keep
+        /// the getter and setter DispIds equal. The value is seen as dynamic, as in an embedded
+        /// interop type, so callers use it as the string or number it holds.
+        /// </summary>
+        [IndexerName("Value")]
+        [DispId(201)]
+        dynamic this[[In][MarshalAs(UnmanagedType.Struct)] object Index]
+        {
+            [DispId(201)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.Struct)]
+            get;
+            [DispId(201)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [param: In]
+            [param: MarshalAs(UnmanagedType.Struct)]
+            set;
+        }
+
+        /// <summary>
+        /// Collects the external IDs of the leaf items under the given name.
+        /// </summary>
+        [DispId(205)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        ISigmaStrings GetLeafExternalIDs([In][MarshalAs(UnmanagedType.BStr)] string Name);
     }
 
     // ---------------------------------------------------------------
@@ -132,6 +165,13 @@ namespace Sigma
         [DispId(201)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         double Evaluate([In][MarshalAs(UnmanagedType.Interface)] ISigmaItem Context, [In][MarshalAs(UnmanagedType.BStr)] string Expression, [MarshalAs(UnmanagedType.BStr)] out string Error);
+
+        /// <summary>
+        /// Returns a SAFEARRAY, which reaches .NET as a System.Array.
+        /// </summary>
+        [DispId(203)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        Array EvaluateProjectKeyfigures([In][MarshalAs(UnmanagedType.Interface)] ISigmaItem Context);
     }
 
     // ---------------------------------------------------------------
@@ -206,6 +246,41 @@ namespace Sigma
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
+
+        // The members below are called by the add-ins; their DispIds are not known here.
+
+        /// <summary>
+        /// The item last activated in the project, the one its window works on.
+        /// </summary>
+        ISigmaItem ActiveItem { get; }
+
+        /// <summary>
+        /// The id of the external data source whose name is ModelName (a model's guid), or an
+        /// empty string when the project holds no data of that model.
+        /// </summary>
+        string FindExternalID(string ModelName);
+
+        ISigmaItem FindItemByExternalID(string ModelName, string ExternalID);
+
+        ISigmaItem FindItemByPosition(string Position);
+
+        /// <summary>
+        /// The first item whose field (as read through the item's indexer) equals Value.
+        /// </summary>
+        ISigmaItem FindItemByValue(string Field, string Value);
+
+        ISigmaItem FindItemByCustomValue(string CustomFieldId, string Value);
+
+        ISigmaInsightViewList InsightViews { get; }
+
+        bool Save();
+
+        /// <summary>
+        /// Takes the text, unit and unit cost of the items linked to a library's items. Config
+        /// names the library and the link field: &lt;ComponentUpdater Library="file.sli"
+        /// LinkField="Number" CustomFieldId="" /&gt;
+        /// </summary>
+        void UpdateFromLibrary(string Config);
     }
 
     // ---------------------------------------------------------------
@@ -257,6 +332,8 @@ namespace Sigma
         [DispId(207)]
         [return: MarshalAs(UnmanagedType.Interface)]
         ISigmaProject AddFromFile([In][MarshalAs(UnmanagedType.BStr)] string Filename, [In][DefaultParameterValue(false)] bool MergeTemplate);
+
+        ISigmaProject FindProjectByFilename(string Filename, bool CaseSensitive);
     }
 
     // ---------------------------------------------------------------
@@ -282,5 +359,36 @@ namespace Sigma
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
+    }
+
+    // ---------------------------------------------------------------
+    // ISigmaCustomField - a custom field definition of a project
+    // ---------------------------------------------------------------
+    public interface ISigmaCustomField
+    {
+        string Id { get; }
+
+        string DisplayName { get; }
+    }
+
+    // ---------------------------------------------------------------
+    // ISigmaApplication - the Sigma application
+    // Its interface id and DispIds are not known here, so it is declared as a plain interface.
+    // ---------------------------------------------------------------
+    public interface ISigmaApplication
+    {
+        /// <summary>
+        /// The version as four 16-bit words, most significant first: Major, Minor, Build, Revision.
+        /// </summary>
+        long GetApplicationVersion();
+
+        ISigmaProject ActiveProject { get; }
+
+        ISigmaProjectCollection Projects { get; }
+
+        /// <summary>
+        /// Brings the application to the front.
+        /// </summary>
+        void Activate();
     }
 }
