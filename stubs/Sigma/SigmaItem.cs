@@ -1,0 +1,129 @@
+// Part of the stand-in for the Sigma desktop application (see SigmaApplication.cs): an item of a
+// project, over a component of its Sigma file.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using AlviRia.Sigma.Data;
+using AlviRia.Sigma.Model;
+
+namespace Sigma
+{
+    internal class SigmaItem : ISigmaItemInsight, ISigmaItemCollection, ISigmaValueCollection
+    {
+        private readonly SigmaProject project;
+
+        public SigmaItem(SigmaProject project, ComponentElement component, string position)
+        {
+            this.project = project;
+            Component = component;
+            Position = position;
+        }
+
+        internal ComponentElement Component { get; }
+
+        internal string Position { get; }
+
+        internal List<SigmaItem> Children { get; } = new List<SigmaItem>();
+
+        public ISigmaItemCollection Items => this;
+
+        IEnumerator ISigmaItemCollection.GetEnumerator() => Children.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => Children.GetEnumerator();
+
+        public ISigmaValueCollection CustomValues => this;
+
+        ISigmaValue ISigmaValueCollection.this[object Index] => new SigmaValue(this, Convert.ToString(Index));
+
+        public dynamic this[object Index]
+        {
+            get { return Field(Convert.ToString(Index)); }
+            set { throw new NotSupportedException("Sigma's stand-in does not write item fields."); }
+        }
+
+        /// <summary>
+        /// The external ids that the leaf items under this one hold from the model's data source.
+        /// </summary>
+        public ISigmaStrings GetLeafExternalIDs(string Name)
+        {
+            ExternalDataSource source = project.DataSource(Name);
+            List<string> ids = new List<string>();
+            foreach (SigmaItem leaf in Leaves())
+                foreach (ExternalDataElementItem data in leaf.Component.ExternalData ?? new ExternalDataElementItemCollection())
+                    if (source != null && string.Equals(data.DataSourceId, source.Id, StringComparison.OrdinalIgnoreCase))
+                        ids.Add(data.ExternalId);
+            return new SigmaStrings(ids);
+        }
+
+        /// <summary>
+        /// A field as Sigma shows it: Position, Text, Quantity (regulated), UnitCost, Total (of the
+        /// leaf items under this one), a custom field by its name or id, or any other field of the
+        /// component (Number, Unit, ...).
+        /// </summary>
+        internal object Field(string name)
+        {
+            switch (name)
+            {
+                case "Position": return Position;
+                case "Text": return Component.Name?.Value;
+                case "Quantity": return Component.GetRegulatedQuantity();
+                case "UnitCost": return Component.UnitPrice;
+                case "Total": return Leaves().Sum(leaf => leaf.Component.GetRegulatedQuantity() * leaf.Component.UnitPrice);
+            }
+            CustomFieldDefinition definition = project.Definitions.Find(d => d.DisplayName == name || d.Id == name);
+            return definition != null ? CustomValue(definition.Id) : Component.GetPropertyValue(name);
+        }
+
+        internal string CustomValue(string id)
+        {
+            return new SigmaFileRepository().GetCustomFieldValue(Component, id)?.Value;
+        }
+
+        /// <summary>
+        /// The items without children under this one, or this one itself.
+        /// </summary>
+        internal IEnumerable<SigmaItem> Leaves()
+        {
+            if (Children.Count == 0)
+                yield return this;
+            foreach (SigmaItem child in Children)
+                foreach (SigmaItem leaf in child.Leaves())
+                    yield return leaf;
+        }
+    }
+
+    internal class SigmaValue : ISigmaValue
+    {
+        private readonly SigmaItem item;
+        private readonly string id;
+
+        public SigmaValue(SigmaItem item, string id)
+        {
+            this.item = item;
+            this.id = id;
+        }
+
+        public dynamic Value
+        {
+            get { return item.CustomValue(id); }
+            set { new SigmaFileRepository().SetCustomFieldValue(item.Component, id, Convert.ToString((object)value)); }
+        }
+    }
+
+    internal class SigmaStrings : ISigmaStrings
+    {
+        private readonly List<string> values;
+
+        public SigmaStrings(List<string> values)
+        {
+            this.values = values;
+        }
+
+        public string this[int Index] => values[Index];
+
+        public int Count => values.Count;
+
+        public IEnumerator GetEnumerator() => values.GetEnumerator();
+    }
+}
