@@ -1,0 +1,77 @@
+// Stand-in for the Revit API (Autodesk.Revit.ApplicationServices, Autodesk.Revit.Creation): the
+// host application with its open documents, shared parameter file and document events.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public class ControlledApplication
+    {
+        internal ControlledApplication(Application application) { Application = application; }
+        internal Application Application { get; }
+
+        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
+
+        public string VersionNumber => Application.VersionNumber;
+        public string VersionName => Application.VersionName;
+
+        internal void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(Application, new DocumentOpenedEventArgs(document));
+        internal void RaiseDocumentClosed(int documentId) => DocumentClosed?.Invoke(Application, new DocumentClosedEventArgs(documentId));
+    }
+
+    public class Application
+    {
+        private readonly Dictionary<string, DefinitionFile> _sharedParameterFiles = new Dictionary<string, DefinitionFile>();
+
+        public Application() { ControlledApplication = new ControlledApplication(this); }
+
+        internal ControlledApplication ControlledApplication { get; }
+        internal readonly List<Document> OpenDocuments = new List<Document>();
+
+        public string VersionNumber => "2026";
+        public string VersionName => "Revit stand-in 2026";
+        public string Username { get; set; } = Environment.UserName;
+        public Creation.Application Create { get; } = new Creation.Application();
+        public string SharedParametersFilename { get; set; } = "";
+        public IEnumerable<Document> Documents => OpenDocuments.ToList();
+
+        /// <summary>The shared parameter file named by SharedParametersFilename, or null when it names no file.</summary>
+        public DefinitionFile OpenSharedParameterFile()
+        {
+            if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
+            var key = Path.GetFullPath(SharedParametersFilename);
+            if (!_sharedParameterFiles.TryGetValue(key, out var file)) _sharedParameterFiles[key] = file = new DefinitionFile(key);
+            return file;
+        }
+
+        /// <summary>Opens a model file of the stand-in's own format (see ModelFile) and raises DocumentOpened.</summary>
+        public Document OpenDocumentFile(string modelPathName)
+        {
+            var document = ModelFile.Read(this, modelPathName);
+            OpenDocuments.Add(document);
+            ControlledApplication.RaiseDocumentOpened(document);
+            return document;
+        }
+
+        internal void Close(Document document)
+        {
+            if (OpenDocuments.Remove(document)) ControlledApplication.RaiseDocumentClosed(document.GetHashCode());
+        }
+    }
+}
+
+namespace Autodesk.Revit.Creation
+{
+    public class Application
+    {
+        public Options NewGeometryOptions() => new Options();
+        public CategorySet NewCategorySet() => new CategorySet();
+        public InstanceBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
+        public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for the Revit API (Autodesk.Revit.DB): shared parameter definitions and the project
+// parameter bindings that put a parameter on every element (or type) of the bound categories.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public abstract class Binding { }
+
+    public abstract class ElementBinding : Binding
+    {
+        protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
+        public CategorySet Categories { get; set; }
+    }
+
+    public class InstanceBinding : ElementBinding
+    {
+        public InstanceBinding() : this(new CategorySet()) { }
+        public InstanceBinding(CategorySet categories) : base(categories) { }
+    }
+
+    public class TypeBinding : ElementBinding
+    {
+        public TypeBinding() : this(new CategorySet()) { }
+        public TypeBinding(CategorySet categories) : base(categories) { }
+    }
+
+    public class BindingMap : IEnumerable<Binding>
+    {
+        private readonly Document _document;
+        private readonly List<(Definition Definition, Binding Binding)> _map = new List<(Definition, Binding)>();
+
+        internal BindingMap(Document document) { _document = document; }
+
+        public int Size => _map.Count;
+        public bool Contains(Definition definition) => _map.Any(m => m.Definition.Name == definition.Name);
+        public Binding get_Item(Definition definition) => _map.FirstOrDefault(m => m.Definition.Name == definition.Name).Binding;
+
+        /// <summary>Binds the definition and gives each element of the bound categories the parameter (no value yet).</summary>
+        public bool Insert(Definition definition, Binding binding) => !Contains(definition) && ReInsert(definition, binding);
+        public bool Insert(Definition definition, Binding binding, ForgeTypeId groupTypeId) => Insert(definition, binding);
+
+        public bool ReInsert(Definition definition, Binding binding)
+        {
+            _map.RemoveAll(m => m.Definition.Name == definition.Name);
+            _map.Add((definition, binding));
+            var categories = ((ElementBinding)binding).Categories;
+            foreach (var element in _document.Elements.Values.Where(e => e.Category != null && categories.Contains(e.Category)))
+            {
+                if ((element is ElementType) == (binding is TypeBinding) && element.LookupParameter(definition.Name) == null)
+                    element.AddParameter(definition, null);
+            }
+            return true;
+        }
+
+        public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(_map);
+        public IEnumerator<Binding> GetEnumerator() => _map.Select(m => m.Binding).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DefinitionBindingMapIterator
+    {
+        private readonly List<(Definition Definition, Binding Binding)> _items;
+        private int _index = -1;
+        internal DefinitionBindingMapIterator(IEnumerable<(Definition, Binding)> items) { _items = items.ToList(); }
+        public Definition Key => _items[_index].Definition;
+        public object Current => _items[_index].Binding;
+        public bool MoveNext() => ++_index < _items.Count;
+        public void Reset() => _index = -1;
+    }
+
+    public class ExternalDefinitionCreationOptions
+    {
+        public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
+        public string Name { get; set; }
+        public ForgeTypeId Type { get; set; }
+        public Guid? GUID { get; set; }
+        public bool Visible { get; set; } = true;
+    }
+
+    /// <summary>A shared parameter file, kept in memory by the application for its path.</summary>
+    public class DefinitionFile
+    {
+        internal DefinitionFile(string filename) { Filename = filename; }
+        public string Filename { get; }
+        public DefinitionGroups Groups { get; } = new DefinitionGroups();
+    }
+
+    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    {
+        private readonly List<DefinitionGroup> _groups = new List<DefinitionGroup>();
+        public int Size => _groups.Count;
+        public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
+        public DefinitionGroup Create(string name)
+        {
+            var group = new DefinitionGroup(name);
+            _groups.Add(group);
+            return group;
+        }
+        public IEnumerator<DefinitionGroup> GetEnumerator() => _groups.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DefinitionGroup
+    {
+        internal DefinitionGroup(string name) { Name = name; }
+        public string Name { get; }
+        public Definitions Definitions { get; } = new Definitions();
+    }
+
+    public class Definitions : IEnumerable<Definition>
+    {
+        private readonly List<Definition> _definitions = new List<Definition>();
+        public int Size => _definitions.Count;
+        public bool Contains(Definition definition) => _definitions.Contains(definition);
+        public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
+        public Definition Create(ExternalDefinitionCreationOptions options)
+        {
+            var definition = new ExternalDefinition(options.Name, options.Type, GroupTypeId.Data, options.GUID ?? Guid.NewGuid());
+            _definitions.Add(definition);
+            return definition;
+        }
+        public IEnumerator<Definition> GetEnumerator() => _definitions.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

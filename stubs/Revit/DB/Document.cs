@@ -1,0 +1,195 @@
+// Stand-in for the Revit API (Autodesk.Revit.DB): a document holding the elements, categories,
+// project parameter bindings and units that its model file put in, changed only inside transactions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.DB
+{
+    public class Settings
+    {
+        public Categories Categories { get; } = new Categories();
+    }
+
+    public class Document
+    {
+        internal readonly Dictionary<ElementId, Element> Elements = new Dictionary<ElementId, Element>();
+        private readonly Units _units = new Units();
+        private List<Action> _undo;
+        private long _nextId = 1000000;
+
+        internal Document(ApplicationServices.Application application, string pathName)
+        {
+            Application = application;
+            PathName = pathName ?? "";
+            Title = Path.GetFileNameWithoutExtension(PathName);
+            ParameterBindings = new BindingMap(this);
+        }
+
+        public ApplicationServices.Application Application { get; }
+        public string PathName { get; internal set; }
+        public string Title { get; internal set; }
+        public bool IsFamilyDocument { get; internal set; }
+        public bool IsModified { get; private set; }
+        public Settings Settings { get; } = new Settings();
+        public ProjectInfo ProjectInformation { get; internal set; }
+        public View ActiveView { get; internal set; }
+        public BindingMap ParameterBindings { get; }
+        internal Guid ProjectGuid { get; } = Guid.NewGuid();
+        internal ICollection<ElementId> InitialSelection { get; set; } = new List<ElementId>();
+
+        public Element GetElement(ElementId id) => id != null && Elements.TryGetValue(id, out var element) ? element : null;
+        public Element GetElement(string uniqueId) => Elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
+        public Units GetUnits() => _units;
+        public bool IsModifiable => _undo != null;
+        public bool Close(bool saveModified) { Application.Close(this); return true; }
+
+        public void EraseSchemaAndAllEntities(Schema schema)
+        {
+            foreach (var element in Elements.Values) element.DeleteEntity(schema);
+            ProjectInformation?.DeleteEntity(schema);
+            Schema.Erase(schema);
+        }
+
+        /// <summary>Writes the views as a DWFx file: the stand-in lists each element of the model in it.</summary>
+        public bool Export(string folder, string name, ViewSet views, DWFXExportOptions options)
+        {
+            var lines = Elements.Values.Where(e => e.Category != null && !(e is ElementType)).Select(e => $"{e.Id}\t{e.Category.Name}\t{e.Name}");
+            File.WriteAllLines(Path.Combine(folder, Path.ChangeExtension(name, ".dwfx")), lines);
+            return true;
+        }
+
+        internal T Add<T>(T element) where T : Element
+        {
+            Elements[element.Id] = element;
+            return element;
+        }
+
+        internal ElementId NewId() => new ElementId(_nextId++);
+
+        internal Category GetOrAddCategory(string name, Category parent = null)
+        {
+            var map = parent == null ? (CategoryNameMap)Settings.Categories : parent.SubCategories;
+            var category = map.get_Item(name);
+            if (category != null) return category;
+            var builtIn = parent == null ? BuiltInCategoryLabels.Find(name) : BuiltInCategory.INVALID;
+            category = new Category(builtIn != BuiltInCategory.INVALID ? new ElementId(builtIn) : NewId(),
+                builtIn != BuiltInCategory.INVALID ? LabelUtils.GetLabelFor(builtIn) : name, parent);
+            map.Add(category);
+            return category;
+        }
+
+        /// <summary>Called on every change: refused outside a transaction, undone on roll-back.</summary>
+        internal void Changed(Element element, Parameter parameter, object old)
+        {
+            if (_undo == null)
+                throw new Exceptions.ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
+            IsModified = true;
+            if (parameter != null) _undo.Add(() => parameter.Restore(old));
+            else if (old is Entity entity) _undo.Add(() => element.RestoreEntity(entity.Schema.GUID, entity));
+        }
+
+        internal void BeginTransaction()
+        {
+            if (_undo != null) throw new Exceptions.InvalidOperationException("A transaction is already open in this document.");
+            _undo = new List<Action>();
+        }
+
+        internal void EndTransaction(bool commit)
+        {
+            if (!commit) for (var i = _undo.Count - 1; i >= 0; i--) _undo[i]();
+            _undo = null;
+        }
+    }
+
+    public enum TransactionStatus { Uninitialized = 0, Started, RolledBack, Committed, Pending, Error }
+
+    public class Transaction : IDisposable
+    {
+        private readonly Document _document;
+        private TransactionStatus _status = TransactionStatus.Uninitialized;
+
+        public Transaction(Document document) : this(document, "") { }
+        public Transaction(Document document, string name)
+        {
+            _document = document;
+            Name = name;
+        }
+
+        public string Name { get; }
+        public TransactionStatus GetStatus() => _status;
+        public bool HasStarted() => _status == TransactionStatus.Started;
+        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
+
+        public TransactionStatus Start() { _document.BeginTransaction(); return _status = TransactionStatus.Started; }
+        public TransactionStatus Start(string name) => Start();
+
+        public TransactionStatus Commit()
+        {
+            if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            _document.EndTransaction(true);
+            return _status = TransactionStatus.Committed;
+        }
+
+        public TransactionStatus RollBack()
+        {
+            if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            _document.EndTransaction(false);
+            return _status = TransactionStatus.RolledBack;
+        }
+
+        public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
+    }
+
+    public class ViewSet : IEnumerable<View>
+    {
+        private readonly List<View> _views = new List<View>();
+        public int Size => _views.Count;
+        public bool Insert(View view) { if (_views.Contains(view)) return false; _views.Add(view); return true; }
+        public IEnumerator<View> GetEnumerator() => _views.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DWFXExportOptions
+    {
+        public bool ExportObjectData { get; set; }
+        public bool MergedViews { get; set; }
+    }
+
+    /// <summary>The element sets the host hands to a command.</summary>
+    public class ElementSet : IEnumerable<Element>
+    {
+        private readonly List<Element> _elements = new List<Element>();
+        public int Size => _elements.Count;
+        public bool IsEmpty => _elements.Count == 0;
+        public bool Insert(Element element) { if (_elements.Contains(element)) return false; _elements.Add(element); return true; }
+        public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    public class ApplicationException : System.Exception
+    {
+        public ApplicationException(string message) : base(message) { }
+    }
+
+    public class InvalidOperationException : ApplicationException
+    {
+        public InvalidOperationException(string message) : base(message) { }
+    }
+
+    public class ModificationOutsideTransactionException : InvalidOperationException
+    {
+        public ModificationOutsideTransactionException(string message) : base(message) { }
+    }
+
+    public class ArgumentException : ApplicationException
+    {
+        public ArgumentException(string message) : base(message) { }
+    }
+}

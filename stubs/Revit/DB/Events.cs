@@ -1,0 +1,24 @@
+// Stand-in for the Revit API (Autodesk.Revit.DB.Events): the document events the add-in handles.
+using System;
+
+namespace Autodesk.Revit.DB.Events
+{
+    public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public class RevitAPIEventArgs : EventArgs
+    {
+        public RevitAPIEventStatus Status { get; internal set; } = RevitAPIEventStatus.Succeeded;
+    }
+
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentOpenedEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentClosedEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
+        public int DocumentId { get; }
+    }
+}
