@@ -15,12 +15,16 @@ namespace Autodesk.Revit.ApplicationServices
         internal Application Application { get; }
 
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
         public string VersionNumber => Application.VersionNumber;
         public string VersionName => Application.VersionName;
 
         internal void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(Application, new DocumentOpenedEventArgs(document));
+        public void WriteJournalComment(string comment, bool timeStamp) => Application.WriteJournalComment(comment, timeStamp);
+
+        internal void RaiseDocumentClosing(Document document) => DocumentClosing?.Invoke(Application, new DocumentClosingEventArgs(document));
         internal void RaiseDocumentClosed(int documentId) => DocumentClosed?.Invoke(Application, new DocumentClosedEventArgs(documentId));
     }
 
@@ -49,6 +53,17 @@ namespace Autodesk.Revit.ApplicationServices
             return file;
         }
 
+        /// <summary>Writes a comment to the host's journal, here the trace output.</summary>
+        public void WriteJournalComment(string comment, bool timeStamp) =>
+            System.Diagnostics.Trace.WriteLine((timeStamp ? DateTime.Now.ToString("s") + " " : "") + "Jrn.Comment: " + comment);
+
+        // The host's in-house debugging: messages go to the trace output, and the debug modes set are the
+        // names listed, separated by ';', in the REVIT_DEBUG_MODES setting.
+        public static void PostInHouseDbgWarn(string message) => System.Diagnostics.Trace.WriteLine("Warning: " + message);
+        public static void PostInHouseDbgWarn(string message, string owner, string date) => PostInHouseDbgWarn(message);
+        public static void PostInHouseDbgInfo(string message, string owner, string date, int line, string file) => System.Diagnostics.Trace.WriteLine("Info: " + message);
+        public static bool IsDebugModeSet(string mode) => (Environment.GetEnvironmentVariable("REVIT_DEBUG_MODES") ?? "").Split(';').Contains(mode);
+
         /// <summary>Opens a model file of the stand-in's own format (see ModelFile) and raises DocumentOpened.</summary>
         public Document OpenDocumentFile(string modelPathName)
         {
@@ -60,6 +75,7 @@ namespace Autodesk.Revit.ApplicationServices
 
         internal void Close(Document document)
         {
+            if (OpenDocuments.Contains(document)) ControlledApplication.RaiseDocumentClosing(document);
             if (OpenDocuments.Remove(document)) ControlledApplication.RaiseDocumentClosed(document.GetHashCode());
         }
     }

@@ -37,6 +37,7 @@ namespace Autodesk.Revit.DB
         public Settings Settings { get; } = new Settings();
         public ProjectInfo ProjectInformation { get; internal set; }
         public View ActiveView { get; internal set; }
+        public ProjectLocation ActiveProjectLocation { get; } = new ProjectLocation(new ProjectPosition(0, 0, 0, 0));
         public BindingMap ParameterBindings { get; }
         internal Guid ProjectGuid { get; } = Guid.NewGuid();
         internal ICollection<ElementId> InitialSelection { get; set; } = new List<ElementId>();
@@ -45,6 +46,8 @@ namespace Autodesk.Revit.DB
         public Element GetElement(string uniqueId) => Elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
         public Units GetUnits() => _units;
         public bool IsModifiable => _undo != null;
+        /// <summary>Imports an exchange as DirectShape elements; the exchange service can't be reached here, so none is made.</summary>
+        public IList<ElementId> Import(string exchangeFileUrn, FDXImportOptions options) => new List<ElementId>();
         public bool Close(bool saveModified) { Application.Close(this); return true; }
 
         public void EraseSchemaAndAllEntities(Schema schema)

@@ -158,9 +158,19 @@ namespace Autodesk.Revit.DB
         internal HashSet<ElementId> TemporaryHidden;
         internal HashSet<ElementId> TemporaryIsolated;
 
+        private readonly DirectContext3DHandleOverrides _directContext3DHandleOverrides = new DirectContext3DHandleOverrides();
+
         internal View(Document document, ElementId id) : base(document, id) { }
 
         public bool CanBePrinted => true;
+
+        /// <summary>Towards the viewer; a view looks down on the model until the host turns it.</summary>
+        public XYZ ViewDirection { get; internal set; } = XYZ.BasisZ;
+        public XYZ UpDirection { get; internal set; } = XYZ.BasisY;
+        public bool CropBoxActive { get; set; }
+        public BoundingBoxXYZ CropBox { get; set; }
+        public TemporaryViewModes TemporaryViewModes { get; } = new TemporaryViewModes();
+        public DirectContext3DHandleOverrides GetDirectContext3DHandleOverrides() => _directContext3DHandleOverrides;
 
         public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) HiddenIds.Add(id); Document?.Changed(this, null, null); }
         public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) HiddenIds.Remove(id); Document?.Changed(this, null, null); }
@@ -172,6 +182,11 @@ namespace Autodesk.Revit.DB
         /// <summary>Whether the element shows in this view, with the hidden and temporary states applied.</summary>
         public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId id) =>
             !HiddenIds.Contains(id) && (TemporaryHidden == null || !TemporaryHidden.Contains(id)) && (TemporaryIsolated == null || TemporaryIsolated.Contains(id));
+    }
+
+    public class View3D : View
+    {
+        internal View3D(Document document, ElementId id) : base(document, id) { }
     }
 
     public class SpatialElement : Element

@@ -1,4 +1,4 @@
-// Stand-in for the Revit API (Autodesk.Revit.DB.Events): the document events the add-in handles.
+// Stand-in for the Revit API (Autodesk.Revit.DB.Events): the document events the add-ins handle.
 using System;
 
 namespace Autodesk.Revit.DB.Events
@@ -13,6 +13,12 @@ namespace Autodesk.Revit.DB.Events
     public class DocumentOpenedEventArgs : RevitAPIEventArgs
     {
         internal DocumentOpenedEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentClosingEventArgs : RevitAPIEventArgs
+    {
+        internal DocumentClosingEventArgs(Document document) { Document = document; }
         public Document Document { get; }
     }
 

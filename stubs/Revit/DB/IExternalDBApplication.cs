@@ -1,0 +1,14 @@
+// Stand-in for the Revit API (Autodesk.Revit.DB): an add-in application without user interface,
+// started and shut down by the host with its ControlledApplication.
+using Autodesk.Revit.ApplicationServices;
+
+namespace Autodesk.Revit.DB
+{
+    public enum ExternalDBApplicationResult { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public interface IExternalDBApplication
+    {
+        ExternalDBApplicationResult OnStartup(ControlledApplication application);
+        ExternalDBApplicationResult OnShutdown(ControlledApplication application);
+    }
+}

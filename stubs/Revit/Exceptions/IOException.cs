@@ -1,0 +1,8 @@
+// Stand-in for the Revit API (Autodesk.Revit.Exceptions): the host's input/output failure.
+namespace Autodesk.Revit.Exceptions
+{
+    public class IOException : ApplicationException
+    {
+        public IOException(string message) : base(message) { }
+    }
+}
