@@ -37,6 +37,7 @@ public class LocalLinkTests : HostTest
             unload.Commit();
         }
         Assert.Equal(ExternalDataTypeStatus.Invalid, Status(doc, tower));
+        Assert.True(doc.Close(false));
     }
 
     private (Document, View, DirectShape, ExternalDataType) DrawTower(bool draw = true)

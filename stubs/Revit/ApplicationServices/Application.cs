@@ -21,9 +21,9 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionNumber => Application.VersionNumber;
         public string VersionName => Application.VersionName;
 
-        internal void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(Application, new DocumentOpenedEventArgs(document));
         public void WriteJournalComment(string comment, bool timeStamp) => Application.WriteJournalComment(comment, timeStamp);
 
+        internal void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(Application, new DocumentOpenedEventArgs(document));
         internal void RaiseDocumentClosing(Document document) => DocumentClosing?.Invoke(Application, new DocumentClosingEventArgs(document));
         internal void RaiseDocumentClosed(int documentId) => DocumentClosed?.Invoke(Application, new DocumentClosedEventArgs(documentId));
     }

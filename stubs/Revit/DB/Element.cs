@@ -164,9 +164,9 @@ namespace Autodesk.Revit.DB
 
         public bool CanBePrinted => true;
 
-        /// <summary>Towards the viewer; a view looks down on the model until the host turns it.</summary>
-        public XYZ ViewDirection { get; internal set; } = XYZ.BasisZ;
-        public XYZ UpDirection { get; internal set; } = XYZ.BasisY;
+        /// <summary>Towards the viewer: a view looks down on the model.</summary>
+        public XYZ ViewDirection { get; } = XYZ.BasisZ;
+        public XYZ UpDirection { get; } = XYZ.BasisY;
         public bool CropBoxActive { get; set; }
         public BoundingBoxXYZ CropBox { get; set; }
         public TemporaryViewModes TemporaryViewModes { get; } = new TemporaryViewModes();

@@ -17,6 +17,5 @@ namespace Autodesk.Revit.DB
         public XYZ CrossProduct(XYZ v) => new XYZ(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
 
         public static XYZ operator -(XYZ v) => new XYZ(-v.X, -v.Y, -v.Z);
-        public override string ToString() => $"({X}, {Y}, {Z})";
     }
 }

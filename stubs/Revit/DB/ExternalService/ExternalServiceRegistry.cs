@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB.ExternalService
     {
         internal ExternalServiceId(Guid guid) { Guid = guid; }
 
-        public Guid Guid { get; }
+        internal Guid Guid { get; }
         public override bool Equals(object obj) => obj is ExternalServiceId other && other.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();
     }
