@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 
-namespace AlviRia.Sigma.Integrations.Revit2022
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     public static class CheckForUpdates
     {

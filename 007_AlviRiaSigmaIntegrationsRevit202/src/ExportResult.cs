@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace AlviRia.Sigma.Integrations.Revit2022
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     class ExportResult
     {

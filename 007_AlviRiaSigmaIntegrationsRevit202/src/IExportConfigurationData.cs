@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2022.ElementProperties;
-using AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ElementProperties;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
-namespace AlviRia.Sigma.Integrations.Revit2022
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Bridges export settings and the model: gathers elements, looks up files and writes values

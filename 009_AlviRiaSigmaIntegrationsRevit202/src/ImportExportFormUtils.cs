@@ -5,11 +5,11 @@ using System.Text;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2024.ExportConfiguration;
-using AlviRia.Sigma.Integrations.Revit2024.Properties;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.Properties;
 using AlviRia.Sigma.Model;
 
-namespace AlviRia.Sigma.Integrations.Revit2024;
+namespace AlviRia.Sigma.Integrations.Revit2026;
 
 /// <summary>
 /// Contains functions used in the import and export dialogue forms
@@ -267,8 +267,8 @@ public static class ImportExportFormUtils
             var xmls = new System.Xml.Serialization.XmlSerializer(typeof(ExternalDataProvider));
             xmls.Serialize(sw, provider);
 
-            Settings.Default.DefaultExportConfigurationXml = sb.ToString();
-            Settings.Default.Save();
+            Properties.Settings.Default.DefaultExportConfigurationXml = sb.ToString();
+            Properties.Settings.Default.Save();
         }
     }
 

@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2024.Properties;
+using AlviRia.Sigma.Integrations.Revit2026.Properties;
 
-namespace AlviRia.Sigma.Integrations.Revit2024;
+namespace AlviRia.Sigma.Integrations.Revit2026;
 
 /// <summary>
 /// Represenatation of a Revit parameter defined for a category

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2025;
+namespace AlviRia.Sigma.Integrations.Revit2026;
 
 /// <summary>
 /// Holds a category name and its subcategories as a tree.

@@ -1,6 +1,6 @@
 using Ralvavan.Windows.Forms;
 
-namespace AlviRia.Sigma.Integrations.Revit2025;
+namespace AlviRia.Sigma.Integrations.Revit2026;
 
 public class RevitMaterial
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace AlviRia.Sigma.Integrations.Revit2025;
+namespace AlviRia.Sigma.Integrations.Revit2026;
 
 /// <summary>
 /// Named list type for RevitMaterial items.

@@ -9,16 +9,16 @@ using Autodesk.Revit.UI.Events;
 using System.IO;
 using System.Windows.Media.Imaging;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2025.SigmaDashboard;
-using AlviRia.Sigma.Integrations.Revit2025.MeasurementRules;
-using AlviRia.Sigma.Integrations.Revit2025.SigmaTypeCoding;
-using AlviRia.Sigma.Integrations.Revit2025.ElementProperties;
-using AlviRia.Sigma.Integrations.Revit2025.SigmaWizard;
-using AlviRia.Sigma.Integrations.Revit2025.SigmaLive;
-using AlviRia.Sigma.Integrations.Revit2025.SigmaQuantityExtraction;
-using AlviRia.Sigma.Integrations.Revit2025.NewVersionWindow;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard;
+using AlviRia.Sigma.Integrations.Revit2026.MeasurementRules;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding;
+using AlviRia.Sigma.Integrations.Revit2026.ElementProperties;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaWizard;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaLive;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction;
+using AlviRia.Sigma.Integrations.Revit2026.NewVersionWindow;
 
-namespace AlviRia.Sigma.Integrations.Revit2025
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// The commands in this assembly manage their own transactions and regeneration.
@@ -92,7 +92,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
 
             resetConnectionRibbonPanel = application.CreateRibbonPanel(tabName, "Sigma");
             
-            var button = new PushButtonData("Reset", "Reset", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.CommandResetConnectionToSigma")
+            var button = new PushButtonData("Reset", "Reset", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.CommandResetConnectionToSigma")
             {
                 ToolTip = "Reset connection to and/or shutdown Sigma",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaResetConnection.png"))
@@ -112,7 +112,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                     imageLiveLinkConnect = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaLiveLink.png"));
                     imageLiveLinkDisconnect = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaLiveLinkActive.png"));
 
-                    button = new PushButtonData("Connect", itemTextLiveLinkConnect, assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaLive.SigmaLiveCommand")
+                    button = new PushButtonData("Connect", itemTextLiveLinkConnect, assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaLive.SigmaLiveCommand")
                     {
                         ToolTip = toolTipLiveLinkConnect,
                         LargeImage = imageLiveLinkConnect,
@@ -121,12 +121,12 @@ namespace AlviRia.Sigma.Integrations.Revit2025
 
                     // Several features subscribe to DocumentClosed separately, and each clears its
                     // own state. Application_DocumentClosed below also toggles the panels.
-                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2025.SigmaLive.SigmaLiveCommand.EventHandler.Application_DocumentClosed;
+                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2026.SigmaLive.SigmaLiveCommand.EventHandler.Application_DocumentClosed;
                 }
                 if (permission.AllowSendToSigma)
                 {
                     // "\r" splits the button label onto two lines in the ribbon.
-                    button = new PushButtonData("Disabled", "Update\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.CommandExportToSigma")
+                    button = new PushButtonData("Disabled", "Update\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.CommandExportToSigma")
                     {
                         ToolTip = "Export quantities from model to Sigma",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaRefresh.png"))
@@ -135,7 +135,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                     // Initial state shows the disabled export button and hides the enabled one.
                     ribbonButtonRefreshDisabled.Enabled = false;
 
-                    button = new PushButtonData("Enabled", "Update\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.CommandExportToSigma")
+                    button = new PushButtonData("Enabled", "Update\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.CommandExportToSigma")
                     {
                         ToolTip = "Export quantities from model to Sigma",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaRefresh.png"))
@@ -145,7 +145,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                 }
                 if (permission.AllowEditSettings)
                 {
-                    button = new PushButtonData("ConnectSettingsEnabled", "Connect\rSettings", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaWizard.WizardCommand")
+                    button = new PushButtonData("ConnectSettingsEnabled", "Connect\rSettings", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaWizard.WizardCommand")
                     {
                         ToolTip = "Edit settings for exporting from model to Sigma",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaWizard.png"))
@@ -154,7 +154,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                     // Initial state shows the disabled settings button, the opposite pairing from
                     // EnableConnectSettings(true).
                     ribbonButtonWizardEnabled.Visible = false;
-                    button = new PushButtonData("ConnectSettingsDisabled", "Connect\rSettings", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaWizard.WizardCommand")
+                    button = new PushButtonData("ConnectSettingsDisabled", "Connect\rSettings", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaWizard.WizardCommand")
                     {
                         ToolTip = "Edit settings for exporting from model to Sigma",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaWizard.png"))
@@ -164,7 +164,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                 }
                 if (permission.AllowImportFromSigma)
                 {
-                    button = new PushButtonData("Update from 5D model", "Update from\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.ImportFromSigmaCommand")
+                    button = new PushButtonData("Update from 5D model", "Update from\r5D model", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.ImportFromSigmaCommand")
                     {
                         ToolTip = "Update description and cost in model from Sigma file",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\ImportFromSigma.png"))
@@ -180,17 +180,17 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                 dockRibbonPanel = application.CreateRibbonPanel(tabName, "5D Windows");
                 if (permission.AllowSigmaTypeCoding)
                 {
-                    button = new PushButtonData("5D Type Coding", "5D Type\rCoding", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaTypeCoding.SigmaTypeCodingCommand")
+                    button = new PushButtonData("5D Type Coding", "5D Type\rCoding", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding.SigmaTypeCodingCommand")
                     {
                         ToolTip = "Live Type Coding of elements",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaTypeCoding.png"))
                     };
                     dockRibbonPanel.AddItem(button);
-                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2025.SigmaTypeCoding.SigmaTypeCodingCommand.EventHandler.Application_DocumentClosed;
+                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding.SigmaTypeCodingCommand.EventHandler.Application_DocumentClosed;
                 }
                 if (permission.AllowSigmaDashboard)
                 {
-                    button = new PushButtonData("5D Dashboard", "5D Dashboard", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaDashboard.SigmaDashboardCommand")
+                    button = new PushButtonData("5D Dashboard", "5D Dashboard", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard.SigmaDashboardCommand")
                     {
                         ToolTip = "Live calculation of Cost Price Key Figures",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaDashboard.png"))
@@ -205,7 +205,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                     application.ControlledApplication.DocumentClosed += SigmaDashboardCommand.EventHandler.Application_DocumentClosed;
                 }
 
-                button = new PushButtonData("Measurement Rules Configuration", "Measurement Rules\rConfiguration", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.MeasurementRules.MeasurementRulesCommand")
+                button = new PushButtonData("Measurement Rules Configuration", "Measurement Rules\rConfiguration", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.MeasurementRules.MeasurementRulesCommand")
                 {
                     ToolTip = "Decide quantity and unit based on measurement rules defined in an excel sheet",
                     LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\MeasurementRules.png"))
@@ -218,21 +218,21 @@ namespace AlviRia.Sigma.Integrations.Revit2025
 
             propertiesRibbonPanel = application.CreateRibbonPanel(tabName, "Element Properties");
 
-            button = new PushButtonData("Hide Element(s)", "Hide\rElement(s)", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.ElementProperties.HideElementsCommand")
+            button = new PushButtonData("Hide Element(s)", "Hide\rElement(s)", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.ElementProperties.HideElementsCommand")
             {
                 ToolTip = "Temporarily hide element(s) in the view",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\TemporaryHideElements.png"))
             };
             viewRibbonPanel.AddItem(button);
 
-            button = new PushButtonData("Isolate Element(s)", "Isolate\rElement(s)", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.ElementProperties.IsolateElementsCommand")
+            button = new PushButtonData("Isolate Element(s)", "Isolate\rElement(s)", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.ElementProperties.IsolateElementsCommand")
             {
                 ToolTip = "Temporarily isolate element(s) in the view",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\TemporaryIsolateElements.png"))
             };
             viewRibbonPanel.AddItem(button);
 
-            button = new PushButtonData("Reset View", "Reset\rView", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.ElementProperties.ResetElementsCommand")
+            button = new PushButtonData("Reset View", "Reset\rView", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.ElementProperties.ResetElementsCommand")
             {
                 ToolTip = "Reset temporarily hidden or isolated element(s) in the view",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\ResetView.png"))
@@ -243,7 +243,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025
             {
                 if (permission.AllowSigmaTypeCoding || permission.AllowSigmaQuantityExtraction)
                 {
-                    button = new PushButtonData("Element Properties", "Element\rProperties", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.ElementProperties.ElementPropertiesCommand")
+                    button = new PushButtonData("Element Properties", "Element\rProperties", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.ElementProperties.ElementPropertiesCommand")
                     {
                         ToolTip = "Enhanced element properties window with functionality to look up values from a Sigma file.",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\ElementProperties.png"))
@@ -252,24 +252,24 @@ namespace AlviRia.Sigma.Integrations.Revit2025
                 }
                 if (permission.AllowSigmaQuantityExtraction)
                 {
-                    button = new PushButtonData("Quantity Extraction", "Quantity\rExtraction", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.SigmaQuantityExtraction.SigmaQuantityExtractionCommand")
+                    button = new PushButtonData("Quantity Extraction", "Quantity\rExtraction", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction.SigmaQuantityExtractionCommand")
                     {
                         ToolTip = "Enables the transfer of quantities from selected elements to Sigma.",
                         LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaQuantityExtraction.png"))
                     };
                     propertiesRibbonPanel.AddItem(button);
-                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2025.SigmaQuantityExtraction.SigmaQuantityExtractionCommand.EventHandler.Application_DocumentClosed;
+                    application.ControlledApplication.DocumentClosed += AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction.SigmaQuantityExtractionCommand.EventHandler.Application_DocumentClosed;
                 }
             }
 
             var panel = application.CreateRibbonPanel(tabName, "Help");
-            var buttonHelp = new PushButtonData("Help", "Help", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.CommandSigmaCommunity")
+            var buttonHelp = new PushButtonData("Help", "Help", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.CommandSigmaCommunity")
             {
                 ToolTip = "Get help at the Sigma Community",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaCommunity.png"))
             };
             // Community button
-            var buttonCommunity = new PushButtonData("Community", "Community", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2025.CommandSigmaCommunityRevit")
+            var buttonCommunity = new PushButtonData("Community", "Community", assemblyLocation, "AlviRia.Sigma.Integrations.Revit2026.CommandSigmaCommunityRevit")
             {
                 ToolTip = "Get Revit specific help at the Sigma Community",
                 LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(assemblyLocation) + @"\Images\SigmaCommunityRevit.png"))

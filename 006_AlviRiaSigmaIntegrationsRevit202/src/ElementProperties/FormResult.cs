@@ -1,6 +1,7 @@
 using System.Collections.Generic;
+using AlviRia.Sigma.Data;
 
-namespace AlviRia.Sigma.Integrations.Revit2021.ElementProperties
+namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
 {
     public class FormResult
     {

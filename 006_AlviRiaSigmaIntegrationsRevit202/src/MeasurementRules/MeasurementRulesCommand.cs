@@ -7,7 +7,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
 
-namespace AlviRia.Sigma.Integrations.Revit2021.MeasurementRules
+namespace AlviRia.Sigma.Integrations.Revit2026.MeasurementRules
 {
    /// <summary>
    /// Manual transaction mode means Revit opens no transaction for this command, so any saving of

@@ -1,4 +1,4 @@
-using AlviRia.Sigma.Integrations.Revit2021.Properties;
+using AlviRia.Sigma.Integrations.Revit2026.Properties;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -8,7 +8,7 @@ using System.Windows.Navigation;
 using Autodesk.Windows;
 
 
-namespace AlviRia.Sigma.Integrations.Revit2021.NewVersionWindow
+namespace AlviRia.Sigma.Integrations.Revit2026.NewVersionWindow
 {
    /// <summary>
    /// Interaction logic for NewVersion.xaml

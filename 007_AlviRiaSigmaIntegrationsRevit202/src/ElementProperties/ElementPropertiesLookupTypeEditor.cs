@@ -1,3 +1,4 @@
+using AlviRia.Sigma.Data;
 using Ralvavan.Windows.Forms;
 
 using System;
@@ -6,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms.Design;
 
-namespace AlviRia.Sigma.Integrations.Revit2022.ElementProperties
+namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
 {
     /// <summary>
     /// Property-grid editor that opens a modal lookup dialog and writes back the chosen value plus

@@ -15,7 +15,7 @@ using Grid = System.Windows.Controls.Grid;
 using Color = System.Windows.Media.Color;
 using Transform = System.Windows.Media.Transform;
 
-namespace AlviRia.Sigma.Integrations.Revit2022.Grouping
+namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
 {
     /// <summary>
     /// Interaction logic for GroupingConfiguration.xaml

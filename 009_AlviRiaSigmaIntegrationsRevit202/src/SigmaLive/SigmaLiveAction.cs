@@ -1,6 +1,6 @@
 using AlviRia.Sigma.Data;
 
-namespace AlviRia.Sigma.Integrations.Revit2024.SigmaLive
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaLive
 {
     public enum SigmaLiveAction
     {

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 
 #endregion
 
-namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
+namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
 {
 	/// <summary>
 	/// Compares categories only by id, so two Category instances of the same category count as

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 
 #endregion
 
-namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
+namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
 {
 	/// <summary>
 	/// Treats two category filters as equal when their category ids are equal, which lets Distinct

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 
 #endregion
 
-namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
+namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
 {
 	/// <summary>
 	/// Pairs are equal when their element types share an id, so Distinct keeps one element per

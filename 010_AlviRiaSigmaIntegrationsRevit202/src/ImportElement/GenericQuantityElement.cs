@@ -5,11 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2025.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
 #endregion
 
-namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
+namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 {
 	/// <summary>
 	/// Works out a component's quantity from a named parameter, from a bracketed parameter formula,
@@ -75,7 +75,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
 				}
 				else
 				{
-					if (ObjectType.ExportUnit == ExportUnits.UnitInRevitSetting)  //export quantity in Revit settings
+					if (ObjectType.ExportUnit == ExportUnits.Default)  //export quantity in Revit settings
 					{
 						component.Unit = RevitUtilities.GetFriendlyDisplayUnitTypeName(RevitUtilities.GetDisplayUnitTypeForParameter(RevitParameter));
 						component.SetQuantity(Calculator.ConvertRevitQuantityToRealQuantity(RevitParameter.AsDouble(), RevitUtilities.GetDisplayUnitTypeForParameter(RevitParameter)));
@@ -124,7 +124,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
 								}
 							}
 							ForgeTypeId UnitToConvert =
-								ObjectType.ExportUnit == ExportUnits.UnitInRevitSetting
+								ObjectType.ExportUnit == ExportUnits.Default
 									? document.GetUnits().GetFormatOptions(SpecTypeId.Area).GetUnitTypeId()
 									: RevitUtilities.GetRevitDisplayUnitType(ObjectType.ExportUnit);
 							area = Calculator.ConvertRevitQuantityToRealQuantity(area, UnitToConvert);
@@ -148,7 +148,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
 									if (geomLine != null)
 									{
 										ForgeTypeId UnitToConvert =
-											ObjectType.ExportUnit == ExportUnits.UnitInRevitSetting
+											ObjectType.ExportUnit == ExportUnits.Default
 												? document.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId()
 												: RevitUtilities.GetRevitDisplayUnitType(ObjectType.ExportUnit);
 										double length = Calculator.ConvertRevitQuantityToRealQuantity(geomLine.Length, UnitToConvert);
@@ -184,7 +184,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
 							}
 						}
 						ForgeTypeId unitToConvert =
-							ObjectType.ExportUnit == ExportUnits.UnitInRevitSetting
+							ObjectType.ExportUnit == ExportUnits.Default
 								? document.GetUnits().GetFormatOptions(SpecTypeId.Volume).GetUnitTypeId()
 								:
 								RevitUtilities.GetRevitDisplayUnitType(ObjectType.ExportUnit);
@@ -215,7 +215,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
 		{
 			// A formula needs an explicit export unit, because its parameters are converted by
 			// their own unit ids and not by the Revit display setting.
-			if (ObjectType.ExportUnit == ExportUnits.UnitInRevitSetting)
+			if (ObjectType.ExportUnit == ExportUnits.Default)
 			{
 				return ExportFormulaResult.InvalidUnit;
 			}

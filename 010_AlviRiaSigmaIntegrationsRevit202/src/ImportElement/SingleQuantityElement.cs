@@ -3,11 +3,11 @@
 using System;
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2025.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
 #endregion
 
-namespace AlviRia.Sigma.Integrations.Revit2025.ImportElement
+namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 {
 	/// <summary>
 	/// Every element of this kind counts as one piece, whatever its geometry or parameters.

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-namespace AlviRia.Sigma.Integrations.Revit2025.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     /// <summary>
     /// Interaction logic for WizardIntro.xaml

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Globalization;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Ralvavan.Windows.Forms;

@@ -9,8 +9,6 @@ using System.IO;
 using Autodesk.Revit.DB;
 using System.Text.RegularExpressions;
 using AlviRia.Sigma.Utilities;
-using Autodesk.Revit.DB.Structure;
-using AlviRia.Sigma.Windows;
 using System.Windows;
 
 namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration

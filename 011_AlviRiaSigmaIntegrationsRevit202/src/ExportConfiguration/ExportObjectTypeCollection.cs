@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlviRia.Sigma.Model.IFC;
 
 namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {

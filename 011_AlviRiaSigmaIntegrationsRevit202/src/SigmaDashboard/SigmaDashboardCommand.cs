@@ -218,7 +218,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
                 while (_project == null && _running)
                 {
                     Thread.Sleep(_intervalMs);
-                    _project = SigmaRevitToolsApplication.Sigma.Subscribe(SigmaConnectorProjectType.spcCurrentProject,
+                    _project = SigmaRevitToolsApplication.Sigma.Subscribe(SigmaConnectorProjectType.mtProject,
                         OnProjectNotify, OnProjectNotifyItem);
                 }
 

@@ -7,7 +7,6 @@ using System.Threading;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
-using Autodesk.Revit.DB.Structure;
 using AlviRia.Sigma.Connector;
 using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using Autodesk.Windows;
@@ -96,7 +95,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaLive
         /// A Revit selection with exactly one element selects the matching estimate item; an empty
         /// selection is ignored.
         /// </summary>
-        private void OnSelectionChanged(object sender, System.EventArgs e)
+        private void OnSelectionChanged(object sender, System.EventArgs args)
         {
             if (SigmaRevitToolsApplication.SelectionChanged.SelectedIds.Count > 0)
             {
@@ -168,7 +167,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaLive
             {
                 _running = true;
                 // try to connect to an active project
-                if (_project == null || !SigmaRevitToolsApplication.Sigma.Subscribe(_project, SigmaConnectorProjectType.spcCurrentProject,
+                if (_project == null || !SigmaRevitToolsApplication.Sigma.Subscribe(_project, SigmaConnectorProjectType.mtProject,
                     OnProjectNotify, OnProjectNotifyItem))
                     _project = null;
                 // if there's no project to connect, run in "idle" mode until a project is set again
@@ -177,7 +176,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaLive
                     // Polls every _intervalMs (200 ms) until a current project turns up or Stop
                     // clears _running.
                     Thread.Sleep(_intervalMs);
-                    _project = SigmaRevitToolsApplication.Sigma.Subscribe(SigmaConnectorProjectType.spcCurrentProject,
+                    _project = SigmaRevitToolsApplication.Sigma.Subscribe(SigmaConnectorProjectType.mtProject,
                         OnProjectNotify, OnProjectNotifyItem);
                 }
                 if (_running)

@@ -150,7 +150,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
                 {
                     Thread.Sleep(_intervalMs);
                     _project = SigmaRevitToolsApplication.Sigma.Subscribe(
-                        SigmaConnectorProjectType.spbExtraction,
+                        SigmaConnectorProjectType.mtProject,
                         OnProjectNotify,
                         OnProjectNotifyItem);
                 }

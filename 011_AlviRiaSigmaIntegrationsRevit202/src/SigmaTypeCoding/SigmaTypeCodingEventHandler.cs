@@ -221,12 +221,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 				// Must be true before the first IsRunning read in the loop below.
 				_running = true;
 				var projects = new List<ISigmaProject>();
-				foreach (var project in SigmaRevitToolsApplication.Sigma.Projects)
+				foreach (ISigmaProject project in SigmaRevitToolsApplication.Sigma.Projects)
 				{
 					// Only projects whose Subscribe returned true are passed to Initialize; the
 					// others get no treeview node.
 					if (SigmaRevitToolsApplication.Sigma.Subscribe(project,
-						SigmaConnectorProjectType.ptEstimating,
+						SigmaConnectorProjectType.mtProject,
 						OnProjectNotify, OnProjectNotifyItem))
                     {
 						projects.Add(project);
@@ -914,7 +914,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 						// here; if Subscribe fails the element is skipped.
 						project = SigmaRevitToolsApplication.Sigma.OpenProject(libItem.FileName);
 						if (!SigmaRevitToolsApplication.Sigma.Subscribe(project,
-							SigmaConnectorProjectType.ptEstimating,
+							SigmaConnectorProjectType.mtProject,
 							 OnProjectNotify, OnProjectNotifyItem))
                         {
 							continue;
@@ -1051,7 +1051,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 						if (uniqueKey0 == null || !_projects.ContainsKey(uniqueKey0))
                         {
 							if (SigmaRevitToolsApplication.Sigma.Subscribe(project0,
-								SigmaConnectorProjectType.ptEstimating,
+								SigmaConnectorProjectType.mtProject,
 								OnProjectNotify, OnProjectNotifyItem)) {
 
 								uniqueKey0 = AddLibraryToExtensibleStorage(ex.TypeCodingLibs, project0.Filename);

@@ -1,9 +1,9 @@
-namespace AlviRia.Sigma.Integrations.Revit2019
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
     using AlviRia.Sigma.Data;
-    using AlviRia.Sigma.Integrations.Revit2019.ImportElement;
+    using AlviRia.Sigma.Integrations.Revit2026.ImportElement;
     using AlviRia.Sigma.Model;
     using System;
     using System.Collections;
@@ -123,7 +123,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019
 
                     // A null import element means this kind of element is not imported under the
                     // current configuration, so it is left unchanged.
-                    revitImportElement = ElementFactory.GetImportElement(currentElement, _config);
+                    revitImportElement = ElementFactory.GetImportElement(currentElement, _config, currentElement.Document);
                     if (revitImportElement != null)
                     {
                         // The integer form of the element id is the external id, so lookups only

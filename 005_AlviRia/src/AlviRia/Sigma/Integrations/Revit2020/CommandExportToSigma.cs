@@ -7,13 +7,12 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Xml.Serialization;
-using AlviRia.Sigma.Integrations.Revit2020;
+using AlviRia.Sigma.Integrations.Revit2026;
 using AlviRia.Sigma.Connector;
-using AlviRia.Sigma.Integrations.Revit2020.Common;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using Sigma;
 
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     [TransactionAttribute(TransactionMode.Manual), RegenerationAttribute(RegenerationOption.Manual)]
     class CommandExportToSigma : IExternalCommand
@@ -61,7 +60,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                 if (doc.Title != null && string.IsNullOrWhiteSpace(config.SigmaFileName)) config.SigmaFileName = doc.PathName.Replace(".rvt", ".sig");
                 bool startOperation = true;
 
-                bool sigmaFileExists = SigmaRevitToolsApplication.Sigma.ProjectType(config.SigmaFileName) == SigmaConnectorProjectType.SigmaherFile;
+                bool sigmaFileExists = SigmaRevitToolsApplication.Sigma.ProjectType(config.SigmaFileName) == SigmaConnectorProjectType.mtProject;
 
                 if (!autoConfiguration && sigmaFileExists) 
                 {
@@ -259,7 +258,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                     // Sigma Live
                     if (!autoConfiguration)
                     {
-                        AlviRia.Sigma.Integrations.Revit2020.SigmaLive.SigmaLiveCommand sigmaLive = new SigmaLive.SigmaLiveCommand();
+                        AlviRia.Sigma.Integrations.Revit2026.SigmaLive.SigmaLiveCommand sigmaLive = new SigmaLive.SigmaLiveCommand();
                         sigmaLive.Execute(commandData, ref message, elements, sigmaProject, projectLibrary);
                     }
 

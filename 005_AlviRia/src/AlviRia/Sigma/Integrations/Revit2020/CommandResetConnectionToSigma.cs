@@ -4,7 +4,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     [TransactionAttribute(TransactionMode.Manual), RegenerationAttribute(RegenerationOption.Manual)]
     class CommandResetConnectionToSigma : IExternalCommand

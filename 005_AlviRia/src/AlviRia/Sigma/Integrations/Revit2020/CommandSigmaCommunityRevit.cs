@@ -4,7 +4,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using System.Diagnostics;
 
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     [TransactionAttribute(TransactionMode.ReadOnly), RegenerationAttribute(RegenerationOption.Manual)]
     class CommandSigmaCommunityRevit : IExternalCommand

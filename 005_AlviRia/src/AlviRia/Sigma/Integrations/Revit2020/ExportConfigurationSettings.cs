@@ -12,12 +12,12 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using AlviRia.Sigma.Utilities;
 
 #endregion //usings
 
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Opens the settings dialog and saves the config to the model's extensible storage only when

@@ -6,7 +6,7 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Revit external command to update the Revit model from a Sigma file

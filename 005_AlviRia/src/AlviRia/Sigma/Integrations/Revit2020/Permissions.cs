@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
 
-namespace AlviRia.Sigma.Integrations.Revit2020 {
+namespace AlviRia.Sigma.Integrations.Revit2026 {
     [Serializable]
     public class Permissions
     {

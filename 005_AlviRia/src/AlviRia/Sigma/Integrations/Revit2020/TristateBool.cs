@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Undefined is zero, so a default-initialized value reads as neither true nor false.

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// CouldNotConnect is kept apart from NoUpdateAvailable so that a failed check is never

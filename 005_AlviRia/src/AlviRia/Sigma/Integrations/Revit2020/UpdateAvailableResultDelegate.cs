@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Delegate to ask for when IsDataUpdateAvailable is finished to update the GUI.

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 
-namespace AlviRia.Sigma.Integrations.Revit2023
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// Converts between the design tool's internal values (feet, square feet, cubic feet) and

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
-using AlviRia.Sigma.Integrations.Revit2023.ImportElement;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ImportElement;
 
 // ReSharper disable once CheckNamespace
-namespace AlviRia.Sigma.Integrations.Revit2023
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
   /// <summary>
   /// Factory class for different types of Revit elements

@@ -4,11 +4,11 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2023.ElementProperties;
-using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
-using AlviRia.Sigma.Integrations.Revit2023.Helpers;
+using AlviRia.Sigma.Integrations.Revit2026.ElementProperties;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.Helpers;
 
-namespace AlviRia.Sigma.Integrations.Revit2023
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     public class ExportConfigurationData : IExportConfigurationData
     {
@@ -469,7 +469,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
                         }
 
                         // A material without a chosen quantity field defaults to Area.
-                        if (productMaterial.ExportQuantityField == ExportMaterialQuantityFields.N_A)
+                        if (productMaterial.ExportQuantityField == ExportMaterialQuantityFields.Undefined)
                         {
                             productMaterial.ExportQuantityField = ExportMaterialQuantityFields.Area;
                         }

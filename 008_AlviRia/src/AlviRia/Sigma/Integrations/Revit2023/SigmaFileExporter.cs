@@ -12,11 +12,9 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2023.Calculations;
-using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
-using AlviRia.Sigma.Integrations.Revit2023.Helpers;
-using AlviRia.Sigma.Integrations.Revit2023.ImportElement;
-using AlviRia.Sigma.Integrations.Revit2023.Utils;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.Helpers;
+using AlviRia.Sigma.Integrations.Revit2026.ImportElement;
 using AlviRia.Sigma.Model;
 using Document = Autodesk.Revit.DB.Document;
 using Element = Autodesk.Revit.DB.Element;
@@ -25,7 +23,7 @@ using Level = Autodesk.Revit.DB.Level;
 using Material = Autodesk.Revit.DB.Material;
 using Parameter = Autodesk.Revit.DB.Parameter;
 
-namespace AlviRia.Sigma.Integrations.Revit2023
+namespace AlviRia.Sigma.Integrations.Revit2026
 {
     public class SigmaFileExporter
     {
@@ -776,7 +774,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
                                 // Only materials configured for export with a quantity field get a
                                 // child component.
                                 if (material == null || !material.Export ||
-                                    material.ExportQuantityField == ExportMaterialQuantityFields.None) continue;
+                                    material.ExportQuantityField == ExportMaterialQuantityFields.Undefined) continue;
 
                                 var materialName = $"Material: {revitMaterial.Name}";
                                 ComponentElement materialComponent = null;
@@ -813,7 +811,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
                                         // With no export unit configured, the project's display
                                         // unit for area is used. Otherwise the configured unit is
                                         // converted to a Revit unit id.
-                                        if (material.ExportUnit == UnitType.Undefined)
+                                        if (material.ExportUnit == ExportUnits.Default)
                                         {
                                             var formatOptionsArea =
                                                 revitDocument.GetUnits().GetFormatOptions(SpecTypeId.Area);
@@ -845,7 +843,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
 
                                         ForgeTypeId displayUnitTypeVolume;
 
-                                        if (material.ExportUnit == UnitType.Undefined) // Get project unit setting
+                                        if (material.ExportUnit == ExportUnits.Default) // Get project unit setting
                                         {
                                             var formatOptionsVolume =
                                                 revitDocument.GetUnits().GetFormatOptions(SpecTypeId.Volume);

@@ -4,11 +4,11 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using AlviRia.Sigma.Connector;
-using AlviRia.Sigma.Integrations.Revit2018.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using AlviRia.Sigma.Utilities;
 using Sigma;
 
-namespace AlviRia.Sigma.Integrations.Revit2018.SigmaLive
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaLive
 {
 	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
 	class SigmaLiveCommand : IExternalCommand
@@ -64,7 +64,7 @@ namespace AlviRia.Sigma.Integrations.Revit2018.SigmaLive
 
 						foreach (ISigmaProject p in SigmaRevitToolsApplication.Sigma.Projects)
 						{
-							if (SigmaRevitToolsApplication.Sigma.ProjectType(p) == SigmaConnectorProjectType.sigmaConnectorProjectTypeProject)
+							if (SigmaRevitToolsApplication.Sigma.ProjectType(p) == SigmaConnectorProjectType.mtProject)
 							{
 								string existingId = p.FindExternalID(projectExternalID);
 								if (!string.IsNullOrEmpty(existingId))
@@ -81,7 +81,7 @@ namespace AlviRia.Sigma.Integrations.Revit2018.SigmaLive
 
 						if (sigmaProject == null)
 						{
-							Integrations.Revit2018.SigmaWizard.WizardCommand wizard = new Integrations.Revit2018.SigmaWizard.WizardCommand();
+							Integrations.Revit2026.SigmaWizard.WizardCommand wizard = new Integrations.Revit2026.SigmaWizard.WizardCommand();
 							// The wizard runs only when no linked project exists; it may also
 							// return a project library through the ref argument.
 							sigmaProject = wizard.liveExecute(commandData, ref message, elements, ref projectLibrary, "connect");

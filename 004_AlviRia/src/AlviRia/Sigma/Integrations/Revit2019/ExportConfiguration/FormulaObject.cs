@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2019.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// Name is the text shown; Value is what is stored or inserted.

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// Various results that can be obtained when testing a formula to see if it is valid

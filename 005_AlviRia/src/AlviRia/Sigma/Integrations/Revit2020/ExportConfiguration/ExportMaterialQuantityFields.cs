@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// The material quantity field used to populate a value from a material quantity

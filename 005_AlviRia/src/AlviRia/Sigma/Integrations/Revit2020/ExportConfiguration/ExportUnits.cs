@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// Export units to use when populating the Sigma element

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// The type of itemizing to use when adding component children.

@@ -1,8 +1,8 @@
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Data;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.ImportElement
+namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 {
     /// <summary>
     /// An implementation maps one model element onto a cost-estimate component under the export

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
 {
 	/// <summary>
 	/// Supported Sigma dashboard actions

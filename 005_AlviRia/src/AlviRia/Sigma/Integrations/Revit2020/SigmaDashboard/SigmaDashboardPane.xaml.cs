@@ -12,7 +12,7 @@ using Autodesk.Revit.UI;
 using Sigma;
 using AlviRia.Sigma;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
 {
     /// <summary>
     /// Interaction logic for SigmaDashboardPane.xaml

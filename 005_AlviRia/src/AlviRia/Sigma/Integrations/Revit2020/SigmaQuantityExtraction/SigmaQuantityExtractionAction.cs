@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaQuantityExtraction
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
 {
 	/// <summary>
 	/// Supported Sigma Quantity Extraction actions

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaTypeCoding
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 {
     /// <summary>
     /// Supported Sigma type coding actions

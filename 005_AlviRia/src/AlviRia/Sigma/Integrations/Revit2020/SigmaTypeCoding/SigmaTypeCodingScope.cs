@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaTypeCoding
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 {
     /// <summary>
     /// The scope used to tag. Object type is by far the most common, but instance is there for model elements that turn out to be unique (i.e. images or tables).

@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaTypeCoding
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 {
     /// <summary>
     /// The options for counting selection in this rvt model.

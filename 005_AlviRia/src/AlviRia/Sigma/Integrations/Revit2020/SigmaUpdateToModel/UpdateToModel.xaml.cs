@@ -6,7 +6,7 @@ using System.Windows.Shapes;
 using System.IO;
 using System.Reflection;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaUpdateToModel
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaUpdateToModel
 {
     /// <summary>
     /// Interaction logic for UpdateToModel.xaml

@@ -4,9 +4,9 @@ using Autodesk.Revit.DB;
 using System;
 using System.IO;
 using Sigma;
-using AlviRia.Sigma.Integrations.Revit2020.SigmaLive;
+using AlviRia.Sigma.Integrations.Revit2026.SigmaLive;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
 	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
 	internal class WizardCommand : IExternalCommand
@@ -71,7 +71,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
 				if (!liveLink)
 				{
 					// Setup the wizard dialog box
-					WizardDialogBox wizardDialogBox = new WizardDialogBox(document.PathName, config, RevitUtilities.AllProjectParameters, model);
+					WizardDialogBox wizardDialogBox = new WizardDialogBox(document, config, RevitUtilities.AllProjectParameters, model);
 
 					// Display, and wait...
 

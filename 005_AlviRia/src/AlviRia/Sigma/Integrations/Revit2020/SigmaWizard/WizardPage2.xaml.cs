@@ -9,9 +9,9 @@ using System.IO;
 
 using Microsoft.Win32;
 using AlviRia.Sigma.Connector;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     /// <summary>
     /// Page 2 of the quick setup wizard.

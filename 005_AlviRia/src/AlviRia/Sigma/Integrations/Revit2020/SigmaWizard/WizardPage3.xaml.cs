@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     /// <summary>
     /// Page 3 of the quick setup wizard.

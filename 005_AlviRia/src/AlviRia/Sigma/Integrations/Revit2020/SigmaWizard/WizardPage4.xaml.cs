@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     /// <summary>
     /// Page 4 of the quick setup wizard.

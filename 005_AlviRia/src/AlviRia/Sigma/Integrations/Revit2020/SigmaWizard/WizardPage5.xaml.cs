@@ -7,9 +7,9 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.IO;
 using System.Reflection;
-using AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 
-namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     /// <summary>
     /// Page 5 of the quick setup wizard.
@@ -109,7 +109,6 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
 
                 switch (param.ParameterType)
                 {
-                    case GroupByParameterType.SharedParameter:
                     case GroupByParameterType.NamedParameter:
                         sb.Append(param.Value);
                         break;

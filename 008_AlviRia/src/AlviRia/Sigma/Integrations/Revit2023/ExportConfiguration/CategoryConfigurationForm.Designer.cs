@@ -1,4 +1,4 @@
-namespace AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     partial class CategoryConfigurationForm
     {

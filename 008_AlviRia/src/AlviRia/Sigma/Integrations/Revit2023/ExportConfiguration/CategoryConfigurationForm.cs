@@ -7,11 +7,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2023.ElementProperties;
-using AlviRia.Sigma.Integrations.Revit2023.Grouping;
+using AlviRia.Sigma.Integrations.Revit2026.ElementProperties;
+using AlviRia.Sigma.Integrations.Revit2026.Grouping;
 using ExpandableGridView;
 
-namespace AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration
+namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     public partial class CategoryConfigurationForm : Form
     {

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.IO;
-using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 using System.Globalization;
-namespace AlviRia.Sigma.Integrations.Revit2023.MeasurementRules
+namespace AlviRia.Sigma.Integrations.Revit2026.MeasurementRules
 {
     /// <summary>
     /// Loads rule rows into shared static state, so every call replaces the results of the previous

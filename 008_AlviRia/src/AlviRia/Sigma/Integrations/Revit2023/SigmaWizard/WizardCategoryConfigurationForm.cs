@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
-using AlviRia.Sigma.Integrations.Revit2023.ExportConfiguration;
-using AlviRia.Sigma.Integrations.Revit2023.Grouping;
+using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
+using AlviRia.Sigma.Integrations.Revit2026.Grouping;
 using ExpandableGridView;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-namespace AlviRia.Sigma.Integrations.Revit2023.SigmaWizard
+namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 {
     public class WizardCategoryConfigurationForm : Form
     {
