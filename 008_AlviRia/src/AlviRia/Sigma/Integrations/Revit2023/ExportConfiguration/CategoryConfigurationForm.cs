@@ -10,6 +10,8 @@ using Autodesk.Revit.DB;
 using AlviRia.Sigma.Integrations.Revit2026.ElementProperties;
 using AlviRia.Sigma.Integrations.Revit2026.Grouping;
 using ExpandableGridView;
+using Color = System.Drawing.Color;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
