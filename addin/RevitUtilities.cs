@@ -437,8 +437,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             ShowMessageAndSendBugReport(null, title, message, exception);
 
         /// <summary>
-        /// Tells the user what went wrong and offers a bug report: with Yes, a mail to the support
-        /// address is opened with the message and the details of the exception.
+        /// Tells the user what went wrong and offers a bug report: with Yes, the message and the
+        /// details of the exception are written to a report file in the temp folder, which is opened.
         /// </summary>
         public static void ShowMessageAndSendBugReport(object owner, string title, string message, Exception exception)
         {
@@ -450,8 +450,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 System.Windows.Forms.MessageBoxIcon.Error);
             if (answer == System.Windows.Forms.DialogResult.Yes)
             {
-                string body = Uri.EscapeDataString($"{message}\n\n{exception}");
-                System.Diagnostics.Process.Start($"mailto:support@vendorportal.example?subject={Uri.EscapeDataString(title)}&body={body}");
+                string report = Path.Combine(Path.GetTempPath(), "Sigma bug report.txt");
+                File.WriteAllText(report, $"{title}\n\n{message}\n\n{exception}");
+                System.Diagnostics.Process.Start(report);
             }
         }
 

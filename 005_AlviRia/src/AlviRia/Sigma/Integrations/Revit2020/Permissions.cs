@@ -13,25 +13,25 @@ namespace AlviRia.Sigma.Integrations.Revit2026 {
         }
 
         [DefaultValue(true)]
-        public bool AllowSigmaLive { get; set; }
+        public bool AllowSigmaLive { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowSendToSigma { get; set; }
+        public bool AllowSendToSigma { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowEditSettings { get; set; }
+        public bool AllowEditSettings { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowImportFromSigma { get; set; }
+        public bool AllowImportFromSigma { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowSigmaTypeCoding { get; set; }
+        public bool AllowSigmaTypeCoding { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowSigmaDashboard { get; set; }
+        public bool AllowSigmaDashboard { get; set; } = true;
 
         [DefaultValue(true)]
-        public bool AllowSigmaQuantityExtraction { get; set; }
+        public bool AllowSigmaQuantityExtraction { get; set; } = true;
 
         public void Save()
         {
