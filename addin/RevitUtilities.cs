@@ -25,7 +25,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         public const string DefaultElementCostReferenceParameterName = "Sigma Element Code";
         public const string ObjectTypeSigmaLibraryParameterName = "Sigma Type Library";
         public const string ElementSigmaLibraryParameterName = "Sigma Element Library";
-        public const string DefaultLibraryKey = "Default";
+        /// <summary>The key of the first type coding library, the default one (an empty collection's UniqueKey).</summary>
+        public const string DefaultLibraryKey = "0";
         private const string SharedParameterGroupName = "Sigma";
 
         /// <summary>The names of the project parameters of the document last passed to RetrieveProjectParameters.</summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using AlviRia.Sigma.Data;
 using AlviRia.Sigma.Model;
@@ -36,10 +37,26 @@ namespace Sigma
 
         ISigmaValue ISigmaValueCollection.this[object Index] => new SigmaValue(this, Convert.ToString(Index));
 
+        /// <summary>
+        /// Writing a field is an edit in Sigma: Quantity (unregulated), a custom field by its name or
+        /// id, or a text field of the component (Unit, ...); Sigma then recalculates.
+        /// </summary>
         public dynamic this[object Index]
         {
             get { return Field(Convert.ToString(Index)); }
-            set { throw new NotSupportedException("Sigma's stand-in does not write item fields."); }
+            set
+            {
+                string name = Convert.ToString(Index);
+                object field = value;
+                CustomFieldDefinition definition = project.Definitions.Find(d => d.DisplayName == name || d.Id == name);
+                if (name == "Quantity")
+                    Component.SetQuantity(Convert.ToDouble(field, CultureInfo.InvariantCulture));
+                else if (definition != null)
+                    new SigmaFileRepository().SetCustomFieldValue(Component, definition.Id, Convert.ToString(field, CultureInfo.InvariantCulture));
+                else
+                    Component.GetType().GetProperty(name).SetValue(Component, Convert.ToString(field, CultureInfo.InvariantCulture));
+                project.Notify(SigmaProjectNotification.spnRecalculate);
+            }
         }
 
         /// <summary>

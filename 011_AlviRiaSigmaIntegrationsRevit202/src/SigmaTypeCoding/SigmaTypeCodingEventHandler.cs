@@ -226,7 +226,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 					// Only projects whose Subscribe returned true are passed to Initialize; the
 					// others get no treeview node.
 					if (SigmaRevitToolsApplication.Sigma.Subscribe(project,
-						SigmaConnectorProjectType.mtProject,
+						SigmaConnectorProjectType.mtLibrary,
 						OnProjectNotify, OnProjectNotifyItem))
                     {
 						projects.Add(project);
@@ -914,7 +914,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 						// here; if Subscribe fails the element is skipped.
 						project = SigmaRevitToolsApplication.Sigma.OpenProject(libItem.FileName);
 						if (!SigmaRevitToolsApplication.Sigma.Subscribe(project,
-							SigmaConnectorProjectType.mtProject,
+							SigmaConnectorProjectType.mtLibrary,
 							 OnProjectNotify, OnProjectNotifyItem))
                         {
 							continue;
@@ -1051,7 +1051,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 						if (uniqueKey0 == null || !_projects.ContainsKey(uniqueKey0))
                         {
 							if (SigmaRevitToolsApplication.Sigma.Subscribe(project0,
-								SigmaConnectorProjectType.mtProject,
+								SigmaConnectorProjectType.mtLibrary,
 								OnProjectNotify, OnProjectNotifyItem)) {
 
 								uniqueKey0 = AddLibraryToExtensibleStorage(ex.TypeCodingLibs, project0.Filename);
