@@ -32,7 +32,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// <summary>The names of the project parameters of the document last passed to RetrieveProjectParameters.</summary>
         public static List<string> AllProjectParameters { get; private set; } = new List<string>();
 
-        public enum ElementDirection { Undefined, Unknown, Horizontal, Vertical }
+        public enum ElementDirection { Unknown, Horizontal, Vertical }
 
         /// <summary>A window handle as the owner of WPF and WinForms dialogs.</summary>
         public class WindowHandle : System.Windows.Forms.IWin32Window, System.Windows.Interop.IWin32Window
@@ -133,7 +133,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             return name.Length > 0 ? name : element?.Name ?? "";
         }
 
-        /// <summary>Adds each parameter to the table, by name, in the category of its group, with its value.</summary>
+        /// <summary>
+        /// Adds each parameter to the table, by name, in the category of its group, with its value;
+        /// text that can be written is looked up in a Sigma file (ElementPropertiesLookupTypeEditor).
+        /// </summary>
         public static void CollectParameters(ParameterSet parameters, PropertyTable table)
         {
             foreach (Parameter parameter in parameters)
@@ -144,7 +147,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                     table.Properties.Add(new PropertySpec(name, typeof(string))
                     {
                         Category = GetFriendlyParameterGroupName(parameter.Definition.ParameterGroup.ToString()),
-                        Attributes = parameter.IsReadOnly ? new Attribute[] { System.ComponentModel.ReadOnlyAttribute.Yes } : null
+                        Attributes = parameter.IsReadOnly ? new Attribute[] { System.ComponentModel.ReadOnlyAttribute.Yes } : null,
+                        DefaultValue = GetParameterValue(parameter),
+                        EditorTypeName = parameter.IsReadOnly || parameter.StorageType != StorageType.String ? null : typeof(ElementProperties.ElementPropertiesLookupTypeEditor).FullName
                     });
                 }
                 table[name] = GetParameterValue(parameter);

@@ -9,27 +9,32 @@ using AlviRia.Sigma.Model;
 namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
 {
     /// <summary>
-    /// Looks a value up in a Sigma file: the user picks the file (remembered per lookup key) and a
-    /// component; its name becomes the primary value and its number the secondary value.
+    /// Looks a code up in a Sigma file: the user picks the file (remembered per lookup key) and a
+    /// component; its number becomes the primary value, and its name the value of the parameter
+    /// chosen from the available ones (one ending in "Description" at first).
     /// </summary>
     public class LookupFileForm : Form
     {
         private static readonly Dictionary<string, string> LookupFileNames = new Dictionary<string, string>();
 
         private readonly string _lookupKey;
-        private readonly string _compareWith;
-        private readonly TextBox _fileName = new TextBox { Dock = DockStyle.Top, ReadOnly = true };
-        private readonly ListView _components = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false };
+        private readonly string _value;
+        private readonly TextBox _fileName = new TextBox { Dock = DockStyle.Top };
+        private readonly ListView _components = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false };
+        private readonly ComboBox _nameParameter = new ComboBox { Dock = DockStyle.Bottom, DropDownStyle = ComboBoxStyle.DropDownList };
 
         public LookupFileForm(string lookupKey, string compareWithParameter, string value, IEnumerable availableParameters)
         {
             _lookupKey = lookupKey;
-            _compareWith = compareWithParameter;
+            _value = value ?? "";
             Text = lookupKey;
             Width = 600;
             Height = 420;
-            _components.Columns.Add("Name", 250);
-            _components.Columns.Add("Number", 300);
+            _components.Columns.Add("Number", 150);
+            _components.Columns.Add("Name", 400);
+            _nameParameter.Items.Add("");
+            _nameParameter.Items.AddRange(availableParameters.Cast<string>().Where(p => p != compareWithParameter).ToArray());
+            _nameParameter.SelectedItem = _nameParameter.Items.Cast<string>().FirstOrDefault(p => p.EndsWith("Description", StringComparison.InvariantCultureIgnoreCase)) ?? "";
             var browse = new Button { Text = "Sigma file...", Dock = DockStyle.Top };
             browse.Click += (s, e) => BrowseFile();
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
@@ -37,10 +42,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
             Controls.Add(_components);
             Controls.Add(_fileName);
             Controls.Add(browse);
+            Controls.Add(new Label { Text = "Name to parameter:", Dock = DockStyle.Bottom });
+            Controls.Add(_nameParameter);
             Controls.Add(ok);
             AcceptButton = ok;
-            FormResult.PrimaryParameterValue = value ?? "";
-            LoadFile(GetLookupSigmaFileName(lookupKey), value);
+            FormResult.PrimaryParameterValue = _value;
+            _fileName.TextChanged += (s, e) => LoadFile();
+            _fileName.Text = GetLookupSigmaFileName(lookupKey);
         }
 
         public FormResult FormResult { get; } = new FormResult { AdditionalLibraryMappings = new List<AdditionalLibraryMapping>() };
@@ -53,23 +61,20 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
         {
             using (var dialog = new OpenFileDialog { Filter = "Sigma files (*.sig;*.sli)|*.sig;*.sli|All files (*.*)|*.*" })
             {
-                if (dialog.ShowDialog(this) == DialogResult.OK) LoadFile(dialog.FileName, FormResult.PrimaryParameterValue);
+                if (dialog.ShowDialog(this) == DialogResult.OK) _fileName.Text = dialog.FileName;
             }
         }
 
-        private void LoadFile(string fileName, string value)
+        private void LoadFile()
         {
             _components.Items.Clear();
-            if (string.IsNullOrEmpty(fileName) || !System.IO.File.Exists(fileName)) return;
-            LookupFileNames[_lookupKey] = fileName;
-            _fileName.Text = fileName;
+            if (!System.IO.File.Exists(_fileName.Text)) return;
+            LookupFileNames[_lookupKey] = _fileName.Text;
             var repository = new SigmaFileRepository();
-            SigmaFile file = repository.Load(new XmlFileDataProvider(fileName));
-            foreach (ComponentElement component in repository.GetAllComponentsAsList(file))
+            foreach (ComponentElement component in repository.GetAllComponentsAsList(repository.Load(new XmlFileDataProvider(_fileName.Text))))
             {
-                var item = new ListViewItem(new[] { component.Name?.Value ?? "", component.Number?.Value ?? "" }) { Tag = component };
-                _components.Items.Add(item);
-                if (item.Text == value) item.Selected = true;
+                var item = _components.Items.Add(new ListViewItem(new[] { component.Number?.Value ?? "", component.Name?.Value ?? "" }));
+                if (item.Text.Length > 0 && item.Text == _value) item.Selected = true;
             }
         }
 
@@ -78,7 +83,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
             if (_components.SelectedItems.Count == 0) return;
             var item = _components.SelectedItems[0];
             FormResult.PrimaryParameterValue = item.SubItems[0].Text;
-            FormResult.SecondaryParameterName = string.IsNullOrEmpty(item.SubItems[1].Text) ? "" : _compareWith ?? "";
+            FormResult.SecondaryParameterName = (string)_nameParameter.SelectedItem ?? "";
             FormResult.SecondaryParameterValue = item.SubItems[1].Text;
         }
     }

@@ -121,7 +121,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
 
             RevitUtilities.ElementDirection dir = RevitUtilities.GetDirectionForElement(uiApp.ActiveUIDocument.Document, element);
             // Elements without a determinable direction get no Direction row.
-            if (dir != RevitUtilities.ElementDirection.Undefined)
+            if (dir != RevitUtilities.ElementDirection.Unknown)
             {
                 AddReadOnlyPropertyToTable(propertyTable, "General", "Direction", dir.ToString());
             }
