@@ -95,12 +95,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         }
 
         /// <summary>
-        /// Sets the element's parameter from text (numbers in the current culture and the parameter's
-        /// display unit). True only when the parameter exists, can be written and its value changed.
+        /// Sets the element's parameter, else its type's (such as Cost and Description), from text
+        /// (numbers in the current culture and the parameter's display unit). True only when the
+        /// parameter exists, can be written and its value changed.
         /// </summary>
         public static bool SetParameterValue(Element element, string name, string value)
         {
-            Parameter parameter = GetParameterByName(element, name);
+            Parameter parameter = GetParameterByName(element, name) ?? GetParameterFromObjectTypeOrFamilySymbol(element, name);
             if (parameter == null || parameter.IsReadOnly || value == null)
             {
                 return false;

@@ -75,8 +75,11 @@ namespace AlviRia.Sigma.Data
         [XmlAttribute]
         public string Name { get; set; }
 
+        /// <summary>
+        /// The text of the property; an empty element reads back as "" (not null).
+        /// </summary>
         [XmlText]
-        public string Value { get; set; }
+        public string Value { get; set; } = "";
     }
 
     /// <summary>

@@ -96,11 +96,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 {
                     if (sigmaFileExists)
                     {
-                        dwfFileName = config.SigmaFileName.Replace(".sit", ".dwfx");
+                        dwfFileName = config.SigmaFileName.Replace(".sig", ".dwfx");
                     }
                     else
                     {
-                        dwfFileName = config.SigmaFileName.Replace(".sig", ".dwfx");
+                        dwfFileName = config.SigmaFileName.Replace(".sit", ".dwfx");
                     }
 
        

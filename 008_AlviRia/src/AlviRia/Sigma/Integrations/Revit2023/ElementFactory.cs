@@ -23,8 +23,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
     }
 
     /// <summary>
-    /// Returns null when the element has no category, no object type settings, or is not exported
-    /// and ExportAllCategories is off.
+    /// Returns null when the element has no category, a category or object type without settings,
+    /// or is not exported and ExportAllCategories is off.
     /// </summary>
     public static IRevitImportElement GetImportElement(Element revitElement,
       ExportConfiguration.ExportConfiguration config, bool buildLibrary, Document doc)
@@ -33,9 +33,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
       {
         // Get the category - get ExportCategory and ObjectType
         Category elementCategory = revitElement.Category;
-        // The indexer is used, not TryGetValue, so every category id met here must already be
-        // present in config.Categories.
-        ExportCategory cat = config.Categories[elementCategory.Id.IntegerValue];
+        // A category that the configuration does not hold (views, levels, ... when the import walks
+        // the whole model) is not exported.
+        if (!config.Categories.TryGetValue(elementCategory.Id.IntegerValue, out ExportCategory cat)) return null;
         ExportObjectType objectType;
         if (revitElement.GetTypeId() != null)
         {
