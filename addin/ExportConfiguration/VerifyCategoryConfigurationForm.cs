@@ -10,7 +10,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 {
     /// <summary>
     /// Lists the exported lines of a CategoryConfigurationForm whose code is missing or not found in
-    /// the Sigma lookup file (by component name); double-clicking a line goes to it in the form.
+    /// the Sigma lookup file (by component number); double-clicking a line goes to it in the form.
     /// </summary>
     internal class VerifyCategoryConfigurationForm : Form
     {
@@ -34,7 +34,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
             Activated += (s, e) => Verify();
         }
 
-        /// <summary>The Sigma file whose component names are the valid codes.</summary>
+        /// <summary>The Sigma file whose component numbers are the valid codes.</summary>
         public string SigmaLookupFileName { get; set; } = "";
 
         private void Verify()
@@ -44,7 +44,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
             {
                 var repository = new SigmaFileRepository();
                 foreach (ComponentElement component in repository.GetAllComponentsAsList(repository.Load(new XmlFileDataProvider(SigmaLookupFileName))))
-                    codes.Add(component.Name?.Value ?? "");
+                    codes.Add(component.Number?.Value ?? "");
             }
 
             _lines.Items.Clear();

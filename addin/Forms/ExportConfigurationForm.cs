@@ -6,7 +6,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 {
     /// <summary>
     /// The advanced export settings: the Sigma file, the options of the export and the cost
-    /// reference parameters, and the category configuration (CategoryConfigurationForm).
+    /// reference parameters, the category configuration (CategoryConfigurationForm) and the
+    /// parameters exported as custom fields (ExportParametersForm).
     /// </summary>
     public class ExportConfigurationForm : Form
     {
@@ -35,16 +36,25 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 _objectTypeParameter.Items.Add(parameter);
                 _elementParameter.Items.Add(parameter);
             }
-            _objectTypeParameter.Text = config.ObjectTypeCostReferenceParameter?.Value ?? "";
-            _elementParameter.Text = config.ElementCostReferenceParameter?.Value ?? "";
+            _objectTypeParameter.Text = config.ObjectTypeCostReferenceParameter.ToString();
+            _elementParameter.Text = config.ElementCostReferenceParameter.ToString();
 
+            // As in the wizard: the categories of the model first, and the codes chosen written back to its types.
             var categories = new Button { Text = "Categories...", AutoSize = true };
             categories.Click += (s, e) =>
             {
+                _exportConfigurationData.PopulateCategoriesFromModel(_config, false);
                 using (var form = new CategoryConfigurationForm(_config, _exportConfigurationData))
                 {
-                    if (form.ShowDialog(this) == DialogResult.OK) form.UpdateConfigurationFromForm(_config);
+                    if (form.ShowDialog(this) != DialogResult.OK) return;
+                    form.UpdateConfigurationFromForm(_config);
+                    _exportConfigurationData.UpdateModelElements(_config);
                 }
+            };
+            var parameters = new Button { Text = "Parameters...", AutoSize = true };
+            parameters.Click += (s, e) =>
+            {
+                using (var form = new ExportParametersForm(_config)) form.ShowDialog(this);
             };
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
@@ -54,7 +64,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 new Label { Text = "Sigma file", AutoSize = true }, _sigmaFileName, _openInSigma, _exportDwf,
                 new Label { Text = "Object type cost reference parameter", AutoSize = true }, _objectTypeParameter,
                 new Label { Text = "Element cost reference parameter", AutoSize = true }, _elementParameter,
-                categories, ok, cancel
+                categories, parameters, ok, cancel
             });
             Controls.Add(layout);
             AcceptButton = ok;
@@ -67,8 +77,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             _config.SigmaFileName = _sigmaFileName.Text;
             _config.OpenInSigmaAfterExport = _openInSigma.Checked;
             _config.ExportDWF = _exportDwf.Checked;
-            _config.ObjectTypeCostReferenceParameter.Value = _objectTypeParameter.Text;
-            _config.ElementCostReferenceParameter.Value = _elementParameter.Text;
+            _config.ObjectTypeCostReferenceParameter.FromString(_objectTypeParameter.Text);
+            _config.ElementCostReferenceParameter.FromString(_elementParameter.Text);
         }
     }
 }
