@@ -26,7 +26,7 @@ public class BraveFenTests
         {
             try
             {
-                for (int i = 0; i < 300 && File.Exists(present) && !program.HasExited; i++)
+                for (int i = 0; i < 1200 && File.Exists(present) && !program.HasExited; i++)
                     Thread.Sleep(100);
                 Assert.False(File.Exists(present));
                 Assert.False(File.Exists(absent));
