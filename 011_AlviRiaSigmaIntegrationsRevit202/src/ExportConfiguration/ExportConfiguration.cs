@@ -312,8 +312,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 			else
 				this.ItemizeElements = (property.Value == "1");
 
-            // ExportAllCategories is set here directly and is not read from a stored property.
-            this.ExportAllCategories = true;
+			property = provider.FindPropertyByName("ExportAllCategories");
+			if (property == null)
+				this.ExportAllCategories = true;
+			else
+				this.ExportAllCategories = (property.Value == "1");
 
 			property = provider.FindPropertyByName("SortBy");
 			// A missing SortBy property gives an empty string, not null.
