@@ -59,6 +59,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
                     dlg.UpdateConfigurationFromForm(data.Config);
+                    // The categories chosen replace "all elements", also when the page unloads.
+                    data.Scope = WizardScope.SelectedElements;
                     data.ConfigData.UpdateModelElements(data.Config);
                 }
             }

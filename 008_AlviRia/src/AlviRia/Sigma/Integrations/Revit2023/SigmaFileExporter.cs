@@ -410,6 +410,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 {
                     case MessageBoxResult.Yes:
                         _config.UseMeasurementRules = true;
+                        // The rules of the file that the model names, for the element factory.
+                        MeasurementRules.MeasurementRulesData.RefreshMeasurementRules(_config);
                         break;
                     case MessageBoxResult.No:
                     default:

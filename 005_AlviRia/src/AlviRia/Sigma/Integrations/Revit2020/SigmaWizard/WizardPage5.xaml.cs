@@ -222,6 +222,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
             WizardDialogBox dialogBox = this.Parent as WizardDialogBox;
             if (dialogBox != null)
             {
+                // The wizard finished: WizardCommand builds the project library only for Completed.
+                ((WizardData)this.DataContext).Result = WizardResult.Completed;
                 // Setting DialogResult to true tells the caller that the wizard finished rather
                 // than being cancelled.
                 dialogBox.DialogResult = true;
