@@ -54,15 +54,6 @@ namespace Autodesk.CoordinationModelDB
             return ExternalDBApplicationResult.Succeeded;
         }
 
-        /// <summary>
-        /// Hands the part the hub browser and the change check of the user interface that loads it.
-        /// </summary>
-        public static void SetProxies(IBIM360ModelBrowserUIProxy uiProxy, ILightboxProxy lightboxProxy)
-        {
-            BIM360ExternalDataTypeServer.UIProxy = uiProxy;
-            _server.LightboxProxy = lightboxProxy;
-        }
-
         public static FileCache GetFileCache()
         {
             return _fileCache;
