@@ -38,8 +38,8 @@ namespace Sigma
         ISigmaValue ISigmaValueCollection.this[object Index] => new SigmaValue(this, Convert.ToString(Index));
 
         /// <summary>
-        /// Writing a field is an edit in Sigma: Quantity (unregulated), a custom field by its name or
-        /// id, or a text field of the component (Unit, ...); Sigma then recalculates.
+        /// Writing a field is an edit in Sigma: Quantity (unregulated), or a text field of the
+        /// component (Unit, ...); Sigma then recalculates.
         /// </summary>
         public dynamic this[object Index]
         {
@@ -48,11 +48,8 @@ namespace Sigma
             {
                 string name = Convert.ToString(Index);
                 object field = value;
-                CustomFieldDefinition definition = project.Definitions.Find(d => d.DisplayName == name || d.Id == name);
                 if (name == "Quantity")
                     Component.SetQuantity(Convert.ToDouble(field, CultureInfo.InvariantCulture));
-                else if (definition != null)
-                    new SigmaFileRepository().SetCustomFieldValue(Component, definition.Id, Convert.ToString(field, CultureInfo.InvariantCulture));
                 else
                     Component.GetType().GetProperty(name).SetValue(Component, Convert.ToString(field, CultureInfo.InvariantCulture));
                 project.Notify(SigmaProjectNotification.spnRecalculate);
@@ -75,8 +72,7 @@ namespace Sigma
 
         /// <summary>
         /// A field as Sigma shows it: Position, Text, Quantity (regulated), UnitCost, Total (of the
-        /// leaf items under this one), a custom field by its name or id, or any other field of the
-        /// component (Number, Unit, ...).
+        /// leaf items under this one), or any other field of the component (Number, Unit, ...).
         /// </summary>
         internal object Field(string name)
         {
@@ -88,8 +84,7 @@ namespace Sigma
                 case "UnitCost": return Component.UnitPrice;
                 case "Total": return Leaves().Sum(leaf => leaf.Component.GetRegulatedQuantity() * leaf.Component.UnitPrice);
             }
-            CustomFieldDefinition definition = project.Definitions.Find(d => d.DisplayName == name || d.Id == name);
-            return definition != null ? CustomValue(definition.Id) : Component.GetPropertyValue(name);
+            return Component.GetPropertyValue(name);
         }
 
         internal string CustomValue(string id)

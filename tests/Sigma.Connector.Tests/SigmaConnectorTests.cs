@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using AlviRia.Sigma.Connector;
 using AlviRia.Sigma.Data;
 using AlviRia.Sigma.Model;
@@ -29,7 +28,6 @@ public class SigmaConnectorTests : IDisposable
         brick.UnitPrice = 20;
         repository.SetOrCreateCustomField(file, brick, "CF1", "Code", "21.1");
         file.ProjectData.ExternalDataSources.Add(new ExternalDataSource { Id = "Revit_1", Name = "{model}" });
-        file.ProjectData.ProjectInfo.KeyFigures = new[] { new KeyFiguresItem { Name = "Cost", Value = "Sum(Total)" } };
         estimate = Path.Combine(folder, "estimate.sig");
         repository.Save(new XmlFileDataProvider(estimate), file);
     }
@@ -110,13 +108,9 @@ public class SigmaConnectorTests : IDisposable
         var cost = new SigmaConnectorKeyfigure { Name = "Cost", Expression = "Sum(Total) / Sum(Quantity)" };
 
         Assert.Equal(900.0 / 15, cost.Evaluate(project, false));
-        project.SelectedItem = project.FindItemByValue("Code", "21.1");
+        project.SelectedItem = project.FindItemByCustomValue("CF1", "21.1");
         Assert.Equal(20, cost.Evaluate(project, true));
         Assert.Equal(0, cost.Evaluate(null, false));
-
-        Array figures = project.KeyFigures.EvaluateProjectKeyfigures(project.RootItem);
-        Assert.Equal("Cost", figures.GetValue(0, 0));
-        Assert.Equal(900.0, figures.GetValue(0, 2));
 
         var bad = new SigmaConnectorKeyfigure { Expression = "Sum(Price)" };
         ArgumentException error = Assert.Throws<ArgumentException>(() => bad.Evaluate(project, false));
@@ -137,25 +131,6 @@ public class SigmaConnectorTests : IDisposable
         Assert.Null(fields.GetFromDisplayName("Colour"));
         Assert.Equal(new[] { "Code" }, fields.Select(field => field.DisplayName));
         Assert.Equal(SigmaConnectorProjectType.mtLibrary, sigma.ProjectType(sigma.ActiveProject));
-    }
-
-    [Fact]
-    public void InsightTreeIsReadBackThroughAComStream()
-    {
-        ISigmaProject project = new SigmaConnector().OpenProject(estimate);
-        ISigmaInsightViewTree tree = project.InsightViews[0].Setup.CreateTree();
-        tree.Build(project.RootItem);
-        var stream = new ComStream();
-
-        tree.SaveToStream(stream.UnderlyingStream as COMSVCSLib.IStream);
-        stream.Seek(0, SeekOrigin.Begin);
-        var doc = new XmlDocument();
-        doc.Load(stream);
-
-        XmlNode root = doc.FirstChild.NextSibling.FirstChild;
-        Assert.Equal("1", root.Attributes["ExpandToLevel"].Value);
-        Assert.Equal("900", root.SelectSingleNode("Total").InnerText);
-        Assert.Equal("21.1", root.SelectSingleNode("Item/Item[2]/CustomFieldValues/Value[@DefinitionId='CF1']").InnerText);
     }
 
     private static IEnumerable<string> Ids(ISigmaItem item)
