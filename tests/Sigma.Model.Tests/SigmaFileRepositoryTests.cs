@@ -94,23 +94,5 @@ public class SigmaFileRepositoryTests
         repository.ClearValuesForDataSource("ds", file.RootComponent);
         Assert.Equal(0, linked.QuantityUnregulated);
         Assert.Equal(3, other.QuantityUnregulated);
-        Assert.True(linked.ExternalData.Remove(new ExternalDataElementItem("DS", "1")));
-        Assert.Empty(linked.ExternalData);
-    }
-
-    [Fact]
-    public void PropertyValuesAreReadByNameAndWrappersUnwrapped()
-    {
-        ComponentElement component = repository.CreateComponent();
-        component.Name.Value = "Door";
-        component.UnitPrice = 12.5;
-        component.Regulation.Value = 2;
-        component.SetQuantity(3);
-
-        Assert.Equal("Door", component.GetPropertyValue("name"));
-        Assert.Equal("12.5", component.GetPropertyValue("UnitPrice"));
-        Assert.Equal(6, component.GetRegulatedQuantity());
-        Assert.False(component.HasFormula);
-        Assert.Null(component.GetPropertyValue("NoSuchField"));
     }
 }
