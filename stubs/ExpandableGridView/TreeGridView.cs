@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace ExpandableGridView
@@ -54,7 +53,7 @@ namespace ExpandableGridView
             return !args.Cancel;
         }
 
-        /// <summary>Shows the node as a row after <paramref name="after"/> (or at the end), with its expanded children.</summary>
+        /// <summary>Shows the node as the row at <paramref name="index"/>, with its expanded children; returns the index after them.</summary>
         internal int ShowRow(TreeGridNode node, int index)
         {
             Rows.Insert(index, node);
@@ -80,7 +79,6 @@ namespace ExpandableGridView
         public TreeGridNode Parent { get; internal set; }
         public bool IsExpanded { get; private set; }
         public bool HasChildren => Nodes.Count > 0;
-        public int Level => Parent == null ? 1 : Parent.Level + 1;
         public int RowIndex => Index;
 
         internal TreeGridView Grid
@@ -122,7 +120,7 @@ namespace ExpandableGridView
         }
     }
 
-    public class TreeGridNodeCollection : IList<TreeGridNode>
+    public class TreeGridNodeCollection : IEnumerable<TreeGridNode>
     {
         private readonly List<TreeGridNode> _nodes = new List<TreeGridNode>();
         private readonly TreeGridView _grid;
@@ -136,19 +134,10 @@ namespace ExpandableGridView
 
         private TreeGridView Grid => _grid ?? _owner?.Grid;
 
-        public TreeGridNode this[int index] { get => _nodes[index]; set => throw new NotSupportedException(); }
+        public TreeGridNode this[int index] => _nodes[index];
         public int Count => _nodes.Count;
-        public bool IsReadOnly => false;
 
         public void Add(TreeGridNode node) => Insert(_nodes.Count, node);
-
-        public TreeGridNode Add(params object[] values)
-        {
-            var node = new TreeGridNode();
-            Add(node);
-            if (node.Cells.Count > 0) node.SetValues(values);
-            return node;
-        }
 
         public void Insert(int index, TreeGridNode node)
         {
@@ -163,19 +152,6 @@ namespace ExpandableGridView
         private static TreeGridNode Last(TreeGridNode node) =>
             node.IsExpanded && node.Nodes.Count > 0 ? Last(node.Nodes[node.Nodes.Count - 1]) : node;
 
-        public bool Remove(TreeGridNode node)
-        {
-            if (!_nodes.Remove(node)) return false;
-            Grid?.HideRow(node);
-            node.Parent = null;
-            return true;
-        }
-
-        public void RemoveAt(int index) => Remove(_nodes[index]);
-        public void Clear() { foreach (var node in _nodes.ToList()) Remove(node); }
-        public bool Contains(TreeGridNode node) => _nodes.Contains(node);
-        public int IndexOf(TreeGridNode node) => _nodes.IndexOf(node);
-        public void CopyTo(TreeGridNode[] array, int index) => _nodes.CopyTo(array, index);
         public IEnumerator<TreeGridNode> GetEnumerator() => _nodes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
