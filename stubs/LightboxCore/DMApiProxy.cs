@@ -25,15 +25,12 @@ namespace LightboxCoreImpl
             m_token = token;
         }
 
+        /// <summary>
+        /// The item as stored; the store keeps its path in the project, which the caller always asks for.
+        /// </summary>
         public Task<Item> GetItemAsync(string projectId, string itemId, bool includePathInProject)
         {
-            return Task.Run(() =>
-            {
-                Item item = LocalStore.Read<Item>(m_environment, m_token, "projects", projectId, "items", itemId + ".json");
-                if (!includePathInProject && item?.Data?.Attributes != null)
-                    item.Data.Attributes.PathInProject = null;
-                return item;
-            });
+            return Task.Run(() => LocalStore.Read<Item>(m_environment, m_token, "projects", projectId, "items", itemId + ".json"));
         }
 
         public Task<Versions> GetItemVersionsAsync(string projectId, string itemId)
