@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -35,14 +34,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         public enum ElementDirection { Unknown, Horizontal, Vertical }
 
         /// <summary>A window handle as the owner of WPF and WinForms dialogs.</summary>
-        public class WindowHandle : System.Windows.Forms.IWin32Window, System.Windows.Interop.IWin32Window
+        public class WindowHandle : WindowWrapper, System.Windows.Interop.IWin32Window
         {
-            public WindowHandle(IntPtr handle)
+            public WindowHandle(IntPtr handle) : base(handle)
             {
-                Handle = handle;
             }
-
-            public IntPtr Handle { get; }
         }
 
         #region Parameters
@@ -185,7 +181,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 
         /// <summary>The export unit of a Revit unit; Default for units without one.</summary>
         public static ExportUnits GetExportUnitForRevitUnit(this ForgeTypeId revitUnit) =>
-            UnitPairs.FirstOrDefault(p => p.RevitUnit == revitUnit).RevitUnit == null ? ExportUnits.Default : UnitPairs.First(p => p.RevitUnit == revitUnit).Unit;
+            UnitPairs.FirstOrDefault(p => p.RevitUnit == revitUnit).Unit;
 
         /// <summary>The unit as Sigma writes it ("m", "m2", "m3", ...); the Revit label for other units, "" for General.</summary>
         public static string GetFriendlyDisplayUnitTypeName(this ForgeTypeId revitUnit)
@@ -221,12 +217,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// <summary>Reads the names of the document's project parameters into AllProjectParameters.</summary>
         public static void RetrieveProjectParameters(Document document)
         {
-            var names = new List<string>();
-            DefinitionBindingMapIterator iterator = document.ParameterBindings.ForwardIterator();
-            while (iterator.MoveNext())
-            {
-                names.Add(iterator.Key.Name);
-            }
+            List<string> names = RetrieveProjectParameterNames(document);
             names.Sort(StringComparer.CurrentCultureIgnoreCase);
             AllProjectParameters = names;
         }
@@ -365,11 +356,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 
         /// <summary>
         /// The settings of Sigma's "update from library": the library file, and the field that links
-        /// items (a custom field's id where this Sigma version supports it).
+        /// items (a custom field's id where SupportedFeatures finds that the connected Sigma, whose
+        /// version the caller passes, supports it).
         /// </summary>
         public static string BuildComponentUpdaterConfig(string libraryFileName, LinkSigmaField linkSigmaField, Version sigmaVersion)
         {
-            bool customField = linkSigmaField.IsCustomField && sigmaVersion.CompareTo(new Version(6, 0, 0, 9614)) >= 0;
+            bool customField = linkSigmaField.IsCustomField && SigmaRevitToolsApplication.SupportedFeatures.TypeCodingWithCustomField;
             return new XElement("ComponentUpdater",
                 new XAttribute("Library", libraryFileName),
                 new XAttribute("LinkField", linkSigmaField.Name ?? ""),
@@ -393,8 +385,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         #region Elements and windows
 
         /// <summary>
-        /// Whether a wall or other line-based element runs horizontally or vertically (its location
-        /// line says so); Unknown for elements without a location line.
+        /// Whether a line-based element runs horizontally or vertically: vertical for a structural
+        /// column, horizontal for others (walls, beams, ...); Unknown for elements without a
+        /// location line.
         /// </summary>
         public static ElementDirection GetDirectionForElement(Document document, Element element)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
@@ -30,9 +29,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             UIDocument uiDocument = (sender as UIApplication)?.ActiveUIDocument;
             ICollection<ElementId> ids = uiDocument?.Selection.GetElementIds() ?? new List<ElementId>();
-            bool changed = uiDocument != ActiveUIDocument
-                || ids.Count != SelectedIds.Count
-                || !new HashSet<ElementId>(ids).SetEquals(SelectedIds);
+            bool changed = uiDocument != ActiveUIDocument || !new HashSet<ElementId>(ids).SetEquals(SelectedIds);
             ActiveUIDocument = uiDocument;
             if (changed)
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace AlviRia.Sigma.Integrations.Revit2026
