@@ -1,8 +1,8 @@
 namespace AlviRia.Sigma.Integrations.Revit2026.Properties
 {
     /// <summary>
-    /// The user settings of the add-in (Settings.settings): the export configuration the user saved
-    /// as default, and whether the "new version" window stays hidden at start.
+    /// The user settings of the add-in: the export configuration the user saved as default, and
+    /// whether the "new version" window stays hidden at start.
     /// </summary>
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
     {
