@@ -111,6 +111,7 @@ namespace Sigma.Integrations.Revit.Tests
             config.CostBreakdownStructure.Add(new GroupByParameter("Level"));
             config.CostBreakdownStructure.Add(new GroupByParameter("\"House\""));
             config.ObjectTypeCostReferenceParameter.FromString("Cost Reference");
+            config.ElementCostReferenceParameter.FromString(RevitUtilities.DefaultElementCostReferenceParameterName);
             config.LibraryFileName = Path.Combine(Path.GetTempPath(), "House.sli");
 
             // WizardCommand after Finish: the export file, the cost reference parameters, the configuration saved
@@ -118,6 +119,9 @@ namespace Sigma.Integrations.Revit.Tests
             config.UpdateSigmaFile = false;
             RevitUtilities.AddCostReferenceParameters(_application, config.ObjectTypeCostReferenceParameter, config.ElementCostReferenceParameter);
             storage.SaveConfig(config);
+            // the element's cost reference parameter is new: the elements get it, their types don't
+            Assert.NotNull(_document.GetElement(new ElementId(100)).LookupParameter(RevitUtilities.DefaultElementCostReferenceParameterName));
+            Assert.Null(_document.GetElement(new ElementId(10)).LookupParameter(RevitUtilities.DefaultElementCostReferenceParameterName));
 
             // the next command reads it from the model
             var loaded = new ExportConfiguration();

@@ -115,6 +115,8 @@ namespace Sigma.Integrations.Revit.Tests
             config.ImportMappings = new Dictionary<string, string> { { "Text", "Comments" }, { "Fire rating", "Fire Rating" } };
 
             Assert.Equal(2, Import(config));
+            // The same file again: nothing left to change.
+            Assert.Equal(0, Import(config));
 
             Assert.Equal(120, Element(10).LookupParameter("Cost").AsDouble(), 9);
             Assert.Equal("Brick wall, facing", Value(10, "Description"));

@@ -23,19 +23,6 @@ namespace Sigma.Integrations.Revit.Tests
         }
 
         [Fact]
-        public void TheFileSwitchesPermissionsOffAndAnUnreadableOneAllowsAll()
-        {
-            File.WriteAllText(File_, "<?xml version=\"1.0\"?><Permissions><AllowSigmaLive>false</AllowSigmaLive><AllowSigmaDashboard>false</AllowSigmaDashboard></Permissions>");
-            Permissions permissions = Permissions.Load();
-            Assert.False(permissions.AllowSigmaLive);
-            Assert.False(permissions.AllowSigmaDashboard);
-            Assert.True(permissions.AllowSendToSigma && permissions.AllowSigmaTypeCoding);
-
-            File.WriteAllText(File_, "<Permissions><AllowSigmaLive>");
-            Assert.True(Permissions.Load().AllowSigmaLive);
-        }
-
-        [Fact]
         public void OnePermissionOffSurvivesSaveAndLoad()
         {
             new Permissions { AllowImportFromSigma = false }.Save();

@@ -45,7 +45,7 @@ namespace Sigma.Integrations.Revit.Tests
                 "type; id=10; Category=Walls; Name=Brick 300; Keynote=BW-1",
                 "type; id=11; Category=Floors; Name=Slab 200",
                 "element; id=100; Category=Walls; Type=10; Area:readonly=21.6 m2",
-                "element; id=101; Category=Walls; Type=10; Area:readonly=16.2 m2",
+                "element; id=101; Category=Walls; Type=10; Area:readonly=16.2 m2; Sigma Element Code=CW-1",
                 "element; id=102; Category=Floors; Type=11; Area:readonly=48 m2",
             });
             _uiDoc = _uiApp.OpenAndActivateDocument(model);
@@ -194,6 +194,9 @@ namespace Sigma.Integrations.Revit.Tests
             Assert.Equal(brick.Link, code);
             Assert.Same(library.FindItemByPosition(brick.Position), library.FindItemByCustomValue(stored.TypeCodingLibs[key].LinkSigmaField.CustomFieldId, code));
             Assert.False(RevitUtilities.IsTypeCoded(Element(102), config.ObjectTypeCostReferenceParameter, config.ElementCostReferenceParameter));
+            // An element coded itself goes by its own code.
+            config.ElementCostReferenceParameter.FromString(RevitUtilities.DefaultElementCostReferenceParameterName);
+            Assert.Equal("CW-1", RevitUtilities.TypeCode(Element(101), config.ObjectTypeCostReferenceParameter, config.ElementCostReferenceParameter));
         }
 
         [Fact]
