@@ -18,14 +18,11 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
-        public string VersionNumber => Application.VersionNumber;
-        public string VersionName => Application.VersionName;
-
         public void WriteJournalComment(string comment, bool timeStamp) => Application.WriteJournalComment(comment, timeStamp);
 
         internal void RaiseDocumentOpened(Document document) => DocumentOpened?.Invoke(Application, new DocumentOpenedEventArgs(document));
         internal void RaiseDocumentClosing(Document document) => DocumentClosing?.Invoke(Application, new DocumentClosingEventArgs(document));
-        internal void RaiseDocumentClosed(int documentId) => DocumentClosed?.Invoke(Application, new DocumentClosedEventArgs(documentId));
+        internal void RaiseDocumentClosed() => DocumentClosed?.Invoke(Application, new DocumentClosedEventArgs());
     }
 
     public class Application
@@ -37,9 +34,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal ControlledApplication ControlledApplication { get; }
         internal readonly List<Document> OpenDocuments = new List<Document>();
 
-        public string VersionNumber => "2026";
-        public string VersionName => "Revit stand-in 2026";
-        public string Username { get; set; } = Environment.UserName;
         public Creation.Application Create { get; } = new Creation.Application();
         public string SharedParametersFilename { get; set; } = "";
         public IEnumerable<Document> Documents => OpenDocuments.ToList();
@@ -76,7 +70,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal void Close(Document document)
         {
             if (OpenDocuments.Contains(document)) ControlledApplication.RaiseDocumentClosing(document);
-            if (OpenDocuments.Remove(document)) ControlledApplication.RaiseDocumentClosed(document.GetHashCode());
+            if (OpenDocuments.Remove(document)) ControlledApplication.RaiseDocumentClosed();
         }
     }
 }

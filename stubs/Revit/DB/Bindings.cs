@@ -17,13 +17,11 @@ namespace Autodesk.Revit.DB
 
     public class InstanceBinding : ElementBinding
     {
-        public InstanceBinding() : this(new CategorySet()) { }
         public InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
     public class TypeBinding : ElementBinding
     {
-        public TypeBinding() : this(new CategorySet()) { }
         public TypeBinding(CategorySet categories) : base(categories) { }
     }
 
@@ -34,13 +32,10 @@ namespace Autodesk.Revit.DB
 
         internal BindingMap(Document document) { _document = document; }
 
-        public int Size => _map.Count;
         public bool Contains(Definition definition) => _map.Any(m => m.Definition.Name == definition.Name);
-        public Binding get_Item(Definition definition) => _map.FirstOrDefault(m => m.Definition.Name == definition.Name).Binding;
 
         /// <summary>Binds the definition and gives each element of the bound categories the parameter (no value yet).</summary>
         public bool Insert(Definition definition, Binding binding) => !Contains(definition) && ReInsert(definition, binding);
-        public bool Insert(Definition definition, Binding binding, ForgeTypeId groupTypeId) => Insert(definition, binding);
 
         public bool ReInsert(Definition definition, Binding binding)
         {
@@ -68,7 +63,6 @@ namespace Autodesk.Revit.DB
         public Definition Key => _items[_index].Definition;
         public object Current => _items[_index].Binding;
         public bool MoveNext() => ++_index < _items.Count;
-        public void Reset() => _index = -1;
     }
 
     public class ExternalDefinitionCreationOptions
@@ -77,7 +71,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; set; }
         public ForgeTypeId Type { get; set; }
         public Guid? GUID { get; set; }
-        public bool Visible { get; set; } = true;
     }
 
     /// <summary>A shared parameter file, kept in memory by the application for its path.</summary>
@@ -91,7 +84,6 @@ namespace Autodesk.Revit.DB
     public class DefinitionGroups : IEnumerable<DefinitionGroup>
     {
         private readonly List<DefinitionGroup> _groups = new List<DefinitionGroup>();
-        public int Size => _groups.Count;
         public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
         public DefinitionGroup Create(string name)
         {
@@ -113,7 +105,6 @@ namespace Autodesk.Revit.DB
     public class Definitions : IEnumerable<Definition>
     {
         private readonly List<Definition> _definitions = new List<Definition>();
-        public int Size => _definitions.Count;
         public bool Contains(Definition definition) => _definitions.Contains(definition);
         public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
         public Definition Create(ExternalDefinitionCreationOptions options)

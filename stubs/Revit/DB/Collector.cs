@@ -9,9 +9,9 @@ namespace Autodesk.Revit.DB
 {
     public abstract class ElementFilter
     {
-        protected ElementFilter(bool inverted) { Inverted = inverted; }
-        public bool Inverted { get; }
-        public bool PassesFilter(Element element) => Passes(element) != Inverted;
+        private readonly bool _inverted;
+        protected ElementFilter(bool inverted) { _inverted = inverted; }
+        internal bool PassesFilter(Element element) => Passes(element) != _inverted;
         internal abstract bool Passes(Element element);
     }
 
@@ -28,17 +28,8 @@ namespace Autodesk.Revit.DB
 
     public class ElementIsElementTypeFilter : ElementFilter
     {
-        public ElementIsElementTypeFilter() : this(false) { }
         public ElementIsElementTypeFilter(bool inverted) : base(inverted) { }
         internal override bool Passes(Element element) => element is ElementType;
-    }
-
-    public class ElementClassFilter : ElementFilter
-    {
-        private readonly Type _type;
-        public ElementClassFilter(Type type) : this(type, false) { }
-        public ElementClassFilter(Type type, bool inverted) : base(inverted) { _type = type; }
-        internal override bool Passes(Element element) => _type.IsInstanceOfType(element);
     }
 
     public class LogicalOrFilter : ElementFilter
@@ -47,14 +38,6 @@ namespace Autodesk.Revit.DB
         public LogicalOrFilter(IList<ElementFilter> filters) : base(false) { _filters = filters.ToList(); }
         public LogicalOrFilter(ElementFilter first, ElementFilter second) : this(new List<ElementFilter> { first, second }) { }
         internal override bool Passes(Element element) => _filters.Any(f => f.PassesFilter(element));
-    }
-
-    public class LogicalAndFilter : ElementFilter
-    {
-        private readonly List<ElementFilter> _filters;
-        public LogicalAndFilter(IList<ElementFilter> filters) : base(false) { _filters = filters.ToList(); }
-        public LogicalAndFilter(ElementFilter first, ElementFilter second) : this(new List<ElementFilter> { first, second }) { }
-        internal override bool Passes(Element element) => _filters.All(f => f.PassesFilter(element));
     }
 
     public class FilteredElementCollector : IEnumerable<Element>
@@ -85,16 +68,10 @@ namespace Autodesk.Revit.DB
         }
 
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
-        public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
 
         public IList<Element> ToElements() => _elements.ToList();
-        public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
         public Element FirstElement() => _elements.FirstOrDefault();
-        public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
         public int GetElementCount() => _elements.Count();
         public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

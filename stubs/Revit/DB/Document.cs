@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
 {
     public class Settings
     {
-        public Categories Categories { get; } = new Categories();
+        public CategoryNameMap Categories { get; } = new CategoryNameMap();
     }
 
     public class Document
@@ -73,15 +73,14 @@ namespace Autodesk.Revit.DB
 
         internal ElementId NewId() => new ElementId(_nextId++);
 
-        internal Category GetOrAddCategory(string name, Category parent = null)
+        internal Category GetOrAddCategory(string name)
         {
-            var map = parent == null ? (CategoryNameMap)Settings.Categories : parent.SubCategories;
-            var category = map.get_Item(name);
+            var category = Settings.Categories.get_Item(name);
             if (category != null) return category;
-            var builtIn = parent == null ? BuiltInCategoryLabels.Find(name) : BuiltInCategory.INVALID;
+            var builtIn = BuiltInCategoryLabels.Find(name);
             category = new Category(builtIn != BuiltInCategory.INVALID ? new ElementId(builtIn) : NewId(),
-                builtIn != BuiltInCategory.INVALID ? LabelUtils.GetLabelFor(builtIn) : name, parent);
-            map.Add(category);
+                builtIn != BuiltInCategory.INVALID ? LabelUtils.GetLabelFor(builtIn) : name);
+            Settings.Categories.Add(category);
             return category;
         }
 

@@ -24,7 +24,6 @@ namespace Autodesk.Revit.DB.Events
 
     public class DocumentClosedEventArgs : RevitAPIEventArgs
     {
-        internal DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
-        public int DocumentId { get; }
+        internal DocumentClosedEventArgs() { }
     }
 }
