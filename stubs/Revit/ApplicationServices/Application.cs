@@ -43,7 +43,7 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
             var key = Path.GetFullPath(SharedParametersFilename);
-            if (!_sharedParameterFiles.TryGetValue(key, out var file)) _sharedParameterFiles[key] = file = new DefinitionFile(key);
+            if (!_sharedParameterFiles.TryGetValue(key, out var file)) _sharedParameterFiles[key] = file = new DefinitionFile();
             return file;
         }
 

@@ -70,14 +70,12 @@ namespace Autodesk.Revit.DB
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
         public string Name { get; set; }
         public ForgeTypeId Type { get; set; }
-        public Guid? GUID { get; set; }
     }
 
     /// <summary>A shared parameter file, kept in memory by the application for its path.</summary>
     public class DefinitionFile
     {
-        internal DefinitionFile(string filename) { Filename = filename; }
-        public string Filename { get; }
+        internal DefinitionFile() { }
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
@@ -105,11 +103,10 @@ namespace Autodesk.Revit.DB
     public class Definitions : IEnumerable<Definition>
     {
         private readonly List<Definition> _definitions = new List<Definition>();
-        public bool Contains(Definition definition) => _definitions.Contains(definition);
         public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
         public Definition Create(ExternalDefinitionCreationOptions options)
         {
-            var definition = new ExternalDefinition(options.Name, options.Type, GroupTypeId.Data, options.GUID ?? Guid.NewGuid());
+            var definition = new ExternalDefinition(options.Name, options.Type);
             _definitions.Add(definition);
             return definition;
         }

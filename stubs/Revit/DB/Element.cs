@@ -43,7 +43,6 @@ namespace Autodesk.Revit.DB
             _parameters.FirstOrDefault(p => (p.Definition as InternalDefinition)?.BuiltInParameter == parameter)
             ?? LookupParameter(LabelUtils.GetLabelFor(parameter));
         public Parameter get_Parameter(Definition definition) => _parameters.FirstOrDefault(p => p.Definition == definition || p.Definition.Name == definition.Name);
-        public Parameter get_Parameter(Guid guid) => _parameters.FirstOrDefault(p => p.GUID == guid);
 
         internal Parameter AddParameter(Definition definition, object value, bool isReadOnly = false)
         {

@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB
             if (data == null) return null;
 
             var type = doc.Add(new ExternalDataTypeElement(doc, doc.NewId(), data));
-            type.AddParameter(new InternalDefinition("Status", SpecTypeId.Int.Integer, GroupTypeId.Data, BuiltInParameter.ELEM_EXTERNAL_DATA_STATUS_PARAM), 1);
+            type.AddParameter(new InternalDefinition("Status", SpecTypeId.Int.Integer, BuiltInParameter.ELEM_EXTERNAL_DATA_STATUS_PARAM), 1);
             return doc.Add(new DirectShape(doc, doc.NewId(), data.InitialTransform) { TypeId = type.Id });
         }
 

@@ -204,7 +204,7 @@ namespace Autodesk.Revit.DB
             private Definition Definition(string name, ForgeTypeId spec)
             {
                 if (!_definitions.TryGetValue(name, out var definition))
-                    _definitions[name] = definition = new InternalDefinition(name, spec ?? SpecTypeId.String.Text, GroupTypeId.Data);
+                    _definitions[name] = definition = new InternalDefinition(name, spec);
                 return definition;
             }
 

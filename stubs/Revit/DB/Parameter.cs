@@ -11,23 +11,22 @@ namespace Autodesk.Revit.DB
 {
     public enum StorageType { None = 0, Integer, Double, String, ElementId }
 
+    /// <summary>A parameter definition; the stand-in puts every parameter in the Data group.</summary>
     public abstract class Definition
     {
         private readonly ForgeTypeId _spec;
-        private readonly ForgeTypeId _group;
 
-        protected Definition(string name, ForgeTypeId spec, ForgeTypeId group)
+        protected Definition(string name, ForgeTypeId spec)
         {
             Name = name;
             _spec = spec ?? SpecTypeId.String.Text;
-            _group = group ?? GroupTypeId.Data;
         }
 
         public string Name { get; }
         public ForgeTypeId GetDataType() => _spec;
-        public ForgeTypeId GetGroupTypeId() => _group;
+        public ForgeTypeId GetGroupTypeId() => GroupTypeId.Data;
         public ParameterType ParameterType => UnitTable.ToParameterType(_spec);
-        public BuiltInParameterGroup ParameterGroup => UnitTable.ToGroup(_group);
+        public BuiltInParameterGroup ParameterGroup => BuiltInParameterGroup.PG_DATA;
 
         internal StorageType StorageType =>
             _spec == SpecTypeId.String.Text ? StorageType.String
@@ -38,17 +37,15 @@ namespace Autodesk.Revit.DB
 
     public class InternalDefinition : Definition
     {
-        internal InternalDefinition(string name, ForgeTypeId spec, ForgeTypeId group, BuiltInParameter builtInParameter = BuiltInParameter.INVALID)
-            : base(name, spec, group) { BuiltInParameter = builtInParameter; }
+        internal InternalDefinition(string name, ForgeTypeId spec, BuiltInParameter builtInParameter = BuiltInParameter.INVALID)
+            : base(name, spec) { BuiltInParameter = builtInParameter; }
 
         public BuiltInParameter BuiltInParameter { get; }
     }
 
     public class ExternalDefinition : Definition
     {
-        internal ExternalDefinition(string name, ForgeTypeId spec, ForgeTypeId group, Guid guid) : base(name, spec, group) { GUID = guid; }
-
-        public Guid GUID { get; }
+        internal ExternalDefinition(string name, ForgeTypeId spec) : base(name, spec) { }
     }
 
     public class Parameter
@@ -69,8 +66,6 @@ namespace Autodesk.Revit.DB
         public Element Element { get; }
         public ElementId Id { get; }
         public bool IsReadOnly { get; }
-        public bool IsShared => Definition is ExternalDefinition;
-        public Guid GUID => (Definition as ExternalDefinition)?.GUID ?? Guid.Empty;
         public StorageType StorageType => Definition.StorageType;
         public bool HasValue => _value != null;
 
@@ -85,8 +80,6 @@ namespace Autodesk.Revit.DB
             var units = Element?.Document?.GetUnits() ?? new Units();
             return units.GetFormatOptions(Definition.GetDataType()).GetUnitTypeId();
         }
-
-        public DisplayUnitType DisplayUnitType => StorageType == StorageType.Double ? UnitTable.ToDisplayUnitType(GetUnitTypeId()) : DisplayUnitType.DUT_UNDEFINED;
 
         /// <summary>The value as the user sees it: doubles in the display unit with its symbol.</summary>
         public string AsValueString()
@@ -131,17 +124,13 @@ namespace Autodesk.Revit.DB
         }
 
         internal void Restore(object value) { _value = value; }
-        internal object RawValue => _value;
     }
 
     public class ParameterSet : IEnumerable<Parameter>
     {
         private readonly List<Parameter> _parameters = new List<Parameter>();
 
-        public int Size => _parameters.Count;
-        public bool IsEmpty => _parameters.Count == 0;
-        public bool Contains(Parameter parameter) => _parameters.Contains(parameter);
-        public bool Insert(Parameter parameter) { if (Contains(parameter)) return false; _parameters.Add(parameter); return true; }
+        internal void Insert(Parameter parameter) => _parameters.Add(parameter);
         public IEnumerator<Parameter> GetEnumerator() => _parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
 
         public string TypeId { get; }
-        public bool Empty() => TypeId.Length == 0;
 
         public override bool Equals(object obj) => obj is ForgeTypeId other && other.TypeId == TypeId;
         public override int GetHashCode() => TypeId.GetHashCode();
@@ -65,12 +64,6 @@ namespace Autodesk.Revit.DB
     public static class GroupTypeId
     {
         public static ForgeTypeId Data { get; } = new ForgeTypeId("group:data");
-        public static ForgeTypeId Text { get; } = new ForgeTypeId("group:text");
-        public static ForgeTypeId Dimensions { get; } = new ForgeTypeId("group:dimensions");
-        public static ForgeTypeId IdentityData { get; } = new ForgeTypeId("group:identityData");
-        public static ForgeTypeId Constraints { get; } = new ForgeTypeId("group:constraints");
-        public static ForgeTypeId Materials { get; } = new ForgeTypeId("group:materials");
-        public static ForgeTypeId Other { get; } = new ForgeTypeId("group:other");
     }
 
     public enum DisplayUnitType
@@ -82,20 +75,15 @@ namespace Autodesk.Revit.DB
         DUT_KILOGRAMS_MASS, DUT_DECIMAL_DEGREES, DUT_SLOPE_DEGREES, DUT_CURRENCY
     }
 
-    public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area, UT_Volume, UT_Angle, UT_Number, UT_Currency, UT_Mass }
-
     public enum ParameterType
     {
-        Invalid = 0, Text, Integer, Number, Length, Area, Volume, Angle, URL, Material, YesNo, Currency,
-        Mass, MassDensity, ForcePerLength, FlowDensity, ElectricCurrent, PipeSize, PipeMass, PipeMassPerUnitLength, FamilyType
+        Invalid = 0, Text, Integer, Number, Length, Area, Volume, Angle, Material, YesNo, Currency,
+        Mass, MassDensity, ForcePerLength, FlowDensity, ElectricCurrent, PipeSize
     }
 
-    public enum BuiltInParameterGroup
-    {
-        INVALID = -1, PG_DATA = 0, PG_TEXT, PG_GEOMETRY, PG_IDENTITY_DATA, PG_CONSTRAINTS, PG_MATERIALS, PG_GENERAL
-    }
+    public enum BuiltInParameterGroup { INVALID = -1, PG_DATA = 0 }
 
-    /// <summary>The stand-in's table of units, specs and groups: each id with its older enum value and label.</summary>
+    /// <summary>The stand-in's table of units and specs: each id with its older enum value (and a unit's label).</summary>
     internal static class UnitTable
     {
         internal static readonly (ForgeTypeId Id, DisplayUnitType Dut, string Label, string Catalog)[] Units =
@@ -121,45 +109,20 @@ namespace Autodesk.Revit.DB
             (UnitTypeId.Currency, DisplayUnitType.DUT_CURRENCY, "Currency", "CURRENCY"),
         };
 
-        internal static readonly (ForgeTypeId Id, ParameterType Type, UnitType UnitType, string Label)[] Specs =
+        internal static readonly (ForgeTypeId Id, ParameterType Type)[] Specs =
         {
-            (SpecTypeId.String.Text, ParameterType.Text, UnitType.UT_Undefined, "Text"),
-            (SpecTypeId.Int.Integer, ParameterType.Integer, UnitType.UT_Undefined, "Integer"),
-            (SpecTypeId.Number, ParameterType.Number, UnitType.UT_Number, "Number"),
-            (SpecTypeId.Length, ParameterType.Length, UnitType.UT_Length, "Length"),
-            (SpecTypeId.Area, ParameterType.Area, UnitType.UT_Area, "Area"),
-            (SpecTypeId.Volume, ParameterType.Volume, UnitType.UT_Volume, "Volume"),
-            (SpecTypeId.Angle, ParameterType.Angle, UnitType.UT_Angle, "Angle"),
-            (SpecTypeId.Mass, ParameterType.Mass, UnitType.UT_Mass, "Mass"),
-            (SpecTypeId.Currency, ParameterType.Currency, UnitType.UT_Currency, "Currency"),
-            (SpecTypeId.Boolean.YesNo, ParameterType.YesNo, UnitType.UT_Undefined, "Yes/No"),
-            (SpecTypeId.Reference.Material, ParameterType.Material, UnitType.UT_Undefined, "Material"),
-            (SpecTypeId.PipeSize, ParameterType.PipeSize, UnitType.UT_Length, "Pipe Size"),
-            (SpecTypeId.PipeDimension, ParameterType.Length, UnitType.UT_Length, "Pipe Dimension"),
+            (SpecTypeId.String.Text, ParameterType.Text), (SpecTypeId.Int.Integer, ParameterType.Integer),
+            (SpecTypeId.Number, ParameterType.Number), (SpecTypeId.Length, ParameterType.Length),
+            (SpecTypeId.Area, ParameterType.Area), (SpecTypeId.Volume, ParameterType.Volume),
+            (SpecTypeId.Angle, ParameterType.Angle), (SpecTypeId.Mass, ParameterType.Mass),
+            (SpecTypeId.Currency, ParameterType.Currency), (SpecTypeId.Boolean.YesNo, ParameterType.YesNo),
+            (SpecTypeId.Reference.Material, ParameterType.Material), (SpecTypeId.PipeSize, ParameterType.PipeSize),
+            (SpecTypeId.PipeDimension, ParameterType.Length),
         };
-
-        internal static readonly (ForgeTypeId Id, BuiltInParameterGroup Group, string Label)[] Groups =
-        {
-            (GroupTypeId.Data, BuiltInParameterGroup.PG_DATA, "Data"),
-            (GroupTypeId.Text, BuiltInParameterGroup.PG_TEXT, "Text"),
-            (GroupTypeId.Dimensions, BuiltInParameterGroup.PG_GEOMETRY, "Dimensions"),
-            (GroupTypeId.IdentityData, BuiltInParameterGroup.PG_IDENTITY_DATA, "Identity Data"),
-            (GroupTypeId.Constraints, BuiltInParameterGroup.PG_CONSTRAINTS, "Constraints"),
-            (GroupTypeId.Materials, BuiltInParameterGroup.PG_MATERIALS, "Materials and Finishes"),
-            (GroupTypeId.Other, BuiltInParameterGroup.PG_GENERAL, "Other"),
-        };
-
-        internal static DisplayUnitType ToDisplayUnitType(ForgeTypeId unit) =>
-            Units.FirstOrDefault(u => u.Id == unit).Id is null ? DisplayUnitType.DUT_UNDEFINED : Units.First(u => u.Id == unit).Dut;
 
         internal static ForgeTypeId ToUnit(DisplayUnitType dut) => Units.FirstOrDefault(u => u.Dut == dut).Id ?? new ForgeTypeId();
 
         internal static ParameterType ToParameterType(ForgeTypeId spec) => Specs.FirstOrDefault(s => s.Id == spec).Type;
-
-        internal static ForgeTypeId ToSpec(ParameterType type) => Specs.FirstOrDefault(s => s.Type == type).Id ?? new ForgeTypeId();
-
-        internal static BuiltInParameterGroup ToGroup(ForgeTypeId group) =>
-            Groups.FirstOrDefault(g => g.Id == group).Id is null ? BuiltInParameterGroup.INVALID : Groups.First(g => g.Id == group).Group;
 
         /// <summary>Display units per internal unit (foot, square foot, cubic foot); 1 for units without scale.</summary>
         internal static double Factor(ForgeTypeId unit)
@@ -210,9 +173,9 @@ namespace Autodesk.Revit.DB
 
     public static class UnitUtils
     {
-        public static double ConvertFromInternalUnits(double value, ForgeTypeId unit) =>
+        internal static double ConvertFromInternalUnits(double value, ForgeTypeId unit) =>
             unit == UnitTypeId.Degrees || unit == UnitTypeId.SlopeDegrees ? value * 180.0 / System.Math.PI : value * UnitTable.Factor(unit);
-        public static double ConvertToInternalUnits(double value, ForgeTypeId unit) =>
+        internal static double ConvertToInternalUnits(double value, ForgeTypeId unit) =>
             unit == UnitTypeId.Degrees || unit == UnitTypeId.SlopeDegrees ? value * System.Math.PI / 180.0 : value / UnitTable.Factor(unit);
         public static string GetTypeCatalogStringForUnit(ForgeTypeId unit) => UnitTable.Units.FirstOrDefault(u => u.Id == unit).Catalog ?? "";
         public static IList<ForgeTypeId> GetAllUnits() => UnitTable.Units.Select(u => u.Id).ToList();
@@ -223,11 +186,8 @@ namespace Autodesk.Revit.DB
     public static class LabelUtils
     {
         public static string GetLabelForUnit(ForgeTypeId unit) => UnitTable.Units.FirstOrDefault(u => u.Id == unit).Label ?? "";
-        public static string GetLabelForSpec(ForgeTypeId spec) => UnitTable.Specs.FirstOrDefault(s => s.Id == spec).Label ?? "";
-        public static string GetLabelForGroup(ForgeTypeId group) => UnitTable.Groups.FirstOrDefault(g => g.Id == group).Label ?? "";
-        public static string GetLabelFor(DisplayUnitType displayUnitType) => GetLabelForUnit(UnitTable.ToUnit(displayUnitType));
-        public static string GetLabelFor(ParameterType parameterType) => GetLabelForSpec(UnitTable.ToSpec(parameterType));
-        public static string GetLabelFor(BuiltInParameterGroup group) => UnitTable.Groups.FirstOrDefault(g => g.Group == group).Label ?? "";
+        public static string GetLabelForGroup(ForgeTypeId group) => group == GroupTypeId.Data ? "Data" : "";
+        public static string GetLabelFor(BuiltInParameterGroup group) => group == BuiltInParameterGroup.PG_DATA ? "Data" : "";
         public static string GetLabelFor(BuiltInParameter parameter) => BuiltInParameterLabels.Get(parameter);
         public static string GetLabelFor(BuiltInCategory category) => BuiltInCategoryLabels.Get(category);
     }
@@ -235,9 +195,8 @@ namespace Autodesk.Revit.DB
     public class FormatOptions
     {
         private readonly ForgeTypeId _unit;
-        public FormatOptions(ForgeTypeId unitTypeId) { _unit = unitTypeId; }
+        internal FormatOptions(ForgeTypeId unitTypeId) { _unit = unitTypeId; }
         public ForgeTypeId GetUnitTypeId() => _unit;
-        public DisplayUnitType DisplayUnits => UnitTable.ToDisplayUnitType(_unit);
     }
 
     /// <summary>The document's display units: one unit per spec.</summary>
@@ -248,9 +207,6 @@ namespace Autodesk.Revit.DB
         public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) =>
             new FormatOptions(_units.TryGetValue(specTypeId, out var unit) ? unit : UnitTypeId.General);
 
-        public FormatOptions GetFormatOptions(UnitType unitType) =>
-            GetFormatOptions(UnitTable.Specs.FirstOrDefault(s => s.UnitType == unitType).Id ?? new ForgeTypeId());
-
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options) { _units[specTypeId] = options.GetUnitTypeId(); }
+        internal void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options) { _units[specTypeId] = options.GetUnitTypeId(); }
     }
 }
