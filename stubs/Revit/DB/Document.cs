@@ -32,18 +32,15 @@ namespace Autodesk.Revit.DB
         public ApplicationServices.Application Application { get; }
         public string PathName { get; internal set; }
         public string Title { get; internal set; }
-        public bool IsFamilyDocument { get; internal set; }
-        public bool IsModified { get; private set; }
+        public bool IsFamilyDocument => false; // a model file holds a project
         public Settings Settings { get; } = new Settings();
         public ProjectInfo ProjectInformation { get; internal set; }
         public View ActiveView { get; internal set; }
         public ProjectLocation ActiveProjectLocation { get; } = new ProjectLocation(new ProjectPosition(0, 0, 0, 0));
         public BindingMap ParameterBindings { get; }
-        internal Guid ProjectGuid { get; } = Guid.NewGuid();
         internal ICollection<ElementId> InitialSelection { get; set; } = new List<ElementId>();
 
         public Element GetElement(ElementId id) => id != null && Elements.TryGetValue(id, out var element) ? element : null;
-        public Element GetElement(string uniqueId) => Elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
         public Units GetUnits() => _units;
         public bool IsModifiable => _undo != null;
         /// <summary>Imports an exchange as DirectShape elements; the exchange service can't be reached here, so none is made.</summary>
@@ -53,7 +50,6 @@ namespace Autodesk.Revit.DB
         public void EraseSchemaAndAllEntities(Schema schema)
         {
             foreach (var element in Elements.Values) element.DeleteEntity(schema);
-            ProjectInformation?.DeleteEntity(schema);
             Schema.Erase(schema);
         }
 
@@ -85,18 +81,16 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Called on every change: refused outside a transaction, undone on roll-back.</summary>
-        internal void Changed(Element element, Parameter parameter, object old)
+        internal void Changed(Action undo)
         {
             if (_undo == null)
-                throw new Exceptions.ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
-            IsModified = true;
-            if (parameter != null) _undo.Add(() => parameter.Restore(old));
-            else if (old is Entity entity) _undo.Add(() => element.RestoreEntity(entity.Schema.GUID, entity));
+                throw new InvalidOperationException("Attempt to modify the model outside of transaction.");
+            _undo.Add(undo);
         }
 
         internal void BeginTransaction()
         {
-            if (_undo != null) throw new Exceptions.InvalidOperationException("A transaction is already open in this document.");
+            if (_undo != null) throw new InvalidOperationException("A transaction is already open in this document.");
             _undo = new List<Action>();
         }
 
@@ -107,38 +101,28 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TransactionStatus { Uninitialized = 0, Started, RolledBack, Committed, Pending, Error }
+    public enum TransactionStatus { Uninitialized = 0, Started, RolledBack, Committed }
 
     public class Transaction : IDisposable
     {
         private readonly Document _document;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
 
-        public Transaction(Document document) : this(document, "") { }
-        public Transaction(Document document, string name)
-        {
-            _document = document;
-            Name = name;
-        }
-
-        public string Name { get; }
-        public TransactionStatus GetStatus() => _status;
-        public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
+        public Transaction(Document document) { _document = document; }
+        public Transaction(Document document, string name) : this(document) { }
 
         public TransactionStatus Start() { _document.BeginTransaction(); return _status = TransactionStatus.Started; }
-        public TransactionStatus Start(string name) => Start();
 
         public TransactionStatus Commit()
         {
-            if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            if (_status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
             _document.EndTransaction(true);
             return _status = TransactionStatus.Committed;
         }
 
         public TransactionStatus RollBack()
         {
-            if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            if (_status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
             _document.EndTransaction(false);
             return _status = TransactionStatus.RolledBack;
         }
@@ -149,7 +133,6 @@ namespace Autodesk.Revit.DB
     public class ViewSet : IEnumerable<View>
     {
         private readonly List<View> _views = new List<View>();
-        public int Size => _views.Count;
         public bool Insert(View view) { if (_views.Contains(view)) return false; _views.Add(view); return true; }
         public IEnumerator<View> GetEnumerator() => _views.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -158,40 +141,12 @@ namespace Autodesk.Revit.DB
     public class DWFXExportOptions
     {
         public bool ExportObjectData { get; set; }
-        public bool MergedViews { get; set; }
     }
 
-    /// <summary>The element sets the host hands to a command.</summary>
+    /// <summary>The elements the host hands to a command: the stand-in hands none.</summary>
     public class ElementSet : IEnumerable<Element>
     {
-        private readonly List<Element> _elements = new List<Element>();
-        public int Size => _elements.Count;
-        public bool IsEmpty => _elements.Count == 0;
-        public bool Insert(Element element) { if (_elements.Contains(element)) return false; _elements.Add(element); return true; }
-        public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
+        public IEnumerator<Element> GetEnumerator() => Enumerable.Empty<Element>().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-}
-
-namespace Autodesk.Revit.Exceptions
-{
-    public class ApplicationException : System.Exception
-    {
-        public ApplicationException(string message) : base(message) { }
-    }
-
-    public class InvalidOperationException : ApplicationException
-    {
-        public InvalidOperationException(string message) : base(message) { }
-    }
-
-    public class ModificationOutsideTransactionException : InvalidOperationException
-    {
-        public ModificationOutsideTransactionException(string message) : base(message) { }
-    }
-
-    public class ArgumentException : ApplicationException
-    {
-        public ArgumentException(string message) : base(message) { }
     }
 }

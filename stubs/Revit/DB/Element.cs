@@ -24,16 +24,16 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; }
         public ElementId Id { get; }
-        public string UniqueId => $"{Document?.ProjectGuid:D}-{Id.Value:x8}";
         public virtual string Name { get => _name.Length == 0 && !(this is ElementType) ? Document?.GetElement(TypeId)?.Name ?? "" : _name; set => _name = value ?? ""; }
         public Category Category { get; internal set; }
         public ParameterSet Parameters => _parameters;
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
-        public ElementId GroupId { get; internal set; } = ElementId.InvalidElementId;
-        public ElementId CreatedPhaseId { get; internal set; } = ElementId.InvalidElementId;
-        public ElementId DemolishedPhaseId { get; internal set; } = ElementId.InvalidElementId;
-        public DesignOption DesignOption { get; internal set; }
-        public virtual Location Location { get; internal set; }
+        // Model files hold no groups, phases, design options or locations (but a wall's line).
+        public ElementId GroupId => ElementId.InvalidElementId;
+        public ElementId CreatedPhaseId => ElementId.InvalidElementId;
+        public ElementId DemolishedPhaseId => ElementId.InvalidElementId;
+        public DesignOption DesignOption => null;
+        public virtual Location Location => null;
 
         public ElementId GetTypeId() => TypeId;
 
@@ -44,12 +44,8 @@ namespace Autodesk.Revit.DB
             ?? LookupParameter(LabelUtils.GetLabelFor(parameter));
         public Parameter get_Parameter(Definition definition) => _parameters.FirstOrDefault(p => p.Definition == definition || p.Definition.Name == definition.Name);
 
-        internal Parameter AddParameter(Definition definition, object value, bool isReadOnly = false)
-        {
-            var parameter = new Parameter(this, definition, value, isReadOnly);
-            _parameters.Insert(parameter);
-            return parameter;
-        }
+        internal void AddParameter(Definition definition, object value, bool isReadOnly = false) =>
+            _parameters.Insert(new Parameter(this, definition, value, isReadOnly));
 
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) =>
             returnPaintMaterials ? new List<ElementId>() : MaterialQuantities.Select(m => m.Material).ToList();
@@ -66,13 +62,12 @@ namespace Autodesk.Revit.DB
         public Entity GetEntity(Schema schema) => _entities.TryGetValue(schema.GUID, out var entity) ? entity.Copy() : new Entity();
         public void SetEntity(Entity entity)
         {
-            var old = _entities.TryGetValue(entity.Schema.GUID, out var e) ? e : null;
-            _entities[entity.Schema.GUID] = entity.Copy();
-            Document?.Changed(this, null, old);
+            var guid = entity.Schema.GUID;
+            var old = _entities.TryGetValue(guid, out var e) ? e : null;
+            _entities[guid] = entity.Copy();
+            Document?.Changed(() => { if (old == null) _entities.Remove(guid); else _entities[guid] = old; });
         }
-        public bool DeleteEntity(Schema schema) => _entities.Remove(schema.GUID);
-        internal void RestoreEntity(Guid schema, Entity entity) { if (entity == null) _entities.Remove(schema); else _entities[schema] = entity; }
-        internal IEnumerable<Guid> EntitySchemas => _entities.Keys;
+        internal void DeleteEntity(Schema schema) => _entities.Remove(schema.GUID);
 
         public override string ToString() => $"{Category?.Name} {Name} [{Id}]";
     }
@@ -104,24 +99,19 @@ namespace Autodesk.Revit.DB
         public Architecture.Room ToRoom { get; internal set; }
     }
 
-    public class HostObject : Element
-    {
-        internal HostObject(Document document, ElementId id) : base(document, id) { }
-    }
-
-    public class Wall : HostObject
+    public class Wall : Element
     {
         internal Wall(Document document, ElementId id) : base(document, id) { }
         /// <summary>The location line; its length is the wall's "Length" parameter.</summary>
         public override Location Location => new LocationCurve(new Line(LookupParameter("Length")?.AsDouble() ?? 0.0));
     }
 
-    public class Floor : HostObject
+    public class Floor : Element
     {
         internal Floor(Document document, ElementId id) : base(document, id) { }
     }
 
-    public class CurtainSystem : HostObject
+    public class CurtainSystem : Element
     {
         internal CurtainSystem(Document document, ElementId id) : base(document, id) { }
     }
@@ -134,19 +124,19 @@ namespace Autodesk.Revit.DB
     public class Level : Element
     {
         internal Level(Document document, ElementId id) : base(document, id) { }
-        public double Elevation { get; internal set; }
     }
 
-    public class DesignOption : Element
+    /// <summary>Read by the add-in; no model file puts an element in a design option.</summary>
+    public abstract class DesignOption : Element
     {
         internal DesignOption(Document document, ElementId id) : base(document, id) { }
-        public bool IsPrimary { get; internal set; } = true;
+        public abstract bool IsPrimary { get; }
     }
 
     public class ProjectInfo : Element
     {
         internal ProjectInfo(Document document, ElementId id) : base(document, id) { }
-        public string Number { get => LookupParameter("Project Number")?.AsString() ?? ""; set => LookupParameter("Project Number")?.Set(value); }
+        public string Number => LookupParameter("Project Number")?.AsString() ?? "";
     }
 
     public enum TemporaryViewMode { TemporaryHideIsolate = 0 }
@@ -166,13 +156,22 @@ namespace Autodesk.Revit.DB
         /// <summary>Towards the viewer: a view looks down on the model.</summary>
         public XYZ ViewDirection { get; } = XYZ.BasisZ;
         public XYZ UpDirection { get; } = XYZ.BasisY;
-        public bool CropBoxActive { get; set; }
-        public BoundingBoxXYZ CropBox { get; set; }
+        public bool CropBoxActive => false; // a model file's views are not cropped
+        public BoundingBoxXYZ CropBox => null;
         public TemporaryViewModes TemporaryViewModes { get; } = new TemporaryViewModes();
         public DirectContext3DHandleOverrides GetDirectContext3DHandleOverrides() => _directContext3DHandleOverrides;
 
-        public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) HiddenIds.Add(id); Document?.Changed(this, null, null); }
-        public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) HiddenIds.Remove(id); Document?.Changed(this, null, null); }
+        public void HideElements(ICollection<ElementId> ids)
+        {
+            var added = ids.Where(HiddenIds.Add).ToList();
+            Document?.Changed(() => HiddenIds.ExceptWith(added));
+        }
+
+        public void UnhideElements(ICollection<ElementId> ids)
+        {
+            var removed = ids.Where(HiddenIds.Remove).ToList();
+            Document?.Changed(() => HiddenIds.UnionWith(removed));
+        }
         public void HideElementsTemporary(ICollection<ElementId> ids) { TemporaryHidden = new HashSet<ElementId>(ids); TemporaryIsolated = null; }
         public void IsolateElementsTemporary(ICollection<ElementId> ids) { TemporaryIsolated = new HashSet<ElementId>(ids); TemporaryHidden = null; }
         public bool IsInTemporaryViewMode(TemporaryViewMode mode) => TemporaryHidden != null || TemporaryIsolated != null;
@@ -188,18 +187,6 @@ namespace Autodesk.Revit.DB
         internal View3D(Document document, ElementId id) : base(document, id) { }
     }
 
-    public class SpatialElement : Element
-    {
-        internal readonly List<BoundarySegment> Boundary = new List<BoundarySegment>();
-        internal SpatialElement(Document document, ElementId id) : base(document, id) { }
-
-        public Level Level => Document.GetElement(LevelId) as Level;
-        public double Area => LookupParameter("Area")?.AsDouble() ?? 0.0;
-        public string Number => LookupParameter("Number")?.AsString() ?? "";
-        public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
-            Boundary.Count == 0 ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.ToList() };
-    }
-
     public class BoundarySegment
     {
         private readonly Curve _curve;
@@ -208,26 +195,34 @@ namespace Autodesk.Revit.DB
         public Curve GetCurve() => _curve;
     }
 
-    public enum SpatialElementBoundaryLocation { Finish = 0, Center, CoreBoundary, CoreCenter }
-    public enum SpatialElementType { Room = 0, Area, Space }
+    public enum SpatialElementBoundaryLocation { Finish = 0 }
+    public enum SpatialElementType { Room = 0 }
 
     public class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; }
     }
 
-    public class AreaVolumeSettings : Element
+    /// <summary>A document's area and volume settings: rooms of a model file are bounded at the wall finish.</summary>
+    public class AreaVolumeSettings
     {
-        private AreaVolumeSettings(Document document) : base(document, ElementId.InvalidElementId) { }
-        public static AreaVolumeSettings GetAreaVolumeSettings(Document document) => new AreaVolumeSettings(document);
+        private AreaVolumeSettings() { }
+        public static AreaVolumeSettings GetAreaVolumeSettings(Document document) => new AreaVolumeSettings();
         public SpatialElementBoundaryLocation GetSpatialElementBoundaryLocation(SpatialElementType type) => SpatialElementBoundaryLocation.Finish;
     }
 }
 
 namespace Autodesk.Revit.DB.Architecture
 {
-    public class Room : SpatialElement
+    public class Room : Element
     {
+        internal readonly List<BoundarySegment> Boundary = new List<BoundarySegment>();
         internal Room(Document document, ElementId id) : base(document, id) { }
+
+        public Level Level => Document.GetElement(LevelId) as Level;
+        public double Area => LookupParameter("Area")?.AsDouble() ?? 0.0;
+        public string Number => LookupParameter("Number")?.AsString() ?? "";
+        public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
+            Boundary.Count == 0 ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.ToList() };
     }
 }

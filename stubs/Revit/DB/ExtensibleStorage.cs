@@ -112,7 +112,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public T Get<T>(Field field) => Get<T>(field.FieldName);
         public T Get<T>(string fieldName)
         {
-            var field = Schema?.GetField(fieldName) ?? throw new Exceptions.ArgumentException($"The field \"{fieldName}\" is not in the schema.");
+            var field = Schema?.GetField(fieldName) ?? throw new ArgumentException($"The field \"{fieldName}\" is not in the schema.");
             if (_values.TryGetValue(fieldName, out var value)) return (T)value;
             if (field.KeyType != null) return (T)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
             return default(T);
@@ -121,9 +121,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public void Set<T>(Field field, T value) => Set(field.FieldName, value);
         public void Set<T>(string fieldName, T value)
         {
-            var field = Schema?.GetField(fieldName) ?? throw new Exceptions.ArgumentException($"The field \"{fieldName}\" is not in the schema.");
+            var field = Schema?.GetField(fieldName) ?? throw new ArgumentException($"The field \"{fieldName}\" is not in the schema.");
             if (field.KeyType == null && typeof(T) != field.ValueType)
-                throw new Exceptions.ArgumentException($"The field \"{fieldName}\" holds {field.ValueType.Name}, not {typeof(T).Name}.");
+                throw new ArgumentException($"The field \"{fieldName}\" holds {field.ValueType.Name}, not {typeof(T).Name}.");
             _values[fieldName] = value is System.Collections.IDictionary map && field.KeyType != null ? CopyMap(map, field) : value;
         }
 

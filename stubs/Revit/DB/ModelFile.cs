@@ -110,9 +110,9 @@ namespace Autodesk.Revit.DB
                             var quantities = Quantities(m.Length > 1 ? m[1] : "");
                             element.MaterialQuantities.Add((Ref<Material>(m[0]).Id, quantities.Count > 0 ? quantities[0] : 0, quantities.Count > 1 ? quantities[1] : 0));
                         }
-                    if (fields.TryGetValue("Boundary", out var boundary) && element is SpatialElement spatial)
+                    if (fields.TryGetValue("Boundary", out var boundary) && element is Architecture.Room bounded)
                         foreach (var b in boundary.Split(',').Select(s => s.Trim().Split(new[] { ' ' }, 2)))
-                            spatial.Boundary.Add(new BoundarySegment(Ref<Element>(b[0]).Id, new Line(Quantities(b.Length > 1 ? b[1] : "").FirstOrDefault())));
+                            bounded.Boundary.Add(new BoundarySegment(Ref<Element>(b[0]).Id, new Line(Quantities(b.Length > 1 ? b[1] : "").FirstOrDefault())));
                     if (fields.TryGetValue("Solid", out var solid))
                     {
                         var quantities = Quantities(solid);
@@ -120,7 +120,7 @@ namespace Autodesk.Revit.DB
                         element.SolidVolume = quantities.Skip(1).FirstOrDefault();
                     }
                 }
-                _doc.ActiveView = _doc.ActiveView ?? Create(new View(_doc, _doc.NewId()), "Views", new Dictionary<string, string> { { "Name", "{3D}" } });
+                _doc.ActiveView = _doc.ActiveView ?? Create(new View3D(_doc, _doc.NewId()), "Views", new Dictionary<string, string> { { "Name", "{3D}" } });
             }
 
             private T Create<T>(T element, string category, Dictionary<string, string> fields) where T : Element
@@ -154,11 +154,11 @@ namespace Autodesk.Revit.DB
                 var id = Id(fields);
                 Element element;
                 if (category == "Rooms") element = new Architecture.Room(_doc, id);
-                else if (category == "Areas" || category == "Spaces") element = new SpatialElement(_doc, id);
                 else if (category == "Walls") element = new Wall(_doc, id);
                 else if (category == "Floors") element = new Floor(_doc, id);
+                else if (category == "Curtain Systems") element = new CurtainSystem(_doc, id);
                 else if (fields.TryGetValue("Type", out var type) && _doc.GetElement(Ref(type)) is FamilySymbol) element = new FamilyInstance(_doc, id);
-                else element = SystemFamily(category) ? new HostObject(_doc, id) : new Element(_doc, id);
+                else element = new Element(_doc, id);
                 Create(element, category, fields);
             }
 

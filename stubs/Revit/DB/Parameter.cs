@@ -119,7 +119,7 @@ namespace Autodesk.Revit.DB
             if (IsReadOnly) return false;
             var old = _value;
             _value = value;
-            Element?.Document?.Changed(Element, this, old);
+            Element?.Document?.Changed(() => _value = old);
             return true;
         }
 

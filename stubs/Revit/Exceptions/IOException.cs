@@ -1,7 +1,7 @@
 // Stand-in for the Revit API (Autodesk.Revit.Exceptions): the host's input/output failure.
 namespace Autodesk.Revit.Exceptions
 {
-    public class IOException : ApplicationException
+    public class IOException : System.Exception
     {
         public IOException(string message) : base(message) { }
     }

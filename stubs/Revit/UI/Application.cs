@@ -58,7 +58,7 @@ namespace Autodesk.Revit.UI
         }
 
         public DockablePane GetDockablePane(DockablePaneId id) =>
-            Panes.TryGetValue(id, out var pane) ? pane : throw new Exceptions.InvalidOperationException("The dockable pane is not registered.");
+            Panes.TryGetValue(id, out var pane) ? pane : throw new InvalidOperationException("The dockable pane is not registered.");
 
         /// <summary>
         /// What the host does between user actions: raises Idling, then runs the external events raised
@@ -104,7 +104,7 @@ namespace Autodesk.Revit.UI
 
         public void CreateRibbonTab(string tabName)
         {
-            if (Tabs.Contains(tabName)) throw new Exceptions.ArgumentException($"A tab named \"{tabName}\" already exists.");
+            if (Tabs.Contains(tabName)) throw new ArgumentException($"A tab named \"{tabName}\" already exists.");
             Tabs.Add(tabName);
         }
 
@@ -112,8 +112,8 @@ namespace Autodesk.Revit.UI
 
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
-            if (tabName != "Add-Ins" && !Tabs.Contains(tabName)) throw new Exceptions.ArgumentException($"There is no tab named \"{tabName}\".");
-            if (Panels.Any(p => p.Tab == tabName && p.Panel.Name == panelName)) throw new Exceptions.ArgumentException($"The panel \"{panelName}\" already exists.");
+            if (tabName != "Add-Ins" && !Tabs.Contains(tabName)) throw new ArgumentException($"There is no tab named \"{tabName}\".");
+            if (Panels.Any(p => p.Tab == tabName && p.Panel.Name == panelName)) throw new ArgumentException($"The panel \"{panelName}\" already exists.");
             var panel = new RibbonPanel(panelName);
             Panels.Add((tabName, panel));
             return panel;

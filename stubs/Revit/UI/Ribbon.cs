@@ -1,5 +1,6 @@
 // Stand-in for the Revit API (Autodesk.Revit.UI): ribbon panels and buttons as the add-in creates
 // them. Images are kept as the objects the add-in passes (the host shows them; nothing here does).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -86,8 +87,8 @@ namespace Autodesk.Revit.UI
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
-            if (_items.Any(i => i.Name == itemData.Name)) throw new Exceptions.ArgumentException($"The panel already has an item named \"{itemData.Name}\".");
-            var item = itemData is PushButtonData push ? new PushButton(push) : throw new Exceptions.ArgumentException("Only push buttons are supported.");
+            if (_items.Any(i => i.Name == itemData.Name)) throw new ArgumentException($"The panel already has an item named \"{itemData.Name}\".");
+            var item = itemData is PushButtonData push ? new PushButton(push) : throw new ArgumentException("Only push buttons are supported.");
             _items.Add(item);
             return item;
         }
