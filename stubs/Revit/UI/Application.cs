@@ -27,8 +27,6 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
-        public View View => Application.ActiveUIDocument?.Document.ActiveView;
     }
 
     public class UIApplication
@@ -73,8 +71,8 @@ namespace Autodesk.Revit.UI
             return pending.Count;
         }
 
-        internal void RaiseDockableFrameVisibilityChanged(DockablePane pane, bool shown) =>
-            DockableFrameVisibilityChanged?.Invoke(this, new DockableFrameVisibilityChangedEventArgs(pane.Id, shown));
+        internal void RaiseDockableFrameVisibilityChanged() =>
+            DockableFrameVisibilityChanged?.Invoke(this, new DockableFrameVisibilityChangedEventArgs());
     }
 
     public class UIControlledApplication
@@ -108,25 +106,21 @@ namespace Autodesk.Revit.UI
             Tabs.Add(tabName);
         }
 
-        public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
-
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
-            if (tabName != "Add-Ins" && !Tabs.Contains(tabName)) throw new ArgumentException($"There is no tab named \"{tabName}\".");
+            if (!Tabs.Contains(tabName)) throw new ArgumentException($"There is no tab named \"{tabName}\".");
             if (Panels.Any(p => p.Tab == tabName && p.Panel.Name == panelName)) throw new ArgumentException($"The panel \"{panelName}\" already exists.");
             var panel = new RibbonPanel(panelName);
             Panels.Add((tabName, panel));
             return panel;
         }
 
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => Panels.Where(p => p.Tab == tabName).Select(p => p.Panel).ToList();
-
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
             var data = new DockablePaneProviderData();
             provider.SetupDockablePane(data);
             RegisteredPanes[id] = (title, provider);
-            _application.Panes[id] = new DockablePane(id, title, _application);
+            _application.Panes[id] = new DockablePane(_application);
         }
     }
 
@@ -141,8 +135,8 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         public Selection.Selection Selection { get; }
         public View ActiveView => Document.ActiveView;
-        public int RefreshCount { get; private set; }
-        public void RefreshActiveView() => RefreshCount++;
+        /// <summary>Redraws the view; the stand-in draws nothing.</summary>
+        public void RefreshActiveView() { }
     }
 
     public interface IExternalEventHandler
@@ -151,7 +145,7 @@ namespace Autodesk.Revit.UI
         string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted = 0, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted = 0, Pending, Denied }
 
     public class ExternalEvent : IDisposable
     {
@@ -193,17 +187,9 @@ namespace Autodesk.Revit.UI.Selection
 
 namespace Autodesk.Revit.UI.Events
 {
-    public class IdlingEventArgs : EventArgs
-    {
-        public void SetRaiseWithoutDelay() { }
-    }
+    public class IdlingEventArgs : EventArgs { }
 
-    public class DockableFrameVisibilityChangedEventArgs : EventArgs
-    {
-        internal DockableFrameVisibilityChangedEventArgs(DockablePaneId paneId, bool shown) { PaneId = paneId; DockableFrameShown = shown; }
-        public DockablePaneId PaneId { get; }
-        public bool DockableFrameShown { get; }
-    }
+    public class DockableFrameVisibilityChangedEventArgs : EventArgs { }
 }
 
 namespace Autodesk.Windows

@@ -12,7 +12,6 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string ToolTip { get; set; }
         public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public abstract class ButtonData : RibbonItemData
@@ -23,15 +22,9 @@ namespace Autodesk.Revit.UI
 
     public class PushButtonData : ButtonData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
-        {
-            AssemblyName = assemblyName;
-            ClassName = className;
-        }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { ClassName = className; }
 
-        public string AssemblyName { get; set; }
         public string ClassName { get; set; }
-        public string AvailabilityClassName { get; set; }
     }
 
     public abstract class RibbonItem
@@ -55,22 +48,15 @@ namespace Autodesk.Revit.UI
         {
             ItemText = data.Text;
             LargeImage = data.LargeImage;
-            Image = data.Image;
         }
 
         public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public class PushButton : RibbonButton
     {
-        internal PushButton(PushButtonData data) : base(data)
-        {
-            AssemblyName = data.AssemblyName;
-            ClassName = data.ClassName;
-        }
+        internal PushButton(PushButtonData data) : base(data) { ClassName = data.ClassName; }
 
-        public string AssemblyName { get; }
         public string ClassName { get; }
     }
 
@@ -78,10 +64,9 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<RibbonItem> _items = new List<RibbonItem>();
 
-        internal RibbonPanel(string name) { Name = name; Title = name; }
+        internal RibbonPanel(string name) { Name = name; }
 
         public string Name { get; }
-        public string Title { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
 
