@@ -49,7 +49,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Category> _items = new List<Category>();
         public bool Insert(Category category) { if (_items.Contains(category)) return false; _items.Add(category); return true; }
-        public bool Contains(Category category) => _items.Contains(category);
         public IEnumerator<Category> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

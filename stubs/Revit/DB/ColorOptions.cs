@@ -1,5 +1,5 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB): the host's colour settings, a white background with
-// blue selection colours until the host changes them.
+// blue selection colours.
 namespace Autodesk.Revit.DB
 {
     public class ColorOptions
@@ -8,8 +8,8 @@ namespace Autodesk.Revit.DB
 
         public static ColorOptions GetColorOptions() => _options;
 
-        public Color BackgroundColor { get; set; } = new Color(255, 255, 255);
-        public Color SelectionColor { get; set; } = new Color(0, 59, 189);
-        public Color PreselectionColor { get; set; } = new Color(0, 120, 215);
+        public Color BackgroundColor { get; } = new Color(255, 255, 255);
+        public Color SelectionColor { get; } = new Color(0, 59, 189);
+        public Color PreselectionColor { get; } = new Color(0, 120, 215);
     }
 }

@@ -3,11 +3,12 @@ using System;
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum RevitAPIEventStatus { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum RevitAPIEventStatus { Succeeded = 0 }
 
+    /// <summary>The stand-in raises an event when what it tells of has happened: it always succeeded.</summary>
     public class RevitAPIEventArgs : EventArgs
     {
-        public RevitAPIEventStatus Status { get; internal set; } = RevitAPIEventStatus.Succeeded;
+        public RevitAPIEventStatus Status => RevitAPIEventStatus.Succeeded;
     }
 
     public class DocumentOpenedEventArgs : RevitAPIEventArgs

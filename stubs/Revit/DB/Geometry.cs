@@ -41,12 +41,11 @@ namespace Autodesk.Revit.DB
         public Curve Curve { get; }
     }
 
-    public enum ViewDetailLevel { Undefined = 0, Coarse, Medium, Fine }
+    public enum ViewDetailLevel { Fine }
 
     public class Options
     {
         public bool ComputeReferences { get; set; }
         public ViewDetailLevel DetailLevel { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
     }
 }
