@@ -24,7 +24,7 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; }
         public ElementId Id { get; }
-        public virtual string Name { get => _name.Length == 0 && !(this is ElementType) ? Document?.GetElement(TypeId)?.Name ?? "" : _name; set => _name = value ?? ""; }
+        public string Name { get => _name.Length == 0 && !(this is ElementType) ? Document?.GetElement(TypeId)?.Name ?? "" : _name; internal set => _name = value ?? ""; }
         public Category Category { get; internal set; }
         public ParameterSet Parameters => _parameters;
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
@@ -106,11 +106,6 @@ namespace Autodesk.Revit.DB
         public override Location Location => new LocationCurve(new Line(LookupParameter("Length")?.AsDouble() ?? 0.0));
     }
 
-    public class Floor : Element
-    {
-        internal Floor(Document document, ElementId id) : base(document, id) { }
-    }
-
     public class CurtainSystem : Element
     {
         internal CurtainSystem(Document document, ElementId id) : base(document, id) { }
@@ -147,8 +142,6 @@ namespace Autodesk.Revit.DB
         internal HashSet<ElementId> TemporaryHidden;
         internal HashSet<ElementId> TemporaryIsolated;
 
-        private readonly DirectContext3DHandleOverrides _directContext3DHandleOverrides = new DirectContext3DHandleOverrides();
-
         internal View(Document document, ElementId id) : base(document, id) { }
 
         public bool CanBePrinted => true;
@@ -156,10 +149,10 @@ namespace Autodesk.Revit.DB
         /// <summary>Towards the viewer: a view looks down on the model.</summary>
         public XYZ ViewDirection { get; } = XYZ.BasisZ;
         public XYZ UpDirection { get; } = XYZ.BasisY;
-        public bool CropBoxActive => false; // a model file's views are not cropped
+        public bool CropBoxActive => false; // a model file's views are not cropped: no crop box is made
         public BoundingBoxXYZ CropBox => null;
         public TemporaryViewModes TemporaryViewModes { get; } = new TemporaryViewModes();
-        public DirectContext3DHandleOverrides GetDirectContext3DHandleOverrides() => _directContext3DHandleOverrides;
+        public DirectContext3DHandleOverrides GetDirectContext3DHandleOverrides() => new DirectContext3DHandleOverrides();
 
         public void HideElements(ICollection<ElementId> ids)
         {
@@ -172,6 +165,7 @@ namespace Autodesk.Revit.DB
             var removed = ids.Where(HiddenIds.Remove).ToList();
             Document?.Changed(() => HiddenIds.UnionWith(removed));
         }
+
         public void HideElementsTemporary(ICollection<ElementId> ids) { TemporaryHidden = new HashSet<ElementId>(ids); TemporaryIsolated = null; }
         public void IsolateElementsTemporary(ICollection<ElementId> ids) { TemporaryIsolated = new HashSet<ElementId>(ids); TemporaryHidden = null; }
         public bool IsInTemporaryViewMode(TemporaryViewMode mode) => TemporaryHidden != null || TemporaryIsolated != null;
@@ -221,7 +215,6 @@ namespace Autodesk.Revit.DB.Architecture
 
         public Level Level => Document.GetElement(LevelId) as Level;
         public double Area => LookupParameter("Area")?.AsDouble() ?? 0.0;
-        public string Number => LookupParameter("Number")?.AsString() ?? "";
         public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
             Boundary.Count == 0 ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.ToList() };
     }

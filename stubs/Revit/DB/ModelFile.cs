@@ -155,7 +155,6 @@ namespace Autodesk.Revit.DB
                 Element element;
                 if (category == "Rooms") element = new Architecture.Room(_doc, id);
                 else if (category == "Walls") element = new Wall(_doc, id);
-                else if (category == "Floors") element = new Floor(_doc, id);
                 else if (category == "Curtain Systems") element = new CurtainSystem(_doc, id);
                 else if (fields.TryGetValue("Type", out var type) && _doc.GetElement(Ref(type)) is FamilySymbol) element = new FamilyInstance(_doc, id);
                 else element = new Element(_doc, id);

@@ -9,13 +9,10 @@ namespace Autodesk.Revit.DB
         public XYZ MaximumPoint { get; }
     }
 
-    public class BoundingBoxXYZ
+    /// <summary>A view's crop box, read by the coordination model part; no view of a model file has one.</summary>
+    public abstract class BoundingBoxXYZ
     {
-        public XYZ Min { get; set; }
-        public XYZ Max { get; set; }
-
-        public bool IsPointInside(XYZ p) =>
-            p.X >= Min.X && p.Y >= Min.Y && p.Z >= Min.Z && p.X <= Max.X && p.Y <= Max.Y && p.Z <= Max.Z;
+        public abstract bool IsPointInside(XYZ point);
     }
 
     public class Plane
