@@ -44,7 +44,7 @@ namespace RevitHost
             }
 
             foreach (string tab in controlled.Tabs) Console.WriteLine($"Tab \"{tab}\"");
-            foreach (var (tab, panel) in controlled.Panels)
+            foreach (var (_, panel) in controlled.Panels)
             {
                 Console.WriteLine($"  Panel \"{panel.Name}\"{(panel.Visible ? "" : " (hidden)")}");
                 foreach (PushButton button in panel.GetItems().OfType<PushButton>())
@@ -56,8 +56,9 @@ namespace RevitHost
             Console.WriteLine($"Model \"{document.Title}\": {new FilteredElementCollector(document).GetElementCount()} elements");
             if (args.Length < 3) return 0;
 
+            string ns = className.Substring(0, className.LastIndexOf('.') + 1);
             string commandClass = controlled.Panels.SelectMany(p => p.Panel.GetItems()).OfType<PushButton>().FirstOrDefault(b => b.Name == args[2])?.ClassName
-                ?? (args[2].Contains(className.Substring(0, className.LastIndexOf('.'))) ? args[2] : className.Substring(0, className.LastIndexOf('.') + 1) + args[2]);
+                ?? (args[2].StartsWith(ns) ? args[2] : ns + args[2]);
             Dictionary<string, string> before = Snapshot(document);
             Console.WriteLine($"Command {commandClass}:");
             try

@@ -14,7 +14,7 @@ namespace Autodesk.Revit.DB
 
     public class ProjectPosition
     {
-        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { EastWest = eastWest; NorthSouth = northSouth; Elevation = elevation; Angle = angle; }
+        internal ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { EastWest = eastWest; NorthSouth = northSouth; Elevation = elevation; Angle = angle; }
 
         public double EastWest { get; }
         public double NorthSouth { get; }

@@ -60,15 +60,14 @@ namespace Autodesk.Revit.UI
 
         /// <summary>
         /// What the host does between user actions: raises Idling, then runs the external events raised
-        /// since the last idle (each handler gets this application). Returns how many handlers ran.
+        /// since the last idle (each handler gets this application).
         /// </summary>
-        public int Idle()
+        public void Idle()
         {
             Idling?.Invoke(this, new IdlingEventArgs());
             List<(IExternalEventHandler Handler, ExternalEvent Event)> pending;
             lock (Pending) { pending = Pending.ToList(); Pending.Clear(); }
             foreach (var item in pending) item.Handler.Execute(this);
-            return pending.Count;
         }
 
         internal void RaiseDockableFrameVisibilityChanged() =>
