@@ -1,6 +1,5 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB): shared parameter definitions and the project
 // parameter bindings that put a parameter on every element (or type) of the bound categories.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 // Stand-in for the Revit API (Autodesk.Revit.UI): task dialogs, which the stand-in writes to the
-// console (and keeps for the host to read), and dockable panes.
+// console, and dockable panes.
 using System;
-using System.Collections.Generic;
 
 namespace Autodesk.Revit.UI
 {
