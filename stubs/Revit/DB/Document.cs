@@ -53,10 +53,11 @@ namespace Autodesk.Revit.DB
             Schema.Erase(schema);
         }
 
-        /// <summary>Writes the views as a DWFx file: the stand-in lists each element of the model in it.</summary>
+        /// <summary>Writes the views as a DWFx file: the stand-in lists in it each element that the views show.</summary>
         public bool Export(string folder, string name, ViewSet views, DWFXExportOptions options)
         {
-            var lines = Elements.Values.Where(e => e.Category != null && !(e is ElementType)).Select(e => $"{e.Id}\t{e.Category.Name}\t{e.Name}");
+            var lines = views.SelectMany(v => new FilteredElementCollector(this, v.Id)).Where(e => e.Category != null).Distinct()
+                .Select(e => $"{e.Id}\t{e.Category.Name}\t{e.Name}");
             File.WriteAllLines(Path.Combine(folder, Path.ChangeExtension(name, ".dwfx")), lines);
             return true;
         }

@@ -40,8 +40,7 @@ namespace Autodesk.Revit.DB
                 var line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 try { reader.Record(line); }
-                catch (Exception ex) when (!(ex is FormatException)) { throw new FormatException($"{path}({number}): {ex.Message}", ex); }
-                catch (FormatException ex) { throw new FormatException($"{path}({number}): {ex.Message}", ex); }
+                catch (Exception ex) { throw new FormatException($"{path}({number}): {ex.Message}", ex); }
             }
             reader.Finish();
             return document;
