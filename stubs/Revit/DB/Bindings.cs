@@ -34,11 +34,9 @@ namespace Autodesk.Revit.DB
         public bool Contains(Definition definition) => _map.Any(m => m.Definition.Name == definition.Name);
 
         /// <summary>Binds the definition and gives each element of the bound categories the parameter (no value yet).</summary>
-        public bool Insert(Definition definition, Binding binding) => !Contains(definition) && ReInsert(definition, binding);
-
-        public bool ReInsert(Definition definition, Binding binding)
+        public bool Insert(Definition definition, Binding binding)
         {
-            _map.RemoveAll(m => m.Definition.Name == definition.Name);
+            if (Contains(definition)) return false;
             _map.Add((definition, binding));
             var categories = ((ElementBinding)binding).Categories;
             foreach (var element in _document.Elements.Values.Where(e => e.Category != null && categories.Contains(e.Category)))

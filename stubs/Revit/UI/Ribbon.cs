@@ -6,51 +6,39 @@ using System.Linq;
 
 namespace Autodesk.Revit.UI
 {
-    public abstract class RibbonItemData
+    public class PushButtonData
     {
-        protected RibbonItemData(string name) { Name = name; }
+        public PushButtonData(string name, string text, string assemblyName, string className)
+        {
+            Name = name;
+            Text = text;
+            ClassName = className;
+        }
+
         public string Name { get; }
+        public string Text { get; }
+        public string ClassName { get; }
         public string ToolTip { get; set; }
         public object LargeImage { get; set; }
     }
 
-    public abstract class ButtonData : RibbonItemData
+    /// <summary>A button on a panel: it shows its data's text, tool tip and image until the add-in changes them.</summary>
+    public class RibbonButton
     {
-        protected ButtonData(string name, string text) : base(name) { Text = text; }
-        public string Text { get; set; }
-    }
-
-    public class PushButtonData : ButtonData
-    {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { ClassName = className; }
-
-        public string ClassName { get; set; }
-    }
-
-    public abstract class RibbonItem
-    {
-        protected RibbonItem(RibbonItemData data)
+        internal RibbonButton(PushButtonData data)
         {
             Name = data.Name;
+            ItemText = data.Text;
             ToolTip = data.ToolTip;
+            LargeImage = data.LargeImage;
         }
 
         public string Name { get; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
+        public object LargeImage { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
-    }
-
-    public class RibbonButton : RibbonItem
-    {
-        protected RibbonButton(ButtonData data) : base(data)
-        {
-            ItemText = data.Text;
-            LargeImage = data.LargeImage;
-        }
-
-        public object LargeImage { get; set; }
     }
 
     public class PushButton : RibbonButton
@@ -62,7 +50,7 @@ namespace Autodesk.Revit.UI
 
     public class RibbonPanel
     {
-        private readonly List<RibbonItem> _items = new List<RibbonItem>();
+        private readonly List<PushButton> _items = new List<PushButton>();
 
         internal RibbonPanel(string name) { Name = name; }
 
@@ -70,14 +58,14 @@ namespace Autodesk.Revit.UI
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
 
-        public RibbonItem AddItem(RibbonItemData itemData)
+        public PushButton AddItem(PushButtonData itemData)
         {
             if (_items.Any(i => i.Name == itemData.Name)) throw new ArgumentException($"The panel already has an item named \"{itemData.Name}\".");
-            var item = itemData is PushButtonData push ? new PushButton(push) : throw new ArgumentException("Only push buttons are supported.");
+            var item = new PushButton(itemData);
             _items.Add(item);
             return item;
         }
 
-        public IList<RibbonItem> GetItems() => _items.ToList();
+        public IList<PushButton> GetItems() => _items.ToList();
     }
 }
