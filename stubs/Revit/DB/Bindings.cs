@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
     public abstract class ElementBinding : Binding
     {
         protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
-        public CategorySet Categories { get; set; }
+        public CategorySet Categories { get; }
     }
 
     public class InstanceBinding : ElementBinding
@@ -65,8 +65,8 @@ namespace Autodesk.Revit.DB
     public class ExternalDefinitionCreationOptions
     {
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
-        public string Name { get; set; }
-        public ForgeTypeId Type { get; set; }
+        public string Name { get; }
+        public ForgeTypeId Type { get; }
     }
 
     /// <summary>A shared parameter file, kept in memory by the application for its path.</summary>

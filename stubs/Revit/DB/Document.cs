@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
         }
 
         public ApplicationServices.Application Application { get; }
-        public string PathName { get; internal set; }
+        public string PathName { get; }
         public string Title { get; internal set; }
         public bool IsFamilyDocument => false; // a model file holds a project
         public Settings Settings { get; } = new Settings();

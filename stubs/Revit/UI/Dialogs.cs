@@ -47,7 +47,7 @@ namespace Autodesk.Revit.UI
     {
         /// <summary>The pane's content (a WPF element in the host).</summary>
         public object FrameworkElement { get; set; }
-        public DockablePaneState InitialState { get; set; } = new DockablePaneState();
+        public DockablePaneState InitialState { get; } = new DockablePaneState();
     }
 
     public static class DockablePanes
