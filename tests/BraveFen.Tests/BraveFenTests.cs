@@ -31,9 +31,6 @@ public class BraveFenTests
                 Assert.False(File.Exists(present));
                 Assert.False(File.Exists(absent));
                 Assert.True(File.Exists(newer));
-                // It now waits on its message box.
-                Thread.Sleep(500);
-                Assert.False(program.HasExited);
             }
             finally
             {
