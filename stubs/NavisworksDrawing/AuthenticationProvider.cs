@@ -1,5 +1,9 @@
 // Stand-in for the renderer's sign-in hook: the host registers the provider that gives the token
-// for reading cloud models.
+// for reading cloud models (the cloud clients read with it too).
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("LightboxCore")]
+
 namespace NavisworksDrawing
 {
     public abstract class AuthenticationProvider

@@ -22,6 +22,7 @@ public class CloudLinkTests : HostTest
     [Fact]
     public async Task ManifestListsTheFilesOfItsSvfViews()
     {
+        SignIn();
         Manifest manifest = await ForgeGateway.GetVersionManifest(Version2, "US");
 
         List<DerivativeResourceInfo> found = DerivativeManifestsUtils.FindRelevantResources(manifest);
