@@ -46,7 +46,7 @@ namespace Autodesk.Revit.UI
         public IntPtr MainWindowHandle => IntPtr.Zero;
 
         public event EventHandler<IdlingEventArgs> Idling;
-        public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged;
+        internal event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged;
 
         public UIDocument OpenAndActivateDocument(string fileName)
         {
@@ -125,7 +125,7 @@ namespace Autodesk.Revit.UI
 
     public class UIDocument
     {
-        public UIDocument(Document document)
+        internal UIDocument(Document document)
         {
             Document = document;
             Selection = new Selection.Selection(document.InitialSelection);
@@ -133,7 +133,6 @@ namespace Autodesk.Revit.UI
 
         public Document Document { get; }
         public Selection.Selection Selection { get; }
-        public View ActiveView => Document.ActiveView;
         /// <summary>Redraws the view; the stand-in draws nothing.</summary>
         public void RefreshActiveView() { }
     }
@@ -143,8 +142,6 @@ namespace Autodesk.Revit.UI
         void Execute(UIApplication app);
         string GetName();
     }
-
-    public enum ExternalEventRequest { Accepted = 0, Pending, Denied }
 
     public class ExternalEvent : IDisposable
     {
@@ -157,16 +154,15 @@ namespace Autodesk.Revit.UI
 
         public bool IsPending { get { var app = UIApplication.Current; if (app == null) return false; lock (app.Pending) return app.Pending.Any(p => p.Event == this); } }
 
-        public ExternalEventRequest Raise()
+        public void Raise()
         {
             var app = UIApplication.Current;
-            if (_disposed || app == null) return ExternalEventRequest.Denied;
+            if (_disposed || app == null) return;
             lock (app.Pending)
             {
-                if (app.Pending.Any(p => p.Event == this)) return ExternalEventRequest.Pending;
+                if (app.Pending.Any(p => p.Event == this)) return;
                 app.Pending.Add((_handler, this));
             }
-            return ExternalEventRequest.Accepted;
         }
 
         public void Dispose() { _disposed = true; }

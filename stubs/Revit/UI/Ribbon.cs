@@ -15,9 +15,9 @@ namespace Autodesk.Revit.UI
             ClassName = className;
         }
 
-        public string Name { get; }
-        public string Text { get; }
-        public string ClassName { get; }
+        internal string Name { get; }
+        internal string Text { get; }
+        internal string ClassName { get; }
         public string ToolTip { get; set; }
         public object LargeImage { get; set; }
     }
