@@ -1,6 +1,5 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB): shared parameter definitions and the project
 // parameter bindings that put a parameter on every element (or type) of the bound categories.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,27 +10,27 @@ namespace Autodesk.Revit.DB
     public abstract class ElementBinding : Binding
     {
         protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
-        public CategorySet Categories { get; }
+        internal CategorySet Categories { get; }
     }
 
     public class InstanceBinding : ElementBinding
     {
-        public InstanceBinding(CategorySet categories) : base(categories) { }
+        internal InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
     public class TypeBinding : ElementBinding
     {
-        public TypeBinding(CategorySet categories) : base(categories) { }
+        internal TypeBinding(CategorySet categories) : base(categories) { }
     }
 
-    public class BindingMap : IEnumerable<Binding>
+    public class BindingMap
     {
         private readonly Document _document;
         private readonly List<(Definition Definition, Binding Binding)> _map = new List<(Definition, Binding)>();
 
         internal BindingMap(Document document) { _document = document; }
 
-        public bool Contains(Definition definition) => _map.Any(m => m.Definition.Name == definition.Name);
+        private bool Contains(Definition definition) => _map.Any(m => m.Definition.Name == definition.Name);
 
         /// <summary>Binds the definition and gives each element of the bound categories the parameter (no value yet).</summary>
         public bool Insert(Definition definition, Binding binding)
@@ -48,8 +47,6 @@ namespace Autodesk.Revit.DB
         }
 
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(_map);
-        public IEnumerator<Binding> GetEnumerator() => _map.Select(m => m.Binding).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinitionBindingMapIterator
@@ -65,8 +62,8 @@ namespace Autodesk.Revit.DB
     public class ExternalDefinitionCreationOptions
     {
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
-        public string Name { get; }
-        public ForgeTypeId Type { get; }
+        internal string Name { get; }
+        internal ForgeTypeId Type { get; }
     }
 
     /// <summary>A shared parameter file, kept in memory by the application for its path.</summary>
@@ -76,7 +73,7 @@ namespace Autodesk.Revit.DB
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         private readonly List<DefinitionGroup> _groups = new List<DefinitionGroup>();
         public DefinitionGroup get_Item(string name) => _groups.FirstOrDefault(g => g.Name == name);
@@ -86,18 +83,16 @@ namespace Autodesk.Revit.DB
             _groups.Add(group);
             return group;
         }
-        public IEnumerator<DefinitionGroup> GetEnumerator() => _groups.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinitionGroup
     {
         internal DefinitionGroup(string name) { Name = name; }
-        public string Name { get; }
+        internal string Name { get; }
         public Definitions Definitions { get; } = new Definitions();
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         private readonly List<Definition> _definitions = new List<Definition>();
         public Definition get_Item(string name) => _definitions.FirstOrDefault(d => d.Name == name);
@@ -107,7 +102,5 @@ namespace Autodesk.Revit.DB
             _definitions.Add(definition);
             return definition;
         }
-        public IEnumerator<Definition> GetEnumerator() => _definitions.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -6,14 +6,12 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory
     {
-        INVALID = -1,
         OST_Walls = -2001000, OST_Floors, OST_Roofs, OST_StructuralColumns, OST_StructuralFraming, OST_Stairs,
         OST_Rooms, OST_Areas, OST_EdgeSlab, OST_AreaRein
     }
 
     public enum BuiltInParameter
     {
-        INVALID = -1,
         KEYNOTE_PARAM = -1001000, ROOM_HEIGHT, HOST_AREA_COMPUTED, STAIRS_BASE_LEVEL, ELEM_EXTERNAL_DATA_STATUS_PARAM
     }
 
@@ -29,10 +27,10 @@ namespace Autodesk.Revit.DB
 
         internal static string Get(BuiltInCategory category) => Labels.TryGetValue(category, out var label) ? label : category.ToString();
 
-        internal static BuiltInCategory Find(string name)
+        internal static BuiltInCategory? Find(string name)
         {
             foreach (var pair in Labels) if (pair.Value == name || pair.Key.ToString() == name) return pair.Key;
-            return BuiltInCategory.INVALID;
+            return null;
         }
     }
 

@@ -25,9 +25,9 @@ namespace Autodesk.Revit.DB
 
     public class CategoryNameMap : IEnumerable<Category>
     {
-        protected readonly List<Category> Items = new List<Category>();
+        private readonly List<Category> Items = new List<Category>();
 
-        public Category get_Item(string name) => Items.FirstOrDefault(c => c.Name == name);
+        internal Category get_Item(string name) => Items.FirstOrDefault(c => c.Name == name);
         public CategoryNameMapIterator ForwardIterator() => new CategoryNameMapIterator(Items);
         public IEnumerator<Category> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

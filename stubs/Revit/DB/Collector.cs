@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB
         public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
         public ElementCategoryFilter(BuiltInCategory category, bool inverted) : this(new ElementId(category), inverted) { }
         public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
-        public ElementCategoryFilter(ElementId categoryId, bool inverted) : base(inverted) { CategoryId = categoryId; }
+        private ElementCategoryFilter(ElementId categoryId, bool inverted) : base(inverted) { CategoryId = categoryId; }
 
         public ElementId CategoryId { get; }
         internal override bool Passes(Element element) => element.Category != null && element.Category.Id == CategoryId;
@@ -53,12 +53,6 @@ namespace Autodesk.Revit.DB
         {
             var view = document.GetElement(viewId) as View;
             _elements = _elements.Where(e => !(e is ElementType) && (view == null || view.IsElementVisibleInTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate, e.Id)));
-        }
-
-        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) : this(document)
-        {
-            var ids = new HashSet<ElementId>(elementIds);
-            _elements = _elements.Where(e => ids.Contains(e.Id));
         }
 
         private FilteredElementCollector Where(Func<Element, bool> predicate)

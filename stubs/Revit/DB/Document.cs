@@ -1,7 +1,6 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB): a document holding the elements, categories,
 // project parameter bindings and units that its model file put in, changed only inside transactions.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,7 +55,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Writes the views as a DWFx file: the stand-in lists in it each element that the views show.</summary>
         public bool Export(string folder, string name, ViewSet views, DWFXExportOptions options)
         {
-            var lines = views.SelectMany(v => new FilteredElementCollector(this, v.Id)).Where(e => e.Category != null).Distinct()
+            var lines = views.Views.SelectMany(v => new FilteredElementCollector(this, v.Id)).Where(e => e.Category != null).Distinct()
                 .Select(e => $"{e.Id}\t{e.Category.Name}\t{e.Name}");
             File.WriteAllLines(Path.Combine(folder, Path.ChangeExtension(name, ".dwfx")), lines);
             return true;
@@ -75,8 +74,8 @@ namespace Autodesk.Revit.DB
             var category = Settings.Categories.get_Item(name);
             if (category != null) return category;
             var builtIn = BuiltInCategoryLabels.Find(name);
-            category = new Category(builtIn != BuiltInCategory.INVALID ? new ElementId(builtIn) : NewId(),
-                builtIn != BuiltInCategory.INVALID ? LabelUtils.GetLabelFor(builtIn) : name);
+            category = new Category(builtIn != null ? new ElementId(builtIn.Value) : NewId(),
+                builtIn != null ? LabelUtils.GetLabelFor(builtIn.Value) : name);
             Settings.Categories.Add(category);
             return category;
         }
@@ -102,7 +101,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum TransactionStatus { Uninitialized = 0, Started, RolledBack, Committed }
+    internal enum TransactionStatus { Uninitialized = 0, Started, RolledBack, Committed }
 
     public class Transaction : IDisposable
     {
@@ -112,31 +111,30 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document) { _document = document; }
         public Transaction(Document document, string name) : this(document) { }
 
-        public TransactionStatus Start() { _document.BeginTransaction(); return _status = TransactionStatus.Started; }
+        public void Start() { _document.BeginTransaction(); _status = TransactionStatus.Started; }
 
-        public TransactionStatus Commit()
+        public void Commit()
         {
             if (_status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
             _document.EndTransaction(true);
-            return _status = TransactionStatus.Committed;
+            _status = TransactionStatus.Committed;
         }
 
-        public TransactionStatus RollBack()
+        public void RollBack()
         {
             if (_status != TransactionStatus.Started) throw new InvalidOperationException("The transaction has not been started.");
             _document.EndTransaction(false);
-            return _status = TransactionStatus.RolledBack;
+            _status = TransactionStatus.RolledBack;
         }
 
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
     }
 
-    public class ViewSet : IEnumerable<View>
+    public class ViewSet
     {
         private readonly List<View> _views = new List<View>();
         public bool Insert(View view) { if (_views.Contains(view)) return false; _views.Add(view); return true; }
-        public IEnumerator<View> GetEnumerator() => _views.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal IEnumerable<View> Views => _views;
     }
 
     public class DWFXExportOptions
@@ -145,9 +143,5 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>The elements the host hands to a command: the stand-in hands none.</summary>
-    public class ElementSet : IEnumerable<Element>
-    {
-        public IEnumerator<Element> GetEnumerator() => Enumerable.Empty<Element>().GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class ElementSet { }
 }

@@ -1,14 +1,13 @@
 // Stand-in for the Revit API (Autodesk.Revit.DB): the id of an element, category or parameter.
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : System.IEquatable<ElementId>, System.IComparable<ElementId>
+    public class ElementId : System.IEquatable<ElementId>
     {
         public static readonly ElementId InvalidElementId = new ElementId(-1L);
 
         public ElementId(int id) : this((long)id) { }
         public ElementId(long id) { Value = id; }
         public ElementId(BuiltInCategory category) : this((long)category) { }
-        public ElementId(BuiltInParameter parameter) : this((long)parameter) { }
 
         public long Value { get; }
         public int IntegerValue => (int)Value;
@@ -16,7 +15,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
-        public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public override string ToString() => Value.ToString();
 
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);

@@ -62,7 +62,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             _fields = fields;
         }
 
-        public Guid GUID { get; }
+        internal Guid GUID { get; }
 
         public Field GetField(string name) => _fields.FirstOrDefault(f => f.FieldName == name);
 

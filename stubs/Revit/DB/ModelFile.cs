@@ -24,7 +24,7 @@ using Autodesk.Revit.ApplicationServices;
 
 namespace Autodesk.Revit.DB
 {
-    public static class ModelFile
+    internal static class ModelFile
     {
         private static readonly string[] Specials =
             { "id", "Category", "Type", "Family", "Name", "Level", "Host", "Room", "FromRoom", "ToRoom", "Materials", "Boundary", "Solid" };

@@ -37,13 +37,13 @@ namespace Autodesk.Revit.DB
 
     public class InternalDefinition : Definition
     {
-        internal InternalDefinition(string name, ForgeTypeId spec, BuiltInParameter builtInParameter = BuiltInParameter.INVALID)
+        internal InternalDefinition(string name, ForgeTypeId spec, BuiltInParameter? builtInParameter = null)
             : base(name, spec) { BuiltInParameter = builtInParameter; }
 
-        public BuiltInParameter BuiltInParameter { get; }
+        internal BuiltInParameter? BuiltInParameter { get; }
     }
 
-    public class ExternalDefinition : Definition
+    internal class ExternalDefinition : Definition
     {
         internal ExternalDefinition(string name, ForgeTypeId spec) : base(name, spec) { }
     }
@@ -102,7 +102,6 @@ namespace Autodesk.Revit.DB
         public bool Set(double value) => StorageType == StorageType.Double && Assign(value);
         public bool Set(int value) => (StorageType == StorageType.Integer && Assign(value)) || (StorageType == StorageType.Double && Assign((double)value));
         public bool Set(string value) => StorageType == StorageType.String && Assign(value);
-        public bool Set(ElementId value) => StorageType == StorageType.ElementId && Assign(value);
 
         /// <summary>Parses a value typed in display units ("12.5", "12.5 m²") and stores it.</summary>
         public bool SetValueString(string text)

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.DB
 {
     public class ForgeTypeId
     {
-        public ForgeTypeId() : this("") { }
+        internal ForgeTypeId() : this("") { }
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
 
         public string TypeId { get; }
@@ -37,10 +37,10 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId CubicCentimeters { get; } = new ForgeTypeId("unit:cubicCentimeters");
         public static ForgeTypeId CubicMillimeters { get; } = new ForgeTypeId("unit:cubicMillimeters");
         public static ForgeTypeId CubicYards { get; } = new ForgeTypeId("unit:cubicYards");
-        public static ForgeTypeId Kilograms { get; } = new ForgeTypeId("unit:kilograms");
+        internal static ForgeTypeId Kilograms { get; } = new ForgeTypeId("unit:kilograms");
         public static ForgeTypeId Degrees { get; } = new ForgeTypeId("unit:degrees");
         public static ForgeTypeId SlopeDegrees { get; } = new ForgeTypeId("unit:slopeDegrees");
-        public static ForgeTypeId Currency { get; } = new ForgeTypeId("unit:currency");
+        internal static ForgeTypeId Currency { get; } = new ForgeTypeId("unit:currency");
     }
 
     public static class SpecTypeId
@@ -49,7 +49,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Area { get; } = new ForgeTypeId("spec:area");
         public static ForgeTypeId Volume { get; } = new ForgeTypeId("spec:volume");
         public static ForgeTypeId Mass { get; } = new ForgeTypeId("spec:mass");
-        public static ForgeTypeId Angle { get; } = new ForgeTypeId("spec:angle");
+        internal static ForgeTypeId Angle { get; } = new ForgeTypeId("spec:angle");
         public static ForgeTypeId Number { get; } = new ForgeTypeId("spec:number");
         public static ForgeTypeId Currency { get; } = new ForgeTypeId("spec:currency");
         public static ForgeTypeId PipeSize { get; } = new ForgeTypeId("spec:pipeSize");
@@ -58,10 +58,10 @@ namespace Autodesk.Revit.DB
         public static class String { public static ForgeTypeId Text { get; } = new ForgeTypeId("spec:text"); }
         public static class Int { public static ForgeTypeId Integer { get; } = new ForgeTypeId("spec:integer"); }
         public static class Boolean { public static ForgeTypeId YesNo { get; } = new ForgeTypeId("spec:yesNo"); }
-        public static class Reference { public static ForgeTypeId Material { get; } = new ForgeTypeId("spec:material"); }
+        internal static class Reference { public static ForgeTypeId Material { get; } = new ForgeTypeId("spec:material"); }
     }
 
-    public static class GroupTypeId
+    internal static class GroupTypeId
     {
         public static ForgeTypeId Data { get; } = new ForgeTypeId("group:data");
     }

@@ -4,7 +4,7 @@ namespace Autodesk.Revit.DB
     public class XYZ
     {
         public static XYZ Zero { get; } = new XYZ(0, 0, 0);
-        public static XYZ BasisX { get; } = new XYZ(1, 0, 0);
+        internal static XYZ BasisX { get; } = new XYZ(1, 0, 0);
         public static XYZ BasisY { get; } = new XYZ(0, 1, 0);
         public static XYZ BasisZ { get; } = new XYZ(0, 0, 1);
 

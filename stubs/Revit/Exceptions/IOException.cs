@@ -3,6 +3,6 @@ namespace Autodesk.Revit.Exceptions
 {
     public class IOException : System.Exception
     {
-        public IOException(string message) : base(message) { }
+        internal IOException(string message) : base(message) { }
     }
 }

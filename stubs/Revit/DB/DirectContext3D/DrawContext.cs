@@ -35,7 +35,7 @@ namespace Autodesk.Revit.DB.DirectContext3D
 
     public class ClipPlane
     {
-        public ClipPlane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
+        internal ClipPlane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
 
         public XYZ Normal { get; }
         public XYZ Origin { get; }
