@@ -41,7 +41,7 @@ namespace LightboxCoreImpl
 
     public class ApiRequestException : Exception
     {
-        public ApiRequestException(HttpStatusCode statusCode) : base("The service answered " + (int)statusCode + ".")
+        internal ApiRequestException(HttpStatusCode statusCode) : base("The service answered " + (int)statusCode + ".")
         {
             StatusCode = statusCode;
         }

@@ -1,19 +1,11 @@
 // Stand-in for LightboxCore.Model: the objects of a model view and their properties.
-using System.Collections.Generic;
 
 namespace LightboxCore.Model
 {
-    public class Tree<T>
-    {
-        public T Data { get; set; }
-        public List<Tree<T>> Children { get; set; }
-    }
+    /// <summary>A node of a view's object hierarchy: the part keeps the hierarchy but reads nothing of its nodes.</summary>
+    public class Tree<T> { }
 
-    public class ModelViewObjectData
-    {
-        public int ObjectId { get; set; }
-        public string Name { get; set; }
-    }
+    public class ModelViewObjectData { }
 
     public class ModelViewObjectProperties
     {
