@@ -14,14 +14,13 @@ namespace ExpandableGridView
 
     public class ExpandingEventArgs : EventArgs
     {
-        public ExpandingEventArgs(TreeGridNode node) { Node = node; }
+        internal ExpandingEventArgs(TreeGridNode node) { Node = node; }
         public TreeGridNode Node { get; }
-        public bool Cancel { get; set; }
     }
 
     public class TextButtonClickedEventArgs : EventArgs
     {
-        public TextButtonClickedEventArgs(int columnIndex, int rowIndex) { ColumnIndex = columnIndex; RowIndex = rowIndex; }
+        internal TextButtonClickedEventArgs(int columnIndex, int rowIndex) { ColumnIndex = columnIndex; RowIndex = rowIndex; }
         public int ColumnIndex { get; }
         public int RowIndex { get; }
     }
@@ -46,11 +45,9 @@ namespace ExpandableGridView
         public event ExpandingEventHandler NodeExpanding;
         public event TextButtonClickedEventHandler TextButtonClicked;
 
-        internal bool RaiseExpanding(TreeGridNode node)
+        internal void RaiseExpanding(TreeGridNode node)
         {
-            var args = new ExpandingEventArgs(node);
-            NodeExpanding?.Invoke(this, args);
-            return !args.Cancel;
+            NodeExpanding?.Invoke(this, new ExpandingEventArgs(node));
         }
 
         /// <summary>Shows the node as the row at <paramref name="index"/>, with its expanded children; returns the index after them.</summary>
@@ -101,7 +98,8 @@ namespace ExpandableGridView
         public bool Expand()
         {
             var grid = Grid;
-            if (IsExpanded || grid == null || !grid.RaiseExpanding(this)) return false;
+            if (IsExpanded || grid == null) return false;
+            grid.RaiseExpanding(this);
             IsExpanded = true;
             if (DataGridView != null)
             {
