@@ -669,6 +669,7 @@ namespace Autodesk.CoordinationModelDB
             }
             catch (Exception e)
             {
+                status = DrawingCreateStatus.Error;
                 string errMsg = "Exception during svf access: \n" + e.Message;
                 Application.PostInHouseDbgWarn(errMsg, "Lee Harrow", "2021/07/22");
             }
@@ -3172,7 +3173,7 @@ namespace Autodesk.CoordinationModelDB
                     if (bObjectHidden == true || overrideColor != null)
                     {
                         // A category entry hides or colours every object the cache lists under it.
-                        // A single-element entry is always added as hidden, whatever its colour.
+                        // A single-element entry is hidden or coloured according to its own settings.
                         if (graphicsData.GraphicsType == DirectContext3DGraphicsType.eCategory)
                         {
                             HashSet<string> objExtIdInCat = ModelViewObjects.GetObjectExternalIdsInCategoryFromCache(strProjId, strRegion, strItemId, strVersion, strViewName, graphicsData.GraphicsId);
@@ -3188,7 +3189,7 @@ namespace Autodesk.CoordinationModelDB
                                     if (overrideColor != null)
                                     {
                                         // Remember the color for this object.
-                                        intColoredIds.Add(objExtIdInCatQueryResult, overrideColor);
+                                        intColoredIds.TryAdd(objExtIdInCatQueryResult, overrideColor);
                                     }
 
                                     intObjIds.Add(objExtIdInCatQueryResult);
@@ -3198,7 +3199,14 @@ namespace Autodesk.CoordinationModelDB
                         else if(graphicsData.GraphicsType == DirectContext3DGraphicsType.eCategoryElement)
                         {
                             intObjIds.Add(graphicsData.GraphicsId);
-                            intHiddenIds.Add(graphicsData.GraphicsId);
+                            if (bObjectHidden == true)
+                            {
+                                intHiddenIds.Add(graphicsData.GraphicsId);
+                            }
+                            if (overrideColor != null)
+                            {
+                                intColoredIds[graphicsData.GraphicsId] = overrideColor;
+                            }
                         }
                     }
                 }
