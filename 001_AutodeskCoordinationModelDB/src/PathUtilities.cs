@@ -133,7 +133,15 @@ namespace Autodesk.CoordinationModelDB
                 string origCurrDir = Directory.GetCurrentDirectory();
                 // The current directory is process-wide. It is changed only for the one
                 // GetFullPath call and put back straight after it.
-                Directory.SetCurrentDirectory(directory);
+                try
+                {
+                    Directory.SetCurrentDirectory(directory);
+                }
+                catch (Exception)
+                {
+                    CoordinationModelDBApplication.WriteJournalComment("CoordinationModel MakeAbsolutePathFromDocument failed because document directory could not be set as current directory.");
+                    return relativePath;
+                }
 
                 // For example, "..\c\x.rvt" with the document folder "C:\a\b" gives
                 // "C:\a\c\x.rvt".
