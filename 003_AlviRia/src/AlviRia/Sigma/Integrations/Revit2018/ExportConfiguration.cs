@@ -454,7 +454,11 @@ namespace AlviRia.Sigma.Integrations.Revit2018
                 RevitUtilities.SetParameterValue(curtainType, _config.ObjectTypeCostReferenceParameter, exportType.Code);
                 RevitUtilities.SetParameterValue(curtainType, new GroupByParameter("Description"), exportType.Description);
 
-                foreach(ElementId materialId in curtain.GetMaterialIds(false))
+                ICollection<ElementId> curtainMaterialIds = null;
+                try { curtainMaterialIds = curtain.GetMaterialIds(false); }
+                catch { }
+                if (curtainMaterialIds != null)
+                foreach(ElementId materialId in curtainMaterialIds)
                 {
                     Material material = curtain.Document.GetElement(materialId) as Material;
                     if (material != null)
@@ -513,9 +517,9 @@ namespace AlviRia.Sigma.Integrations.Revit2018
                 // Get exporter configuration
                 var _config = new ExportConfiguration.ExportConfiguration();
                 SigmaRevitToolsApplication.ExtensibleStorage(ref schemaGuid, doc).LoadConfig(_config);
-                // With no saved file name, the default is the model path with ".rvt" replaced by
+                // With no saved file name, the default is the model path with its extension replaced by
                 // ".sig". For example, C:\x\a.rvt becomes C:\x\a.sig.
-                if (doc.Title != null && string.IsNullOrWhiteSpace(_config.SigmaFileName)) _config.SigmaFileName = doc.PathName.Replace(".rvt", ".sig");
+                if (doc.Title != null && string.IsNullOrWhiteSpace(_config.SigmaFileName)) _config.SigmaFileName = System.IO.Path.ChangeExtension(doc.PathName, ".sig");
 
                 bool isSigmaInstalled = InstallationUtils.IsSigmaInstalled();
 
