@@ -84,9 +84,8 @@ namespace AlviRia.Sigma.Integrations.Revit2018.ImportElement
                             var geometryObjects = ge.GetEnumerator();
                             geometryObjects.Reset();
 
-                            // The loop runs only when the enumerator's Current is non-null right
-                            // after Reset.
-                            if (ge != null && geometryObjects.Current != null)
+                            // The loop runs over every geometry object after Reset.
+                            if (ge != null)
                             {
                                 while (geometryObjects.MoveNext())
                                 {
@@ -119,7 +118,7 @@ namespace AlviRia.Sigma.Integrations.Revit2018.ImportElement
                                 var geomObjectsForLengths = geom.GetEnumerator();
                                 geomObjectsForLengths.Reset();
 
-                                if (geom != null && geomObjectsForLengths.Current != null)
+                                if (geom != null)
                                 {
                                     while (geomObjectsForLengths.MoveNext())
                                     {
@@ -155,7 +154,7 @@ namespace AlviRia.Sigma.Integrations.Revit2018.ImportElement
                                 var vGeomObjects = volGeom.GetEnumerator();
                                 vGeomObjects.Reset();
 
-                                if (volGeom != null && vGeomObjects.Current != null)
+                                if (volGeom != null)
                                 {
                                     while (vGeomObjects.MoveNext())
                                     {
