@@ -315,6 +315,10 @@ namespace AlviRia.Sigma.Integrations.Revit2018
 		            //the file is unavailable: being used by another process
 		            return true;
 		        }
+		        catch (UnauthorizedAccessException)
+		        {
+		            return true;
+		        }
 		    }
 		    // A file that does not exist counts as not locked.
 		    return false;
