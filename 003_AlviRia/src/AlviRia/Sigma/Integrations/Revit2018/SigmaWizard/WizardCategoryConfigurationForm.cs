@@ -378,10 +378,18 @@ namespace AlviRia.Sigma.Integrations.Revit2018.SigmaWizard
 
 		private void Search(string searchFor)
 		{
-			// The filter text is a case-insensitive regular expression, so "(" makes the Regex
-			// constructor throw. An empty filter matches every row: all rows are shown again and
-			// nothing is expanded.
-			Regex re = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			// The filter text is a case-insensitive regular expression, so an invalid pattern such
+			// as "(" leaves the rows as they are. An empty filter matches every row: all rows are
+			// shown again and nothing is expanded.
+			Regex re;
+			try
+			{
+				re = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			}
+			catch (ArgumentException)
+			{
+				return;
+			}
 			List<TreeGridNode> rows = GetAllGridRows();
 			foreach (TreeGridNode node in rows)
 			{
