@@ -106,6 +106,7 @@ namespace AlviRia.Sigma.Integrations.Revit2018.SigmaWizard
                         // still reaches Succeeded.
                         if (sigmaProject == null && !string.IsNullOrEmpty(message))
                         {
+                            RevitUtilities.EnableTypeCoding(commandData.Application);
                             return Result.Failed;
                         }
                     }
