@@ -39,8 +39,8 @@ namespace AlviRia.Sigma.Integrations.Revit2019
         {
             try
             {
-                // Type coding is disabled while the dialog runs and enabled again only on the
-                // success path; an exception leaves it disabled.
+                // Type coding is disabled while the dialog runs and enabled again on the
+                // success path or in the exception handler.
                 RevitUtilities.DisableTypeCoding(commandData.Application);
                 var document = commandData.Application.ActiveUIDocument.Document;
 
@@ -52,9 +52,9 @@ namespace AlviRia.Sigma.Integrations.Revit2019
                 SigmaRevitToolsApplication.ExtensibleStorage(ref tempId, document).LoadConfig(_config);
 
                 // Without a stored file name, the export file defaults to the model path with
-                // ".rvt" replaced by ".sig".
+                // its extension replaced by ".sig".
                 if (document.Title != null && String.IsNullOrWhiteSpace(_config.SigmaFileName))
-                    _config.SigmaFileName = document.PathName.Replace(".rvt", ".sig");
+                    _config.SigmaFileName = System.IO.Path.ChangeExtension(document.PathName, ".sig");
 
                 bool installed = InstallationUtils.IsSigmaInstalled();
 
@@ -109,6 +109,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019
             }
             catch (Exception ex)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message); 
             }           
         }
