@@ -481,7 +481,15 @@ namespace AlviRia.Sigma.Integrations.Revit2019
                 RevitUtilities.SetParameterValue(objType, _config.ObjectTypeCostReferenceParameter, objectType.Code);
                 RevitUtilities.SetParameterValue(objType, new GroupByParameter("Description"), objectType.Description);
 
-                var materialIds = element.GetMaterialIds(false);
+                ICollection<ElementId> materialIds = null;
+                try
+                {
+                    materialIds = element.GetMaterialIds(false);
+                }
+                catch
+                {
+                }
+                if (materialIds == null) continue;
                 foreach (var materialId in materialIds)
                 {
                     var material = element.Document.GetElement(materialId) as Material;
