@@ -109,7 +109,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.ImportElement
                                     GeometryElement geometryElement = _element.get_Geometry(opt);
                                     var geometry = geometryElement.GetEnumerator();
                                     geometry.Reset();
-                                    if (geometryElement != null && geometry.Current != null)
+                                    if (geometryElement != null)
                                     {
                                         while (geometry.MoveNext())
                                         {
@@ -146,7 +146,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.ImportElement
                                 {
                                     var geometryLen = geometryLenElement.GetEnumerator();
                                     geometryLen.Reset();
-                                    if (geometryLenElement != null && geometryLen.Current != null)
+                                    if (geometryLenElement != null)
                                     {
                                         while (geometryLen.MoveNext())
                                         {
@@ -182,7 +182,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.ImportElement
                                 {
                                     var geometry = geometryElementDetail.GetEnumerator();
                                     geometry.Reset();
-                                    if (geometryElementDetail != null && geometry.Current != null)
+                                    if (geometryElementDetail != null)
                                     {
                                         while (geometry.MoveNext())
                                         {
