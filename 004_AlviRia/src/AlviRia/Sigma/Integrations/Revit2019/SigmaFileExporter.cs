@@ -1041,9 +1041,10 @@ namespace AlviRia.Sigma.Integrations.Revit2019
                     value = element.Id.IntegerValue.ToString();
                     //Update only Revit_ElementId parameters - existing one
                     CustomFieldValue customFieldValue = existingComponent.CustomFieldValues.Find(delegate(CustomFieldValue cfv) { return cfv.DefinitionId == "Revit_ElementID"; });
-                    // Ids from summed elements are appended, giving for example "101, 102". This
-                    // assumes the Revit_ElementID field already exists on the component.
-                    customFieldValue.Value += string.Format(", {0}", value);
+                    // Ids from summed elements are appended, giving for example "101, 102", when
+                    // the Revit_ElementID field exists on the component.
+                    if (customFieldValue != null)
+                        customFieldValue.Value += string.Format(", {0}", value);
                 }
                 else
                 {
