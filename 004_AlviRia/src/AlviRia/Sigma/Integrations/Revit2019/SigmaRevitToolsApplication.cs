@@ -454,6 +454,11 @@ namespace AlviRia.Sigma.Integrations.Revit2019
         /// <param name="set">if set to <c>true</c> [set].</param>
         public static void EnableRefreshButton(bool set)
         {
+            if (ribbonButtonRefreshDisabled == null || ribbonButtonRefreshEnabled == null)
+            {
+                return;
+            }
+
             // Exactly one of the two export buttons is visible after this call.
             ribbonButtonRefreshDisabled.Visible = !set;
             ribbonButtonRefreshEnabled.Visible = set;
@@ -465,6 +470,11 @@ namespace AlviRia.Sigma.Integrations.Revit2019
         /// <param name="set">if set to <c>true</c> [set].</param>
         public static void EnableConnectSettings(bool set)
         {
+            if (ribbonButtonWizardEnabled == null || ribbonButtonWizardDisabled == null)
+            {
+                return;
+            }
+
             ribbonButtonWizardEnabled.Visible = set;
             ribbonButtonWizardDisabled.Visible = !set;
         }
@@ -493,7 +503,10 @@ namespace AlviRia.Sigma.Integrations.Revit2019
             {
                 if (set)
                 {
-                    ToggleConnectButton(false);
+                    if (ribbonButtonLiveLink != null)
+                    {
+                        ToggleConnectButton(false);
+                    }
                     EnableRefreshButton(false);
                     EnableConnectSettings(true);
                 }
