@@ -45,7 +45,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.SigmaWizard
                 //because Revit 2019 introduced TypeCoding management that kinda makes
                 //keynotes inaccessible, we'll have to disable TypeCoding during
                 //the export operation
-                //EnableTypeCoding will be called at the end if the operation fully completed
+                //EnableTypeCoding will be called at the end, also when the operation fails
                 RevitUtilities.DisableTypeCoding(commandData.Application);
 
                 Document doc = commandData.Application.ActiveUIDocument.Document;
@@ -113,6 +113,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.SigmaWizard
                         {
                             // A null project with an empty message is not a failure, e.g. when the
                             // user stopped the export.
+                            RevitUtilities.EnableTypeCoding(commandData.Application);
                             return Result.Failed;
                         }
                     }
@@ -126,8 +127,8 @@ namespace AlviRia.Sigma.Integrations.Revit2019.SigmaWizard
                     }
                 }
 
-                // Reached only when no exception was thrown; the catch path returns without
-                // re-enabling type coding.
+                // Reached only when no exception was thrown; the catch path re-enables type
+                // coding itself.
                 RevitUtilities.EnableTypeCoding(commandData.Application);
 
                 return Result.Succeeded;
@@ -135,6 +136,7 @@ namespace AlviRia.Sigma.Integrations.Revit2019.SigmaWizard
             }
             catch (Exception ex)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
             }
         }
