@@ -66,9 +66,12 @@ namespace AlviRia.Sigma.Integrations.Revit2020 {
                     return;
                 }
 
-                // Outside the try block, so a malformed first line throws on this background
-                // thread and the callback is never invoked.
-                Version newVersion = new Version(versionInfo[0]);
+                // A malformed first line is also reported as CouldNotConnect.
+                Version newVersion;
+                if (!Version.TryParse(versionInfo[0], out newVersion)) {
+                    _callback.Invoke(UpdateAvailableResult.CouldNotConnect, "");
+                    return;
+                }
 
                 currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
