@@ -57,7 +57,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                     es.LoadConfig(config);
                 }
                 
-                if (doc.Title != null && string.IsNullOrWhiteSpace(config.SigmaFileName)) config.SigmaFileName = doc.PathName.Replace(".rvt", ".sig");
+                if (!string.IsNullOrEmpty(doc.PathName) && string.IsNullOrWhiteSpace(config.SigmaFileName)) config.SigmaFileName = Path.ChangeExtension(doc.PathName, ".sig");
                 bool startOperation = true;
 
                 bool sigmaFileExists = SigmaRevitToolsApplication.Sigma.ProjectType(config.SigmaFileName) == SigmaConnectorProjectType.mtProject;
