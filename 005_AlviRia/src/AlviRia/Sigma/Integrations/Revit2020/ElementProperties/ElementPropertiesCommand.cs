@@ -241,10 +241,8 @@ namespace AlviRia.Sigma.Integrations.Revit2020.ElementProperties
                 IEnumerator<GeometryObject> geoObjectsEnumerator = geoElement.GetEnumerator();
                 geoObjectsEnumerator.Reset();
 
-                // Current is read here before MoveNext, which is before the first geometry object,
-                // so this check and the loop both depend on what the enumerator returns in that
-                // state.
-                if (geoElement != null && geoObjectsEnumerator.Current != null)
+                // Current is read only after each MoveNext, so every geometry object is visited.
+                if (geoElement != null)
                 {
                     while (geoObjectsEnumerator.MoveNext())
                     {
@@ -280,7 +278,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.ElementProperties
                 IEnumerator<GeometryObject> geoObjectsEnumerator = geometryElement.GetEnumerator();
                 geoObjectsEnumerator.Reset();
 
-                if (geometryElement != null && geoObjectsEnumerator.Current != null)
+                if (geometryElement != null)
                 {
                     while (geoObjectsEnumerator.MoveNext())
                     {
