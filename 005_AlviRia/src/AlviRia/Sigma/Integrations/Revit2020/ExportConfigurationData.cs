@@ -214,9 +214,9 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                 objectType.IsPresentInModel = true;
             }
 
-            // With no type the category name is used, so this line relies on the element having a
+            // With no type the category name is used, or "(No category)" when the element has no
             // category.
-            objectType.Name = (revitType == null ? "Default " + revitElement.Category.Name : revitType.Name);
+            objectType.Name = (revitType == null ? "Default " + (revitElement.Category == null ? "(No category)" : revitElement.Category.Name) : revitType.Name);
             objectType.Description = (revitType == null ? "" : RevitUtilities.GetParameterValue(revitType.Parameters, "Description"));
             objectType.Code = (revitType == null ? "" : RevitUtilities.GetParameterValue(revitType.Parameters, config.ObjectTypeCostReferenceParameter.ToString()));
 
