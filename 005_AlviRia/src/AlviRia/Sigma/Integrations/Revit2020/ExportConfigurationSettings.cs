@@ -51,7 +51,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             try
             {
                 // Type coding is turned off while the dialog is open and turned back on
-                // afterwards; an exception skips the re-enable step.
+                // afterwards, also when an exception occurs.
                 RevitUtilities.DisableTypeCoding(commandData.Application);
 
 
@@ -63,10 +63,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 var config = new ExportConfiguration.ExportConfiguration();
                 var esx = SigmaRevitToolsApplication.ExtensibleStorage(ref tmpGuid, revitDocument);
                 esx.LoadConfig(config);
-                // When no file name is stored, the default is the model path with ".rvt" replaced
-                // by ".sig".
+                // When no file name is stored, the default is the model path with its extension
+                // changed to ".sig".
                 if (revitDocument.Title != null && string.IsNullOrWhiteSpace(config.SigmaFileName))
-                    config.SigmaFileName = revitDocument.PathName.Replace(".rvt", ".sig");
+                    config.SigmaFileName = System.IO.Path.ChangeExtension(revitDocument.PathName, ".sig");
 
                 // Check if Sigma is installed
                 var sigmaInstalled = InstallationUtils.IsSigmaInstalled();
@@ -124,6 +124,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             }
             catch (Exception ex)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
             }
         }
