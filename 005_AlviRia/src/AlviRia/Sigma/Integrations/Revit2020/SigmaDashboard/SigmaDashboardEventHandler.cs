@@ -63,7 +63,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
 
         // Culture specific configuration for numeric parsing of Sigma XML
 
-        System.Globalization.NumberStyles _style = System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands;
+        System.Globalization.NumberStyles _style = System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands;
         /// <summary>
         /// Sigma XML numbers are parsed with en-US rules, so "1,234.50" reads as 1234.5 regardless
         /// of the user's locale; only the displayed value uses the current culture.
