@@ -856,7 +856,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020
 
                                                         SetOrCreateCustomField(_repository, _sigmaFile, wallFinishComponent, "Revit_Level", "Level", room.Level);
 
-                                                        Parameter roomHeight = wallEl.get_Parameter(BuiltInParameter.ROOM_HEIGHT);
+                                                        Parameter roomHeight = room.get_Parameter(BuiltInParameter.ROOM_HEIGHT);
 
                                                         if (roomHeight != null)
                                                             _repository.SetOrCreateCustomField(_sigmaFile, wallFinishComponent,
@@ -1193,7 +1193,8 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                     // Merged components list every element id, comma separated, in the
                     // Revit_ElementID field. If that field is absent, the lookup result is null.
                     CustomFieldValue existingComponentElementsCustomFieldValue = existingComponent.CustomFieldValues.Find(cfv => cfv.DefinitionId == "Revit_ElementID");
-                    existingComponentElementsCustomFieldValue.Value += string.Format(", {0}", value);
+                    if (existingComponentElementsCustomFieldValue != null)
+                        existingComponentElementsCustomFieldValue.Value += string.Format(", {0}", value);
                 }
                 else
                 {
@@ -1614,7 +1615,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                     return new RevitElementInfo(element.Category.Id.IntegerValue, element.Category.Name);
 
                 case GroupByParameterType.Group:
-                    if (element.GroupId == null)
+                    if (element.GroupId == null || element.GroupId == ElementId.InvalidElementId)
                     {
                         string noValue = "(No Group)";
                         return new RevitElementInfo(noValue.GetHashCode(), noValue);
