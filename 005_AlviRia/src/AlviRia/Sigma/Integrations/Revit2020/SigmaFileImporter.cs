@@ -115,8 +115,8 @@ namespace AlviRia.Sigma.Integrations.Revit2020
                                     revitObjectUpdated = true;
 
                             // StdSpread is dereferenced with .Value here, so a component without a
-                            // spread value would throw when this option is on.
-                            if (_config.UpdateStandardDeviation)
+                            // spread value is skipped when this option is on.
+                            if (_config.UpdateStandardDeviation && comp.StdSpread != null)
                                 if (RevitUtilities.SetParameterValue(e, _config.StandardDeviationParameter, comp.StdSpread.Value.ToString()))
                                     revitObjectUpdated = true;
 
