@@ -300,11 +300,12 @@ namespace AlviRia.Sigma.Integrations.Revit2020
 
         /// <summary>
         /// This dereferences buttons that exist only with the AllowSendToSigma permission.
-        /// TogglePanels calls it whenever the live panel exists, so a user with the live panel but
-        /// without that permission gets a null dereference here.
+        /// TogglePanels calls it whenever the live panel exists, so without that permission it
+        /// does nothing.
         /// </summary>
         public static void EnableRefreshButton(bool set)
         {
+            if (ribbonButtonRefreshDisabled == null || ribbonButtonRefreshEnabled == null) return;
             ribbonButtonRefreshDisabled.Visible = !set;
             ribbonButtonRefreshEnabled.Visible = set; 
         }
@@ -314,6 +315,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020
         /// </summary>
         public static void EnableConnectSettings(bool set)
         {
+            if (ribbonButtonWizardEnabled == null || ribbonButtonWizardDisabled == null) return;
             ribbonButtonWizardEnabled.Visible = set;
             ribbonButtonWizardDisabled.Visible =  !set;
         }
