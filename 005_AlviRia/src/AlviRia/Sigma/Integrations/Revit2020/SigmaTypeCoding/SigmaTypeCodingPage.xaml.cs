@@ -464,9 +464,12 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaTypeCoding
                 if (this._selectedIsTypeCoded == SigmaTypeCodingSelected.None)
                 {
                     TreeViewItem treeViewItem = this._tv.SelectedItem as TreeViewItem;
-                    SigmaTypeCoding_ApplyCoding(sender, e);
-                    treeViewItem.Focus();
-                    treeViewItem.IsSelected = true;
+                    if (treeViewItem != null)
+                    {
+                        SigmaTypeCoding_ApplyCoding(sender, e);
+                        treeViewItem.Focus();
+                        treeViewItem.IsSelected = true;
+                    }
                 }
             }
         }
