@@ -21,6 +21,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
 
         private IExportConfigurationData _exportConfigurationData = null;
         private VerifyCategoryConfigurationForm _verifyForm = null;
+        private bool _searching = false;
 
         #endregion
 
@@ -191,6 +192,9 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
         {
             //
             // Check the row / header node
+
+            if (e.RowIndex < 0)
+                return;
 
             TreeGridNode node = treeGridView1.Rows[e.RowIndex] as TreeGridNode;
             if (node == null)
@@ -428,9 +432,18 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
         {
             // The filter text is a regex pattern, so characters such as '.' or '(' have pattern
             // meaning. An empty filter matches every row.
-            System.Text.RegularExpressions.Regex findRegex = new System.Text.RegularExpressions.Regex(searchFor, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+            System.Text.RegularExpressions.Regex findRegex;
+            try
+            {
+                findRegex = new System.Text.RegularExpressions.Regex(searchFor, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
 
             List<TreeGridNode> allRows = GetAllGridRows();
+            _searching = true;
 
             //
             // Show matching rows together with their parents
@@ -459,6 +472,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
                         ExpandNodeRecursivelyFromTop(walkNode);
                 }
             }
+            _searching = false;
         }
 
         private List<TreeGridNode> GetAllGridRows()
@@ -487,10 +501,12 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaWizard
         {
             //
             // Make all children visible
+            if (_searching)
+                return;
             foreach (TreeGridNode childNode in e.Node.Nodes)
             {
-                // Expanding a node shows all its children again, undoing filter hiding for that
-                // branch.
+                // Expanding a node outside Search shows all its children again, undoing filter
+                // hiding for that branch.
                 childNode.Visible = true;
             }
         }
