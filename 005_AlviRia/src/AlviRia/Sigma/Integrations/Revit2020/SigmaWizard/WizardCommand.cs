@@ -121,7 +121,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 						if (sigmaProject == null)
 						{
 							if (!string.IsNullOrEmpty(message))
+							{
+								RevitUtilities.EnableTypeCoding(commandData.Application);
 								return Result.Failed;
+							}
 						}
 					}
 
@@ -133,13 +136,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 					}
 				}
 
-				// Type coding is re-enabled only on the normal path; the exception handler below
-				// does not call EnableTypeCoding.
+				// Type coding is re-enabled on the normal path; the exception handler below
+				// also calls EnableTypeCoding.
 				RevitUtilities.EnableTypeCoding(commandData.Application);
 				return Result.Succeeded;
 			}
 			catch (Exception ex)
 			{
+				RevitUtilities.EnableTypeCoding(commandData.Application);
 				return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
 			}
 		}
