@@ -101,11 +101,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
             }
 
             // Delete spare additional CBS levels if there are any
-            for (int extraRow = this.gridCBS.RowDefinitions.Count; extraRow > row; extraRow--)
+            for (int extraRow = this.gridCBS.RowDefinitions.Count; extraRow > Math.Max(row, 1); extraRow--)
             {
-                // The dummy sender is a Label, not a Hyperlink, so deleteLink_Click returns at
-                // once and removes nothing here; spare rows stay in place.
-                deleteLink_Click(new Label { Tag = extraRow }, null); // pass a dummy parameter
+                // The dummy sender is a Hyperlink tagged past the last row, so deleteLink_Click
+                // removes the last row each time; row 0 from the XAML is always kept.
+                deleteLink_Click(new Hyperlink { Tag = extraRow }, null); // pass a dummy parameter
             }
 
             // Always display an extra empty row for the user to fill in
