@@ -90,10 +90,8 @@ namespace AlviRia.Sigma.Integrations.Revit2021.ImportElement
 
                         geoEnum?.Reset();
 
-                        // The check on Current right after Reset decides whether the loop runs at
-                        // all, so an element whose geometry yields nothing here contributes an
-                        // area of 0.
-                        if (g != null && geoEnum.Current != null)
+                        // An element whose geometry yields nothing here contributes an area of 0.
+                        if (g != null)
                         {
                            while (geoEnum.MoveNext())
                            {
@@ -132,7 +130,7 @@ namespace AlviRia.Sigma.Integrations.Revit2021.ImportElement
 
                         geoEnum1.Reset();
 
-                        if (g1 != null && geoEnum1.Current != null)
+                        if (g1 != null)
                         {
                            while (geoEnum1.MoveNext())
                            {
@@ -172,7 +170,7 @@ namespace AlviRia.Sigma.Integrations.Revit2021.ImportElement
 
                         ggEnum.Reset();
 
-                        if (gg != null && ggEnum.Current != null)
+                        if (gg != null)
                         {
                            while (ggEnum.MoveNext())
                            {
