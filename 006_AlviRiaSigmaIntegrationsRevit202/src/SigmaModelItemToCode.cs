@@ -120,7 +120,12 @@ namespace AlviRia.Sigma.Integrations.Revit2021
                     if (!_collection.ContainsKey(key))
                     {
                         // A copy is stored, so later edits to value do not reach the collection.
-                        _collection.Add(key, new TypeCodingLib(value.FileName, value.LinkSigmaField, value.UpdateAfterExport));
+                        SigmaTypeCoding.LinkSigmaField linkCopy = null;
+                        if (value.LinkSigmaField != null)
+                        {
+                            linkCopy = value.LinkSigmaField.IsCustomField ? new SigmaTypeCoding.LinkSigmaField(value.LinkSigmaField.CustomFieldId, value.LinkSigmaField.Name) : new SigmaTypeCoding.LinkSigmaField(value.LinkSigmaField.Name);
+                        }
+                        _collection.Add(key, new TypeCodingLib(value.FileName, linkCopy, value.UpdateAfterExport));
                         changed = true;
                     }
                     else
