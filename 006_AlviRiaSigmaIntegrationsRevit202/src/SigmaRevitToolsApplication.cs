@@ -220,7 +220,10 @@ namespace AlviRia.Sigma.Integrations.Revit2021
 				LargeImage = new BitmapImage(new Uri(Path.GetDirectoryName(currentAssembly) + "\\Images\\MeasurementRules.png", UriKind.Absolute)),
 			};
 
-			dockRibbonPanel.AddItem(measurementRulesButtonData);
+			if (dockRibbonPanel != null)
+			{
+				dockRibbonPanel.AddItem(measurementRulesButtonData);
+			}
 
 			// RIBBON PANELS: View & Element Properties
 			viewRibbonPanel = application.CreateRibbonPanel(ribbonTabName, "View Properties");
@@ -448,8 +451,15 @@ namespace AlviRia.Sigma.Integrations.Revit2021
 				}
 				else
 				{
-					EnableRefreshButton(false);
-					EnableConnectSettings(true);
+					if (ribbonButtonRefreshDisabled != null && ribbonButtonRefreshEnabled != null)
+					{
+						EnableRefreshButton(false);
+					}
+
+					if (ribbonButtonWizardEnabled != null && ribbonButtonWizardDisabled != null)
+					{
+						EnableConnectSettings(true);
+					}
 
 					// The import button exists only with the import permission. Without that
 					// permission its reference stays null even though the live panel exists.
