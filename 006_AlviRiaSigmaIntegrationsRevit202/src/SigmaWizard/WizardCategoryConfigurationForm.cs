@@ -487,6 +487,8 @@ namespace AlviRia.Sigma.Integrations.Revit2021.SigmaWizard
 
         #endregion Windows Designer Components
 
+        private readonly Dictionary<ExportObjectType, bool> initialGrouping = new Dictionary<ExportObjectType, bool>();
+
         /// <summary>
         /// Both arguments are required. The configuration is only read here to fill the grid;
         /// changes reach it only through UpdateConfigurationFromForm.
@@ -550,6 +552,7 @@ namespace AlviRia.Sigma.Integrations.Revit2021.SigmaWizard
                         }
                     }
                     objectTypeNode.Tag = objectType;
+                    initialGrouping[objectType] = objectType.Grouping;
                     // Expand is called only on a node that already belongs to a grid. A type
                     // selected for export opens its category.
                     if(objectType.Export && categoryNode.DataGridView != null){categoryNode.Expand();}
@@ -594,6 +597,7 @@ namespace AlviRia.Sigma.Integrations.Revit2021.SigmaWizard
 
         private void treeGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
+            if (e.RowIndex < 0) return;
             ExpandableGridView.TreeGridNode node = treeGridView1.Rows[e.RowIndex] as ExpandableGridView.TreeGridNode;
 
             if (node != null)
@@ -715,7 +719,7 @@ namespace AlviRia.Sigma.Integrations.Revit2021.SigmaWizard
 
                     var selection = (bool)row.Cells[this.groupingActiveColumn.Index].Value;
                     // Only a real change to grouping invalidates the saved sigma file.
-                    if(objectType.Grouping != selection){
+                    if(initialGrouping[objectType] != selection){
                         objectType.Grouping = selection;
                         if (_config.UpdateSigmaFile)
                         {
@@ -802,10 +806,18 @@ namespace AlviRia.Sigma.Integrations.Revit2021.SigmaWizard
         private void Search(string searchFor)
         {
             // The filter text is used as a regular expression, not a literal, so characters like
-            // '.' or '(' act as pattern syntax. Text that is not a valid pattern makes the Regex
-            // constructor throw ArgumentException. An empty pattern matches every row, so all rows
+            // '.' or '(' act as pattern syntax. Text that is not a valid pattern leaves the grid
+            // as it is. An empty pattern matches every row, so all rows
             // become visible and nothing is expanded.
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(searchFor, System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            System.Text.RegularExpressions.Regex regex;
+            try
+            {
+                regex = new System.Text.RegularExpressions.Regex(searchFor, System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             var rows = GetAllGridRows();
 
             foreach (var row in rows)
