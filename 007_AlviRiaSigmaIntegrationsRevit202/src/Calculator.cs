@@ -42,6 +42,9 @@ namespace AlviRia.Sigma.Integrations.Revit2022
 
             if (displayUnitType == UnitTypeId.CubicYards)
                 return quantity * Math.Pow(footInYards, 3);
+
+            if (displayUnitType == UnitTypeId.Degrees || displayUnitType == UnitTypeId.SlopeDegrees)
+                return quantity * (180 / Math.PI);
             
             return quantity;
 
@@ -77,6 +80,9 @@ namespace AlviRia.Sigma.Integrations.Revit2022
             if (displayUnitType == UnitTypeId.CubicMeters)
                 return quantity / Math.Pow(footInMeters, 3);
             
+            if (displayUnitType == UnitTypeId.CubicYards)
+                return quantity / Math.Pow(footInYards, 3);
+
             if (displayUnitType == UnitTypeId.Degrees || displayUnitType == UnitTypeId.SlopeDegrees)
                 return quantity * (Math.PI / 180);
 
