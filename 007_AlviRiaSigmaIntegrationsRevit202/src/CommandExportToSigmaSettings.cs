@@ -54,8 +54,8 @@ namespace AlviRia.Sigma.Integrations.Revit2022
         {
             try
             {
-                // Type coding is re-enabled only on the success path; the catch block returns
-                // without calling EnableTypeCoding.
+                // Type coding is re-enabled on the success path; the catch block also calls
+                // EnableTypeCoding before returning.
                 RevitUtilities.DisableTypeCoding(commandData.Application);
 
                 Document document = commandData.Application.ActiveUIDocument.Document;
@@ -133,6 +133,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022
             }
             catch (Exception e)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(e, ref message);
             }
         }
