@@ -735,9 +735,17 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
         private void Search(string searchFor)
         {
             // The filter text is a case-insensitive regular expression, not a literal. A pattern
-            // that is not a valid expression makes the Regex constructor throw. An empty pattern
+            // that is not a valid expression leaves the rows as they are. An empty pattern
             // matches every row, which shows everything and expands nothing.
-            Regex re = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex re;
+            try
+            {
+                re = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
 
             List<TreeGridNode> rows = GetAllGridRows();
             // GetAllGridRows returns parents before their children. A parent hidden here for not
@@ -864,6 +872,16 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
             // selected.
             TreeGridNode parentNode = FindCategoryNode(treeGridView1.CurrentRow);
             ToggleNodesExportSelection(parentNode, true, false);
+            foreach (TreeGridNode childNode in parentNode.Nodes)
+            {
+                if (childNode.Tag is ExportObjectType)
+                {
+                    if (parentNode.DataGridView != null && !parentNode.IsExpanded)
+                        parentNode.Expand();
+
+                    ToggleNodesExportSelection(childNode, true, false);
+                }
+            }
         }
 
         private void categoryObjectTypesAndMaterialsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -913,7 +931,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
             if (!recurse)
                 return;
 
-            if (tag is ExportObjectType || tag is ExportMaterial)
+            if (tag is ExportMaterial || (tag is ExportObjectType && !checkValue))
             {
                 if(!checkValue)
                 {
@@ -924,8 +942,8 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
             }
             else
             {
-                // Categories pass through here. The parent of each type or material child is
-                // expanded before its cell is set.
+                // Categories, and types being checked, pass through here. The parent of each type
+                // or material child is expanded before its cell is set.
                 foreach (TreeGridNode childNode in node.Nodes)
                 {
                     tag = childNode.Tag;
