@@ -85,7 +85,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.Helpers
                     {
                         if (tempWildcardString[i] != '*')
                         {
-                            if (tempWildcardString[i] != tempText[i])
+                            if (i >= tempText.Length || tempWildcardString[i] != tempText[i])
                             {
                                 return false;
                             }
@@ -115,6 +115,11 @@ namespace AlviRia.Sigma.Integrations.Revit2022.Helpers
                             backIndex = i;
                             break;
                         }
+                    }
+
+                    if (tempText.Length < frontIndex + backIndex)
+                    {
+                        return false;
                     }
 
                     // Text and pattern between the outer literals are reversed, so the fragments
@@ -192,7 +197,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.Helpers
                     {
                         if (tempWildcardString[i] != '*')
                         {
-                            if (tempWildcardString[i] != tempText[i] && tempWildcardString[i] != '?')
+                            if (i >= tempText.Length || tempWildcardString[i] != tempText[i] && tempWildcardString[i] != '?')
                             {
                                 return false;
                             }
@@ -220,6 +225,11 @@ namespace AlviRia.Sigma.Integrations.Revit2022.Helpers
                             backIndex = i;
                             break;
                         }
+                    }
+
+                    if (tempText.Length < frontIndex + backIndex)
+                    {
+                        return false;
                     }
 
                     reverseText = new char[tempText.Length - frontIndex - backIndex];
