@@ -1164,7 +1164,8 @@ namespace AlviRia.Sigma.Integrations.Revit2022
                 {
                     valueToInsert = element.Id.IntegerValue.ToString();
                     CustomFieldValue customFieldValue = existingComponent.CustomFieldValues.Find(delegate (CustomFieldValue cfv) { return cfv.DefinitionId == "Revit_ElementID"; });
-                    customFieldValue.Value += string.Format(", {0}", valueToInsert);
+                    if (customFieldValue != null)
+                        customFieldValue.Value += string.Format(", {0}", valueToInsert);
                 }
                 else
                 {
@@ -1174,7 +1175,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022
 
                     // When instances that are merged into one component have different values, the
                     // field shows "Varies (Multiple instances)" instead of the last value read.
-                    CustomFieldValue customFieldValue = existingComponent.CustomFieldValues.Find(delegate (CustomFieldValue cfv) { return cfv.DefinitionId == string.Format("{0}", mapping.Key); });
+                    CustomFieldValue customFieldValue = existingComponent.CustomFieldValues.Find(delegate (CustomFieldValue cfv) { return cfv.DefinitionId == string.Format("Revit_{0}", parameter?.Definition.Name.Replace(" ", "_")); });
                     if (customFieldValue != null && !string.IsNullOrEmpty(valueToInsert) && string.Compare(valueToInsert, customFieldValue.Value) != 0)
                     {
                         customFieldValue.Value = "Varies (Multiple instances)";
@@ -1882,7 +1883,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022
                         return new RevitElementInfo(element.Category.Id.IntegerValue, element.Category.Name);
                     }
                 case GroupByParameterType.Group:
-                    if (element.GroupId == null)
+                    if (element.GroupId == null || element.GroupId == ElementId.InvalidElementId)
                     {
                         const string returnValue = "(No Group)";
                         return new RevitElementInfo(returnValue.GetHashCode(), returnValue);
