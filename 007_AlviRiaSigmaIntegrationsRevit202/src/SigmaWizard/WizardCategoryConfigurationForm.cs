@@ -302,7 +302,15 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
         {
             // The filter text is used as a regular expression, not a literal, so "." matches any
             // name and an empty filter matches every row.
-            var regEx = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex regEx;
+            try
+            {
+                regEx = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
 
             var rows = GetAllGridRows();
 
@@ -474,7 +482,6 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
             var objectType = node.Tag as ExportObjectType;
             if (objectType != null)
             {
-                objectType.Grouping = (bool)check.Value;
                 var txtCell = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                 if ((bool)check.Value)
                 {
@@ -635,7 +642,6 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
                         check.Value = false;
                         if (tag is ExportObjectType type)
                         {
-                            type.Grouping = (bool)check.Value;
                             var txtCell = row.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                             txtCell.Style.BackColor = System.Drawing.SystemColors.Control;
                         }
