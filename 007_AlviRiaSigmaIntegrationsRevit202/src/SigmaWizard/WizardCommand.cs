@@ -49,8 +49,8 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
         }
 
         /// <summary>
-        /// Type coding is disabled for the whole run and only re-enabled on the success path; a
-        /// failure that returns early or throws leaves it disabled.
+        /// Type coding is disabled for the whole run and re-enabled before the method returns,
+        /// whether the run succeeds, fails or throws.
         /// </summary>
         private Result internalExecute(ExternalCommandData commandData, ref string message,
             ElementSet elements, bool liveLink, string window)
@@ -127,6 +127,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
                         // a run the user stopped.
                         if (sigmaProject == null && !String.IsNullOrEmpty(message))
                         {
+                            RevitUtilities.EnableTypeCoding(commandData.Application);
                             return Result.Failed;
                         }  
 
@@ -147,6 +148,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.SigmaWizard
             }
             catch (Exception ex)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
             }            
         }
