@@ -64,7 +64,12 @@ namespace AlviRia.Sigma.Integrations.Revit2023
                     return;
                 }
 
-                var newestVersion = new System.Version(lines[0]);
+                System.Version newestVersion;
+                if (!System.Version.TryParse(lines[0], out newestVersion))
+                {
+                    _callback(UpdateAvailableResult.CouldNotConnect, "");
+                    return;
+                }
                 var currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 
                 // Only a strictly newer version counts as an update. An equal or older version
