@@ -55,7 +55,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
                 {
                     // The replacement swaps the extension, so "C:\p\A.rvt" becomes "C:\p\A.sig".
                     // An unsaved project has an empty PathName, which gives an empty name.
-                    config.SigmaFileName = doc.PathName.Replace(".rvt", ".sig");
+                    config.SigmaFileName = System.IO.Path.ChangeExtension(doc.PathName, ".sig");
                 }
 
                 InstallationUtils.IsSigmaInstalled();
