@@ -53,10 +53,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         }
 
         // Measurement rules
-        if (config.UseMeasurementRules)
+        if (config.UseMeasurementRules && objectType != null)
         {
-          // This runs before the null check, so the rule lookup is reached even when objectType is
-          // null.
+          // This runs before the null check below, so it is guarded against a null objectType here.
           AdjustAccordingToMeasurementRules(revitElement, config, doc, objectType);
         }
 
