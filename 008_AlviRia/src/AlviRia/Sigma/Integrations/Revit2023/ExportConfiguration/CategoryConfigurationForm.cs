@@ -136,6 +136,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                     foreach (var adjacentElement in type.AdjacentElements.Values.OrderByDescending(ae => ae.Name))
                     {
                         var adjacentElementNode = new TreeGridNode();
+                        typeNode.Nodes.Add(adjacentElementNode);
                         adjacentElementNode.Cells[0].Value = $"Adjacent: {adjacentElement.Name}";
                         adjacentElementNode.Cells[descriptionColumn.Index].Value = adjacentElement.Description;
                         adjacentElementNode.Cells[primaryCodeColumn.Index].Value = adjacentElement.Code;
@@ -144,7 +145,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         adjacentElementNode.Cells[quantityFieldColumn.Index].Value = adjacentElement.ExportQuantityField.ToString();
                         adjacentElementNode.Cells[unitColumn.Index].Value = adjacentElement.ExportUnit;
                         adjacentElementNode.Tag = adjacentElement;
-                        typeNode.Nodes.Add(adjacentElementNode);
 
                         if (adjacentElement.Export && typeNode.DataGridView != null)
                         {
@@ -340,7 +340,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                     // An empty code cell is stored as "".
                     exportObjectType.Code = gridRow.Cells[primaryCodeColumn.Index].Value == null ? "" : gridRow.Cells[primaryCodeColumn.Index].Value.ToString();
                     exportObjectType.Export = cbExportAll.Checked || (bool)gridRow.Cells[exportColumn.Index].Value;
-                    exportObjectType.ExportQuantityField = gridRow.Cells[quantityFieldColumn.Index].Value.ToString();
+                    exportObjectType.ExportQuantityField = gridRow.Cells[quantityFieldColumn.Index].Value?.ToString();
                     exportObjectType.ExportUnit = ExportConfiguration.StringToExportUnit(gridRow.Cells[unitColumn.Index].Value?.ToString());
 
                     // Types without grouping parameters keep their Grouping value, and their Group
@@ -367,7 +367,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                 if (rowObject is ExportMaterial exportMaterial)
                 {
                     exportMaterial.Description = gridRow.Cells[descriptionColumn.Index].Value.ToString();
-                    exportMaterial.Code = gridRow.Cells[primaryCodeColumn.Index].Value.ToString();
+                    exportMaterial.Code = gridRow.Cells[primaryCodeColumn.Index].Value == null ? "" : gridRow.Cells[primaryCodeColumn.Index].Value.ToString();
                     exportMaterial.Export = cbExportAll.Checked || (bool)gridRow.Cells[exportColumn.Index].Value;
 
                     // Matches the enum names written at load and the lookup entries, ignoring
@@ -454,7 +454,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         dialog.Left = xy.X;
                         dialog.Top = xy.Y;
 
-                        var quantityField = dataGridViewRow.Cells[quantityFieldColumn.Index].Value.ToString();
+                        var quantityField = dataGridViewRow.Cells[quantityFieldColumn.Index].Value?.ToString();
 
                         // The unit list comes from the parameter named like the quantity field,
                         // compared ignoring case. The first match wins; with no match the list is
@@ -582,7 +582,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         // Units depend on the quantity field, so picking a different field resets
                         // the unit to "Default". The comparison ignores case, so changing "area"
                         // to "Area" keeps the unit.
-                        if (String.Compare(cell.Value.ToString(), dialog.SelectedText, StringComparison.InvariantCultureIgnoreCase) != 0)
+                        if (String.Compare(cell.Value?.ToString(), dialog.SelectedText, StringComparison.InvariantCultureIgnoreCase) != 0)
                         {
                             cell2.Value = "Default";
                         }
@@ -751,7 +751,15 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
             // The filter text is a regular expression, matched ignoring case against the tree
             // column. Empty text matches every row and expands nothing. Text that is not a valid
             // pattern, such as "(", makes the constructor throw ArgumentException.
-            Regex regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex regex;
+            try
+            {
+                regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             foreach (TreeGridNode node in GetAllGridRows())
             {
                 string text = node.Cells[treeColumn.Index].Value == null ? "" : (string)node.Cells[treeColumn.Index].Value;
@@ -864,6 +872,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
         {
             TreeGridNode categoryNode = FindCategoryNode(treeGridView1.CurrentRow);
             ToggleNodesExportSelection(categoryNode, true, false);
+            foreach (TreeGridNode subnode in categoryNode.Nodes)
+            {
+                if (subnode.Tag is ExportObjectType)
+                {
+                    ToggleNodesExportSelection(subnode, true, false);
+                }
+            }
         }
 
         private void CategoryObjectTypesAndMaterialsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -923,6 +938,17 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                     // without further recursion. Checking leaves the parent as it is.
                     ToggleNodesExportSelection(node.Parent, checkValue, false);
                 }
+
+                if (tag is ExportObjectType && checkValue)
+                {
+                    foreach (TreeGridNode subnode in node.Nodes)
+                    {
+                        if (subnode.Tag is ExportMaterial)
+                        {
+                            ToggleNodesExportSelection(subnode, checkValue, false);
+                        }
+                    }
+                }
             }
             else
             {
@@ -952,8 +978,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         // Second run, handle materials on ObjectTypes
                         if (recurse)
                         {
-                            // For a type, this sets its own box and, when unchecking, clears its
-                            // category again.
+                            // For a type, this sets its own box, checks its materials when
+                            // checking and, when unchecking, clears its category again.
                             ToggleNodesExportSelection(subnode, checkValue, recurse);
                         }
                     }
@@ -981,7 +1007,17 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
             if (exportObjectType != null)
             {
                 // Grouping is written to the model at once, not when OK is pressed.
-                exportObjectType.Grouping = (bool)checkBoxCell.Value;
+                if (exportObjectType.Grouping != (bool)checkBoxCell.Value)
+                {
+                    exportObjectType.Grouping = (bool)checkBoxCell.Value;
+
+                    // Force Sigma configuration file to (re)generate.
+                    if (_config.UpdateSigmaFile)
+                    {
+                        _config.SigmaFileName = String.Empty;
+                        _config.UpdateSigmaFile = false;
+                    }
+                }
                 DataGridViewTextBoxCell parametersGrouping = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                 // Make sure some type of grouping exists.
                 if ((bool)checkBoxCell.Value)
