@@ -239,10 +239,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             else
             {
                 PopulateFiltersFromModel(categoryFilter);
+                if (categoryFilter.Count == 0)
+                {
+                    return new List<Element>();
+                }
 
                 filter = new LogicalOrFilter(categoryFilter.ToList<ElementFilter>());
                 // LogicalOrFilter needs at least one filter; if the model scan also yields no
-                // category this line would be given an empty list.
+                // category, no elements are returned above.
                 return new FilteredElementCollector(_document).WhereElementIsNotElementType().WherePasses(filter).ToElements();
             }
 
@@ -348,9 +352,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 productType.IsPresentInModel = true;
             }
 
-            // With no type, the name is built from the category name, which throws when the
-            // element also has no category.
-            productType.Name = revitType == null ? "Default " + revitElement.Category.Name : revitType.Name;
+            // With no type, the name is built from the category name, or from a placeholder when
+            // the element also has no category.
+            productType.Name = revitType == null ? "Default " + (revitElement.Category == null ? "(No category)" : revitElement.Category.Name) : revitType.Name;
             productType.Description = revitType == null ? "" : RevitUtilities.GetParameterValue(revitType.Parameters, "Description");
             productType.Code = revitType == null ? "" : RevitUtilities.GetParameterValue(revitType.Parameters, config.ObjectTypeCostReferenceParameter.ToString());
 
