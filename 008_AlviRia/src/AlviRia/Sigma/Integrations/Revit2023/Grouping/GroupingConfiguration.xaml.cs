@@ -258,7 +258,6 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Grouping
                     }
 
 
-                    _exportObjectType.ParameterGroupings.RemoveAt(rowClicked);
                 }
                 catch (Exception)
                 {
@@ -523,7 +522,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Grouping
         }
 
         /// <summary>
-        /// Each number interval is digits with at most one comma, plus exactly one separator. A
+        /// Each number in an interval is digits with at most one comma, plus exactly one separator. A
         /// lone "*" or "$" is also accepted.
         /// </summary>
         private List<string> ValidateNumberType(List<string> intervals)
@@ -545,7 +544,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Grouping
                 {
                     throw new Exception($"Character of type \";\" are not allowed in an interval");
                 }
-                if (cleanInterval.Count(c => c == ',') > 1)
+                if (cleanInterval.Split('-', '<', '>', '=').Any(part => part.Count(c => c == ',') > 1))
                 {
                     throw new Exception($"Only one comma allowed in a number");
                 }
