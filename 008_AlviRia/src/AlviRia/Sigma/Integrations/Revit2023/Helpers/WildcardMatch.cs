@@ -89,7 +89,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                     {
                         if (originalWildcard[a] != '*')
                         {
-                            if (originalWildcard[a] != originalAim[a])
+                            if (a >= originalAim.Length || originalWildcard[a] != originalAim[a])
                             {
                                 return false;
                             }
@@ -106,7 +106,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                     {
                         if (originalWildcard[originalWildcard.Length - 1 - a] != '*')
                         {
-                            if (originalWildcard[originalWildcard.Length - 1 - a] != originalAim[originalAim.Length - 1 - a])
+                            if (a >= originalAim.Length || originalWildcard[originalWildcard.Length - 1 - a] != originalAim[originalAim.Length - 1 - a])
                             {
                                 return false;
                             }
@@ -116,6 +116,11 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                             endIndex = a;
                             break;
                         }
+                    }
+
+                    if (startIndex + endIndex > originalAim.Length)
+                    {
+                        return false;
                     }
 
                     // Now, divide all wildcards
@@ -191,7 +196,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                         { 
                             if (originalWildcard[a] != '*')
                             {
-                                if (originalWildcard[a] != originalAim[a] && originalWildcard[a] != '?')
+                                if (a >= originalAim.Length || (originalWildcard[a] != originalAim[a] && originalWildcard[a] != '?'))
                                 {
                                     return false;
                                 }
@@ -208,8 +213,8 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                         {
                             if (originalWildcard[originalWildcard.Length - 1 - a] != '*')
                             {
-                                if (originalWildcard[originalWildcard.Length - 1 - a] != originalAim[originalAim.Length - 1 - a]
-                                    && originalWildcard[originalWildcard.Length - 1 - a] != '?')
+                                if (a >= originalAim.Length || (originalWildcard[originalWildcard.Length - 1 - a] != originalAim[originalAim.Length - 1 - a]
+                                    && originalWildcard[originalWildcard.Length - 1 - a] != '?'))
                                 {
                                     return false;
                                 }
@@ -222,6 +227,10 @@ namespace AlviRia.Sigma.Integrations.Revit2023.Helpers
                         }
 
                         // Now, divide all wildcards
+                        if (startIndex + endIndex > originalAim.Length)
+                        {
+                            return false;
+                        }
                         aim = new char[originalAim.Length - startIndex - endIndex];
                         wildcard = new char[originalWildcard.Length - startIndex - endIndex];
 
