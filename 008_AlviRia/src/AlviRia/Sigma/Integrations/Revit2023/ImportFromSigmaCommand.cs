@@ -19,8 +19,8 @@ namespace AlviRia.Sigma.Integrations.Revit2023
     {
       try
       {
-        // Type coding is turned back on only on the success path; an exception skips
-        // EnableTypeCoding.
+        // Type coding is turned back on both on the success path and in the exception
+        // handler.
         RevitUtilities.DisableTypeCoding(commandData.Application);
 
         Document doc = commandData.Application.ActiveUIDocument.Document;
@@ -115,6 +115,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023
       }
       catch (Exception ex)
       {
+        RevitUtilities.EnableTypeCoding(commandData.Application);
         return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
       }
     }
