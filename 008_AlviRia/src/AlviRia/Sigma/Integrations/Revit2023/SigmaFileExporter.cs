@@ -1509,9 +1509,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                         instanceValue = GetParameterValue(element, parameter);
                     }
 
-                    CustomFieldValue customFieldValue =
+                    CustomFieldValue customFieldValue = parameter == null ? null :
                         existingComponent.CustomFieldValues
-                            .Find(cfv => cfv.DefinitionId == $"{mapping.Key}");
+                            .Find(cfv => cfv.DefinitionId == $"Revit_{parameter.Definition.Name.Replace(" ", "_")}");
 
                     if (customFieldValue != null && !string.IsNullOrEmpty(instanceValue) &&
                         string.Compare(instanceValue, customFieldValue.Value) != 0)
@@ -1896,7 +1896,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                     {
                         // Number-like values must parse as a float. The value comes from the
                         // parameter without its display unit.
-                        var val = float.Parse(unitInfo.Value);
+                        if (!float.TryParse(unitInfo.Value, out var val)) break;
 
                         if (variation.Equals("*"))
                         {
@@ -2139,7 +2139,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                     }
                     return new RevitElementInfo(element.Category.Id.IntegerValue, element.Category.Name);
                 case GroupByParameterType.Group:
-                    if (element.GroupId == null)
+                    if (element.GroupId == null || element.GroupId == ElementId.InvalidElementId)
                     {
                         var name = "(No Group)";
                         return new RevitElementInfo(name.GetHashCode(), name);
