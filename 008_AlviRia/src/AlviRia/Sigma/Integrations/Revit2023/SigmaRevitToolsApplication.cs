@@ -416,18 +416,36 @@ namespace AlviRia.Sigma.Integrations.Revit2023
             {
                 if (set) // Show reset connection ribbon
                 {
-                    // This resets the live-link button to "Connect". It assumes
-                    // ribbonButtonLiveLink exists, which holds only if AllowSigmaLive was granted.
-                    // The refresh and wizard helpers likewise depend on AllowSendToSigma and
-                    // AllowEditSettings.
-                    ToggleConnectButton(false);
-                    EnableRefreshButton(false);
-                    EnableConnectSettings(true);
+                    // This resets the live-link button to "Connect" when ribbonButtonLiveLink
+                    // exists, which holds only if AllowSigmaLive was granted. The refresh and
+                    // wizard helpers likewise run only if AllowSendToSigma and AllowEditSettings
+                    // created their buttons.
+                    if (ribbonButtonLiveLink != null)
+                    {
+                        ToggleConnectButton(false);
+                    }
+
+                    if (ribbonButtonRefreshDisabled != null)
+                    {
+                        EnableRefreshButton(false);
+                    }
+
+                    if (ribbonButtonWizardEnabled != null)
+                    {
+                        EnableConnectSettings(true);
+                    }
                 }
                 else // Show live link ribbon
                 {
-                    EnableRefreshButton(false);
-                    EnableConnectSettings(true);
+                    if (ribbonButtonRefreshDisabled != null)
+                    {
+                        EnableRefreshButton(false);
+                    }
+
+                    if (ribbonButtonWizardEnabled != null)
+                    {
+                        EnableConnectSettings(true);
+                    }
 
                     if (ribbonButtonImport != null)
                     {
