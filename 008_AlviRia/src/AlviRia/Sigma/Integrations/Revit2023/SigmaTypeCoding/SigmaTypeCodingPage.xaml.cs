@@ -539,9 +539,9 @@ namespace AlviRia.Sigma.Integrations.Revit2023.SigmaTypeCoding
 				
 				// While the model selection is uncoded, picking a code in the tree applies it at
 				// once.
-				if (_selectedIsTypeCoded == SigmaTypeCodingSelected.None)
+				var item = _tv.SelectedItem as TreeViewItem;
+				if (_selectedIsTypeCoded == SigmaTypeCodingSelected.None && !string.IsNullOrEmpty((item?.Tag as SigmaElement)?.Link))
 				{
-					var item = _tv.SelectedItem as TreeViewItem;
 					SigmaTypeCoding_ApplyCoding(sender, e);
 					// Focus and selection are set again after the coding has been applied.
 					item.Focus();
