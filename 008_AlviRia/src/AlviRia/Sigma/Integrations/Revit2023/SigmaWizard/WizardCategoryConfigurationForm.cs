@@ -213,7 +213,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 
         private void TreeGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (treeGridView1.Rows[e.RowIndex] is TreeGridNode treeGridViewRow)
+            if (e.RowIndex >= 0 && treeGridView1.Rows[e.RowIndex] is TreeGridNode treeGridViewRow)
             {
                 if (e.ColumnIndex == this.exportColumn.Index)
                 {
@@ -444,7 +444,15 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
         /// </summary>
         private void Search(string searchFor)
         {
-            Regex regexHighlight = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex regexHighlight;
+            try
+            {
+                regexHighlight = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             foreach (var row in GetAllGridRows())
             {
                 string cellText = row.Cells[treeColumn.Index].Value == null ? "" : (string)row.Cells[treeColumn.Index].Value;
@@ -650,8 +658,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
             // if object type, set columns values
             if (node.Tag is ExportObjectType exportObjectType)
             {
-                // set parent nodes export property
-                exportObjectType.Grouping = (bool)chk.Value;
+                // the object's Grouping is written from the cell in UpdateConfigurationFromForm
 
                 // set grouping schema column 
                 var groupedByTextBox = node.Cells[this.groupedByColumn.Index] as DataGridViewTextBoxCell;
@@ -865,8 +872,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                         // grey out grouped by column
                         if (tag is ExportObjectType objectType)
                         {
-                            // set parent nodes export property
-                            objectType.Grouping = (bool)chk.Value;
+                            // the object's Grouping is written from the cell in UpdateConfigurationFromForm
 
                             var groupedByTextBox = row.Cells[this.groupedByColumn.Index] as DataGridViewTextBoxCell;
                             groupedByTextBox.Style.BackColor = System.Drawing.SystemColors.Control;
