@@ -46,8 +46,8 @@ namespace AlviRia.Sigma.Integrations.Revit2024
         }
 
         /// <summary>
-        /// Type coding is disabled at the start and re-enabled only on the normal return path; an
-        /// exception goes straight to the handler without re-enabling it.
+        /// Type coding is disabled at the start and re-enabled on the normal return path; an
+        /// exception re-enables it before going to the handler.
         /// </summary>
         private Result InternalExecute(ExternalCommandData commandData, ref string message, ElementSet elements, bool liveLink)
         {
@@ -141,6 +141,7 @@ namespace AlviRia.Sigma.Integrations.Revit2024
             }
             catch (Exception ex)
             {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
             }
         }
