@@ -342,7 +342,7 @@ namespace AlviRia.Sigma.Integrations.Revit2024;
           }
           // The name, description and code are refreshed from the model on every insert, replacing
           // any values held in the configuration.
-          exportObjectType.Name = elementType == null ? "Default " + revitElement.Category.Name : elementType.Name;
+          exportObjectType.Name = elementType == null ? "Default " + (revitElement.Category == null ? "(No category)" : revitElement.Category.Name) : elementType.Name;
           exportObjectType.Description = elementType == null ? "" : RevitUtilities.GetParameterValue(elementType.Parameters, "Description");   // not "Kommentar" or CommonParameter.Comments.ToString()
           exportObjectType.Code = elementType == null ? "" : RevitUtilities.GetParameterValue(elementType.Parameters, config.ObjectTypeCostReferenceParameter.ToString());
 
