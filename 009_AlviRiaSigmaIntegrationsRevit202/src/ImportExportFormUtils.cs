@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -328,6 +329,10 @@ public static class ImportExportFormUtils
         catch (IOException)
         {
             // Either no permission or in use, either way, locked
+            return true;
+        }
+        catch (UnauthorizedAccessException)
+        {
             return true;
         }
     }
