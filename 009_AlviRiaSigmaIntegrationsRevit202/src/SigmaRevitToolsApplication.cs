@@ -290,7 +290,10 @@ using System.Windows.Media.Imaging;
           new Uri(System.IO.Path.GetDirectoryName(iconLocation) + @"\Images\MeasurementRules.png"))
       };
 
-      dockRibbonPanel.AddItem(measurementRules);
+      if (dockRibbonPanel != null)
+      {
+        dockRibbonPanel.AddItem(measurementRules);
+      }
 
       //*********************************** ELEMENT VISIBILITY ***********************************
 
