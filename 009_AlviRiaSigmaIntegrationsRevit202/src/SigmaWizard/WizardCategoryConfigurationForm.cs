@@ -396,9 +396,17 @@ namespace AlviRia.Sigma.Integrations.Revit2024.SigmaWizard
         private void Search(string searchFor)
         {
             // The filter text is a regular expression, so characters such as "(" or "[" keep their
-            // regex meaning. A malformed pattern throws ArgumentException, and an empty pattern
+            // regex meaning. A malformed pattern leaves the rows as they are, and an empty pattern
             // matches every row.
-            Regex regex = new Regex(searchFor, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            Regex regex;
+            try
+            {
+                regex = new Regex(searchFor, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
             var rowNodes = GetAllGridRows();
             foreach (var rowNode in rowNodes)
             {
@@ -589,9 +597,8 @@ namespace AlviRia.Sigma.Integrations.Revit2024.SigmaWizard
             }
             if (node.Tag is ExportObjectType exportObjType)
             {
-                // For a single type the model is updated at once, not deferred to
-                // UpdateConfigurationFromForm.
-                exportObjType.Grouping = (bool)cell.Value;
+                // For a single type the model's Grouping is written later by
+                // UpdateConfigurationFromForm, which picks it up from the cell.
                 DataGridViewTextBoxCell groupedBy = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                 if ((bool)cell.Value == true)
                 {
@@ -759,7 +766,8 @@ namespace AlviRia.Sigma.Integrations.Revit2024.SigmaWizard
         }    
 
         /// <summary>
-        /// Writes Grouping false to the model at once. The "Grouped by" text is kept and only
+        /// Unchecks every type's grouping box; UpdateConfigurationFromForm writes Grouping to the
+        /// model later. The "Grouped by" text is kept and only
         /// greyed, and category boxes are left unchanged.
         /// </summary>
         private void MenuGroupNone_Click(object sender, EventArgs e)
@@ -775,7 +783,7 @@ namespace AlviRia.Sigma.Integrations.Revit2024.SigmaWizard
                         groupCell.Value = false;
                         if (rowTag is ExportObjectType groupedObj)
                         {
-                            groupedObj.Grouping = (bool)groupCell.Value;
+                            // The model's Grouping is written later by UpdateConfigurationFromForm.
 
                             DataGridViewTextBoxCell groupedBy = row.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                             groupedBy.Style.BackColor = SystemColors.Control;
