@@ -6,6 +6,7 @@ using AlviRia.Sigma.Integrations.Revit2025.MeasurementRules;
 
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace AlviRia.Sigma.Integrations.Revit2025;
 
@@ -15,6 +16,20 @@ namespace AlviRia.Sigma.Integrations.Revit2025;
 /// </summary>
 public static class ElementFactory
 {
+    private static readonly ConditionalWeakTable<ExportObjectType, Action> OriginalSettings = new();
+
+    private static Action CaptureSettings(ExportObjectType exportObjectType)
+    {
+        var quantityField = exportObjectType.ExportQuantityField;
+        var unit = exportObjectType.ExportUnit;
+        var customFieldValue = exportObjectType.MeasurementRuleCustomFieldValue;
+        return () =>
+        {
+            exportObjectType.ExportQuantityField = quantityField;
+            exportObjectType.ExportUnit = unit;
+            exportObjectType.MeasurementRuleCustomFieldValue = customFieldValue;
+        };
+    }
     /// <summary>
     /// Creates the import element.
     /// </summary>
@@ -58,8 +73,8 @@ public static class ElementFactory
 
             if (config.UseMeasurementRules && exportObjectType != null)
             {
-                // This rewrites the shared ExportObjectType in place, so the rule found for one
-                // element stays on that object type for every later element that shares it.
+                // This rewrites the shared ExportObjectType in place after restoring its configured
+                // values, so the rule found for one element does not carry over to later elements.
                 AdjustAccordingToMeasurementRules(revitElement, config, doc, exportObjectType);
             }
             if (exportObjectType != null)
@@ -91,6 +106,7 @@ public static class ElementFactory
     /// </summary>
     private static void AdjustAccordingToMeasurementRules(Element revitElement, ExportConfiguration.ExportConfiguration config, Document doc, ExportObjectType exportObjectType)
     {
+        OriginalSettings.GetValue(exportObjectType, CaptureSettings)();
         var instanceMeasurementRulesParameter = revitElement?.GetParameters(config.MeasurementRuleInstanceParameter)?.FirstOrDefault();
         // A missing parameter or a null value becomes the empty string, so only a rule stored
         // under the empty key could match it.
