@@ -324,9 +324,9 @@ public class ExportConfigurationData(Document document, SigmaExtensibleStorage e
         }
 
         if (SetIsPresentInModel) { objType.IsPresentInModel = true; }
-        // For an element with no type, the name is built from Category.Name, which would throw if
-        // the category were also null.
-        objType.Name = elementType == null ? "Default " + revitElement.Category.Name : elementType.Name;
+        // For an element with no type, the name is built from Category.Name, or from
+        // "(No category)" when the category is also null.
+        objType.Name = elementType == null ? "Default " + (revitElement.Category == null ? "(No category)" : revitElement.Category.Name) : elementType.Name;
         objType.Description = elementType == null ? "" : RevitUtilities.GetParameterValue(elementType.Parameters, "Description");
         objType.Code = elementType == null ? "" : RevitUtilities.GetParameterValue(elementType.Parameters, config.ObjectTypeCostReferenceParameter.ToString());
 
