@@ -86,7 +86,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
 					{
 						if (wildString[x] != '*')
 						{
-							if (wildString[x] != strString[x])
+							if (x >= strString.Length || wildString[x] != strString[x])
 							{
 								return false;
 							}
@@ -103,7 +103,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
 					{
 						if (wildString[wildString.Length - 1 - x] != '*')
 						{
-							if (wildString[wildString.Length - 1 - x] != strString[strString.Length - 1 - x])
+							if (x >= strString.Length || wildString[wildString.Length - 1 - x] != strString[strString.Length - 1 - x])
 							{
 								return false;
 							}
@@ -119,6 +119,8 @@ namespace AlviRia.Sigma.Integrations.Revit2025.Helpers
 					// The middle sections between the first and last '*' are stored reversed. For
 					// "ab*c*de" against "abxcyde", with prefix 2 and suffix 2, they are "ycx" and
 					// "*c*".
+					if (strString.Length < lenghtDifferential + tmpInt)
+						return false;
 					strMiddle = new char[strString.Length - lenghtDifferential - tmpInt];
 					wildMiddle = new char[wildString.Length - lenghtDifferential - tmpInt];
 
