@@ -56,9 +56,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 			component.Name.Value = RevitUtilities.GetElementName(_element, config.TextFieldParameter);
 			if (ObjectType.IsFormula)
 			{
-				if (!buildLibrary)
+				if (!buildLibrary && PopulateSigmaComponentFromFormula(component, ObjectType.ExportFormula) != ExportFormulaResult.IsValid)
 				{
-					PopulateSigmaComponentFromFormula(component, ObjectType.ExportFormula);
+					component.Unit = "Pcs";
+					component.SetQuantity(1.0);
 				}
 				// Formula types never continue to the parameter or geometry paths below.
 				return;
