@@ -21,8 +21,8 @@ public class ImportFromSigmaCommand : IExternalCommand
         Result result;
         try
         {
-            // Type coding is switched back on only after a successful run, since the catch below
-            // skips EnableTypeCoding.
+            // Type coding is switched back on after the run, and also by the catch below when
+            // the command fails.
             RevitUtilities.DisableTypeCoding(commandData.Application);
             var doc = commandData.Application.ActiveUIDocument.Document;
 
@@ -107,6 +107,7 @@ public class ImportFromSigmaCommand : IExternalCommand
         }
         catch (Exception ex)
         {
+            RevitUtilities.EnableTypeCoding(commandData.Application);
             result = RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
         }
         return result;
