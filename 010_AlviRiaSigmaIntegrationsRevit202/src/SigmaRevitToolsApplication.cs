@@ -362,10 +362,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// <param name="set">If <c>true</c>, the button text is set to 'Disconnect'; otherwise, it is set to 'Connect'.</param>
         public static void ToggleConnectButton(bool set)
         {
+            if (ribbonButtonLiveLink == null)
+            {
+                return;
+            }
             if (set)
             {
-                // ribbonButtonLiveLink and its images are created only with AllowSigmaLive, so
-                // this needs that permission to have been granted at startup.
+                // ribbonButtonLiveLink and its images are created only with AllowSigmaLive;
+                // without that permission there is nothing to toggle.
                 ribbonButtonLiveLink.ItemText = itemTextLiveLinkDisconnect;
                 ribbonButtonLiveLink.ToolTip = toolTipLiveLinkDisconnect;
                 ribbonButtonLiveLink.LargeImage = imageLiveLinkDisconnect;
@@ -386,6 +390,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             // Two buttons run the same export command, and exactly one is visible at a time. The
             // disabled one stands in its place while export is not available.
+            if (ribbonButtonRefreshDisabled == null)
+            {
+                return;
+            }
             ribbonButtonRefreshDisabled.Visible = !set;
             ribbonButtonRefreshEnabled.Visible = set;
         }
@@ -398,6 +406,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             // Same two-button swap as for export. This needs AllowEditSettings, which is the only
             // case where both wizard buttons exist.
+            if (ribbonButtonWizardEnabled == null)
+            {
+                return;
+            }
             ribbonButtonWizardEnabled.Visible = set;
             ribbonButtonWizardDisabled.Visible = !set;
         }
@@ -477,6 +489,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             // Family documents have no ProjectInformation. For those the panels are shown but
             // disabled, and import and live link are switched off.
+            if (args.Document == null) return;
             TogglePanels(false, args.Document.ProjectInformation != null);
         }
 
