@@ -352,7 +352,15 @@ public partial class WizardCategoryConfigurationForm : Form
     {
         // The filter text is used as a regular expression and matched without regard to case. An
         // empty filter matches every row, so all rows are shown without being expanded.
-        Regex regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        Regex regex;
+        try
+        {
+            regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        }
+        catch (ArgumentException)
+        {
+            return;
+        }
 
         // GetAllGridRows lists each parent before its children. A parent hidden because its own
         // text does not match is made visible again when a later child matches.
@@ -534,8 +542,6 @@ public partial class WizardCategoryConfigurationForm : Form
 
         if (node.Tag is ExportObjectType OBJtag)
         {
-            OBJtag.Grouping = (bool)cell.Value;
-
             var nameGroupLabel = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
             if ((bool)cell.Value)
             {
@@ -704,7 +710,6 @@ public partial class WizardCategoryConfigurationForm : Form
                     var selected = dataObj as ExportObjectType;
                     if (selected != null)
                     {
-                        selected.Grouping = (bool)cell.Value;
                         ((DataGridViewTextBoxCell)row.Cells[groupedByColumn.Index]).Style.BackColor = System.Drawing.SystemColors.Control;
                     }
                 }
