@@ -42,8 +42,7 @@ namespace AlviRia.Sigma.Integrations.Revit2025.SigmaWizard
         {
             try
             {
-                // Type coding is re-enabled only on the success path below; the catch branch does
-                // not restore it.
+                // Type coding is re-enabled in the finally block, whatever the outcome.
                 RevitUtilities.DisableTypeCoding(commandData.Application);
                 Document doc = commandData.Application.ActiveUIDocument.Document;
                 ExportConfiguration.ExportConfiguration config = new ExportConfiguration.ExportConfiguration();
@@ -127,12 +126,15 @@ namespace AlviRia.Sigma.Integrations.Revit2025.SigmaWizard
                         cmd.Execute(commandData, ref message, elements, sigmaProject, projectLibrary);
                     }
                 }
-                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return Result.Succeeded;
             }
             catch (Exception ex)
             {
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
+            }
+            finally
+            {
+                RevitUtilities.EnableTypeCoding(commandData.Application);
             }
         }
 
