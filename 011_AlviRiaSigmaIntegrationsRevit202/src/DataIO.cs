@@ -586,15 +586,16 @@ public class TypeCodingLibCollection {
                 }
 
                 if (!_collection.ContainsKey(key)) {
+                    LinkSigmaField? link = null;
                     if (value.LinkSigmaField != null) {
                         if (value.LinkSigmaField!.IsCustomField)
-                            new LinkSigmaField(value.LinkSigmaField.CustomFieldId,
+                            link = new LinkSigmaField(value.LinkSigmaField.CustomFieldId,
                                 value.LinkSigmaField.Name);
                         else
-                            new LinkSigmaField(value.LinkSigmaField.Name);
+                            link = new LinkSigmaField(value.LinkSigmaField.Name);
                     }
 
-                    _collection.Add(key, new TypeCodingLib(value.FileName, value.LinkSigmaField,
+                    _collection.Add(key, new TypeCodingLib(value.FileName, link,
                         value.UpdateAfterExport));
                     changed = true;
                 }
