@@ -87,6 +87,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
                     // Rolls back any parameters or shared-parameter elements added so far, then
                     // rethrows so the outer handler can report the message and return Failed.
                     t.RollBack();
+                    RevitUtilities.EnableTypeCoding(commandData.Application);
                     throw;
                 }
             }
@@ -213,7 +214,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
                 GeometryElement gElem = element.get_Geometry(gOptions);
                 IEnumerator<GeometryObject> gElemIterator = gElem.GetEnumerator();
                 gElemIterator.Reset();
-                if (gElem != null && gElemIterator.Current != null)
+                if (gElem != null)
                 {
                     while (gElemIterator.MoveNext())
                     {
@@ -246,7 +247,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
                 ForgeTypeId unit = uiApp.ActiveUIDocument.Document.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
                 IEnumerator<GeometryObject> gElemIterator = gElem.GetEnumerator();
                 gElemIterator.Reset();
-                if (gElem != null && gElemIterator.Current != null)
+                if (gElem != null)
                 {
                     while (gElemIterator.MoveNext())
                     {
@@ -278,7 +279,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
             List<RevitMaterial> materials = new List<RevitMaterial>();
             // false excludes paint materials, so only materials of the element's own geometry are
             // listed.
-            foreach (ElementId matId in element.GetMaterialIds(false))
+            ICollection<ElementId> materialIds = element.GetMaterialIds(false);
+            foreach (ElementId matId in materialIds)
             {
                 Material mat = element.Document.GetElement(matId) as Material;
 
@@ -325,7 +327,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ElementProperties
                 }
 
                 int i = 0;
-                foreach (ElementId matId in element.GetMaterialIds(false))
+                foreach (ElementId matId in materialIds)
                 {
                     Material mat = element.Document.GetElement(matId) as Material;
                     if (mat != null)
