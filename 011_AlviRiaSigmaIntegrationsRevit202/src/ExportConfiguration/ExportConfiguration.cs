@@ -518,12 +518,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                             // element's type or family symbol. If none of these resolve it, the
                             // grouping is skipped without notice.
                             Element belongingElement = doc.GetElement(new ElementId(Int32.Parse(belongingElementId)));
+                            if (belongingElement == null)
+                                continue;
                             Parameter parameter = belongingElement.get_Parameter((BuiltInParameter)Int32.Parse(parameterId));
                             if (parameter == null)
                             {
                                 IList<Parameter> parameters = belongingElement.GetParameters(parameterName);
                                 Definition parameterDefinitionName = parameters.Count == 0 ? null : parameters[0].Definition;
-                                parameter = belongingElement.get_Parameter(parameterDefinitionName);
+                                parameter = parameterDefinitionName == null ? null : belongingElement.get_Parameter(parameterDefinitionName);
                             }
                             if (parameter == null)
                                 parameter = RevitUtilities.GetParameterFromObjectTypeOrFamilySymbol(belongingElement, parameterName);
@@ -545,12 +547,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                             // Same three-step parameter lookup as the groupings above. Unresolved
                             // parameters are dropped.
                             Element belongingElement = doc.GetElement(new ElementId(Int32.Parse(belongingElementId)));
+                            if (belongingElement == null)
+                                continue;
                             Parameter parameter = belongingElement.get_Parameter((BuiltInParameter)Int32.Parse(parameterId));
                             if (parameter == null)
                             {
                                 IList<Parameter> parameters = belongingElement.GetParameters(parameterName);
                                 Definition parameterDefinitionName = parameters.Count == 0 ? null : parameters[0].Definition;
-                                parameter = belongingElement.get_Parameter(parameterDefinitionName);
+                                parameter = parameterDefinitionName == null ? null : belongingElement.get_Parameter(parameterDefinitionName);
                             }
                             if (parameter == null)
                                 parameter = RevitUtilities.GetParameterFromObjectTypeOrFamilySymbol(belongingElement, parameterName);
