@@ -250,7 +250,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 .WhereElementIsNotElementType()
                 .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_MEPSpaces, inverted: true))
                 .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_HVAC_Zones, inverted: true))
-                .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Rooms, inverted: false))
                 .ToElements())
             {
                 // Discard elements without category (e.g. rebarbars > subelements) and those without associated view(s), i.e not displayed in current view
