@@ -65,6 +65,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                             }
                         }
                     }
+
+                    if (cmb.SelectedItem is null)
+                    {
+                        continue;
+                    }
                 }
 
                 if (GetControlFromPosition(3, count) is TextBox txtBox)
@@ -227,11 +232,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                     {
                         AdjustWindowHeight(32);
                     }
-
-                    // The stored groupings are indexed from 0 while data rows start at 1. Any
-                    // exception here, such as an out-of-range index, is swallowed so the UI
-                    // removal still counts.
-                    _exportObjectType.ParameterGroupings.RemoveAt(row - 1);
                 }
                 catch (Exception)
                 {
@@ -503,7 +503,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                 {
                     throw new Exception("Character of type \";\" are not allowed in an interval");
                 }
-                if (value.Count(c => c == ',') > 1)
+                if (value.Split('-', '<', '>', '=').Any(p => p.Count(c => c == ',') > 1))
                 {
                     throw new Exception("Only one comma allowed in a number");
                 }
