@@ -204,9 +204,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
                     return ExportFormulaResult.UnknownParameter;
                 }
 
-                // Each parameter is converted with its own unit before being written into the
-                // formula as a number.
-                double paramValue = Calculator.ConvertRevitQuantityToRealQuantity(p.AsDouble(), p.GetUnitTypeId());
+                // Each parameter with a measurable unit is converted with that unit before being
+                // written into the formula as a number.
+                double paramValue = UnitUtils.IsMeasurableSpec(p.Definition.GetDataType())
+                    ? Calculator.ConvertRevitQuantityToRealQuantity(p.AsDouble(), p.GetUnitTypeId())
+                    : (p.StorageType == StorageType.Integer ? p.AsInteger() : p.AsDouble());
 
                 // Every parameter after the first must be preceded by an operator taken from the
                 // text after the previous ']'.
