@@ -75,7 +75,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
         /// Figures arrive in invariant en-US form, for example "1,234.5", and are parsed with these
         /// settings, then shown in the user's culture.
         /// </summary>
-        private readonly System.Globalization.NumberStyles _style = System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands;
+        private readonly System.Globalization.NumberStyles _style = System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands;
         private readonly System.Globalization.CultureInfo _culture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
 
         private ISigmaProject _project;
@@ -208,6 +208,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
 
         private void Run()
         {
+            ExternalEvent ownEvent = _event;
             try
             {
                 // Cleared first so the loop below always waits for a fresh subscription.
@@ -238,7 +239,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
                     ExecuteEvent(SigmaDashboardAction.Finalize, null, null, null);
 
                     // avoid dead lock
-                    while (dockablePane.HasActiveTabs)
+                    while (dockablePane.HasActiveTabs && ReferenceEquals(_event, ownEvent))
                         Thread.Sleep(_intervalMs);
                 }
             }
@@ -250,13 +251,16 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
             }
             finally
             {
-                try
+                if (ReferenceEquals(_event, ownEvent))
                 {
-                    _event.Dispose();
+                    try
+                    {
+                        _event.Dispose();
+                    }
+                    catch { }
+                    _event = null;
+                    _project = null;
                 }
-                catch { }
-                _event = null;
-                _project = null;
             }
         }
 
