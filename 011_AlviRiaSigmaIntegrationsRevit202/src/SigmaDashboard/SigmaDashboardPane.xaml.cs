@@ -297,7 +297,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
 
         private string AddLine(string text, int col, string header)
         {
-            return ReplaceParam(ReplaceParam(text, "col", col.ToString()), "header", header);
+            return ReplaceParam(ReplaceParam(text, "col", col.ToString()), "header", System.Security.SecurityElement.Escape(header));
         }
         private string AddLine(string text, string color)
         {
