@@ -909,9 +909,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 				{
 					foreach (ComponentElement c in _repository.GetAllComponentsAsList(_sigmaFile))
 					{
-						// The name is cut at "; Type Name=". If "Type Name" appears in a name
-						// without that exact text, IndexOf returns -1 and Substring throws.
-						if (c.Name.Value.Contains("Type Name"))
+						// The name is cut at "; Type Name=". Names without that exact text are
+						// left as they are.
+						if (c.Name.Value.Contains("; Type Name="))
 						{
 							int typeNameIndex = c.Name.Value.IndexOf("; Type Name=");
 							c.Name.Value = c.Name.Value.Substring(0, typeNameIndex);
@@ -1191,14 +1191,15 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 				else
 				{
 					var p = GetParameter(element, elementParameters, mapping.Value);
+					var customFieldDefinitionId = string.Format("Revit_{0}", mapping.Key.Replace(" ", "_"));
 					if (p != null)
 					{
 						customFieldDefinitionValue = GetParameterValue(element, p);
+						customFieldDefinitionId = string.Format("Revit_{0}", p.Definition.Name.Replace(" ", "_"));
 					}
 
-					// Lookup is by mapping key, while definitions are created as "Revit_" plus the
-					// name, so only keys that already have that form match here.
-					var customFieldValue = existingComponent.CustomFieldValues.Find(cfv => cfv.DefinitionId == string.Format("{0}", mapping.Key));
+					// Lookup is by the same "Revit_" id that the definitions are created with.
+					var customFieldValue = existingComponent.CustomFieldValues.Find(cfv => cfv.DefinitionId == customFieldDefinitionId);
 					if (customFieldValue != null && !string.IsNullOrEmpty(customFieldDefinitionValue))
 					{
 						//mark different values
@@ -1576,10 +1577,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 						var dataType = targetParameter.Definition.GetDataType();
 						if (RevitUtilities.IsOfForgeTypeNumberLike(dataType))
 						{
-							// float.Parse uses the current culture, while the value was rounded
+							// float.TryParse uses the current culture, while the value was rounded
 							// and formatted with the current culture, so both use the same decimal
-							// separator.
-							var paramValue = float.Parse(itemInfo.Value);
+							// separator. A placeholder for a missing value matches no interval.
+							float paramValue;
+							if (!float.TryParse(itemInfo.Value, out paramValue)) continue;
 							if (intervalValue.Equals("*"))
 							{
 								bestCase = j;
