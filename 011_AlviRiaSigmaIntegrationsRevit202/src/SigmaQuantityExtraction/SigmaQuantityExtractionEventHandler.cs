@@ -35,6 +35,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
         // Variables specific to the Revit external event
         private ExternalEvent _event;
         private SigmaQuantityExtractionAction _eventAction;
+        private readonly Queue<Tuple<SigmaQuantityExtractionAction, ISigmaProject, ISigmaItem>> _eventQueue =
+            new Queue<Tuple<SigmaQuantityExtractionAction, ISigmaProject, ISigmaItem>>();
 
         // Revit API context parameters
         private ISigmaProject _eventSigmaProject;
@@ -204,6 +206,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
                 {
                     Thread.Sleep(_intervalMs);
                 }
+                _checkPage = true;
             }
             finally
             {
@@ -317,9 +320,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
             if (!ProcessingException
                 && _event != null)
             {
-                _eventAction = action;
-                _eventSigmaProject = project;
-                _eventSigmaItem = item;
+                lock (_eventQueue)
+                {
+                    _eventQueue.Enqueue(Tuple.Create(action, project, item));
+                }
                 _eventException = ex;
                 _event.Raise();
                 // Brings Revit to the front, since an external event is handled only when Revit
@@ -333,8 +337,32 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaQuantityExtraction
             get { return _eventException != null; }
         }
 
+        private bool TryDequeueEvent()
+        {
+            lock (_eventQueue)
+            {
+                if (_eventQueue.Count == 0)
+                {
+                    return false;
+                }
+                var next = _eventQueue.Dequeue();
+                _eventAction = next.Item1;
+                _eventSigmaProject = next.Item2;
+                _eventSigmaItem = next.Item3;
+                return true;
+            }
+        }
+
         #region IExternalEventHandler overrides
         public void Execute(UIApplication uiApp)
+        {
+            while (TryDequeueEvent())
+            {
+                ExecuteAction(uiApp);
+            }
+        }
+
+        private void ExecuteAction(UIApplication uiApp)
         {
             UIDocument uiDoc;
             try
