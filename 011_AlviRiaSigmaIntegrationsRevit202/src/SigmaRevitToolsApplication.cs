@@ -497,20 +497,19 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 if (set)
                 {
                     // Resets the live link button to its "Connect" look, since the reset panel
-                    // replaces the live session. ToggleConnectButton assumes the live link button
-                    // exists, which only holds when AllowSigmaLive was granted.
-                    ToggleConnectButton(false);
+                    // replaces the live session. The live link button exists only when
+                    // AllowSigmaLive was granted, so the call is skipped otherwise.
+                    if (ribbonButtonLiveLink != null) ToggleConnectButton(false);
                     // EnableRefreshButton and EnableConnectSettings dereference the refresh and
                     // wizard buttons without checks; they are created only under AllowSendToSigma
-                    // and AllowEditSettings, so a live panel built from other permissions alone
-                    // would throw here.
-                    EnableRefreshButton(false);
-                    EnableConnectSettings(true);
+                    // and AllowEditSettings, so each call is skipped when its buttons are absent.
+                    if (ribbonButtonRefreshDisabled != null && ribbonButtonRefreshEnabled != null) EnableRefreshButton(false);
+                    if (ribbonButtonWizardEnabled != null && ribbonButtonWizardDisabled != null) EnableConnectSettings(true);
                 }
                 else
                 {
-                    EnableRefreshButton(false);
-                    EnableConnectSettings(true);
+                    if (ribbonButtonRefreshDisabled != null && ribbonButtonRefreshEnabled != null) EnableRefreshButton(false);
+                    if (ribbonButtonWizardEnabled != null && ribbonButtonWizardDisabled != null) EnableConnectSettings(true);
                     if (ribbonButtonImport != null)
                     {
                         ribbonButtonImport.Enabled = enable;
@@ -539,6 +538,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             // Panels are enabled only for documents that have ProjectInformation; otherwise the
             // dock and properties panels and the import button are disabled.
+            if (args.Document == null) return;
             TogglePanels(false, (args.Document.ProjectInformation != null));
         }
 
