@@ -305,6 +305,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
             // library at tab index 0. Every later call builds a new tab.
             // SigmaTypeCoding_Initialized depends on _tabIndex being non-empty, so the first entry
             // must be added here before anything else.
+            TreeView target = tv;
             if (!SigmaTypeCoding_Initialized)
             {
                 // default library
@@ -359,12 +360,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
 
                 InitializeOptions(libraryKey, typeCodingLib, comboBox, checkBox);
 
-                // _tv is left pointing at the newly created tree, so the root item added below
-                // goes into this library's tab.
-                _tv = xtv;
+                // The root item added below goes into this library's tab, while _tv stays on
+                // the displayed tree.
+                target = xtv;
             }
 
-            var allRoot = _tv.Items;
+            var allRoot = target.Items;
             SigmaElement element = new SigmaElement
             {
                 Project = sigmaProject,
@@ -477,7 +478,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
                 SigmaTypeCoding_SetContextMenu();
                 // When the selected element has no coding yet, picking a library item assigns it
                 // immediately, without the Update button.
-                if (_selectedIsTypeCoded == SigmaTypeCodingSelected.None)
+                if (_selectedIsTypeCoded == SigmaTypeCodingSelected.None && _tv.SelectedItem is TreeViewItem)
                 {
                     // The item is captured before coding is applied, because the tree may move its
                     // selection during the apply. It is then reselected and focused afterwards.
@@ -764,7 +765,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaTypeCoding
             {
                 var tvi = _tv.SelectedItem as TreeViewItem;
                 var selected = tvi.Tag as SigmaElement;
-                if (selected != null)
+                if (selected != null && !string.IsNullOrEmpty(selected.Link))
                 {
                     var item = selected.Project.FindItemByPosition(selected.Position);
                     if (item != null)
