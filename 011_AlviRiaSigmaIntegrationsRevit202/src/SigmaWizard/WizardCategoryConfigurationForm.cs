@@ -161,6 +161,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
 
         private void TreeGridView1_CellContentClick(object sender, System.Windows.Forms.DataGridViewCellEventArgs e)
         {
+            if (e.RowIndex < 0) { return; }
             TreeGridNode? selectedRow = treeGridView1.Rows[e.RowIndex] as TreeGridNode;
             if (selectedRow != null)
             {
@@ -338,7 +339,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
             // The filter text is used as a regular expression without escaping, so a pattern such
             // as ( makes the constructor throw ArgumentException. An empty pattern matches every
             // row and shows everything again.
-            Regex regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            Regex regex;
+            try { regex = new Regex(searchFor, RegexOptions.IgnoreCase | RegexOptions.Compiled); }
+            catch (ArgumentException) { return; }
 
             foreach (var row in GetAllGridRows())
             {
