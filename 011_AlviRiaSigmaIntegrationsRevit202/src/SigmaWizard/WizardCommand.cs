@@ -51,7 +51,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
         {
             try
             {
-                // Type coding is turned back on only on the success path below. An exception goes
+                // Type coding is turned back on only on the normal return paths below. An exception goes
                 // to the handler without re-enabling it.
                 RevitUtilities.DisableTypeCoding(commandData.Application);
                 var doc = commandData.Application.ActiveUIDocument.Document;
@@ -111,6 +111,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                         // through to Succeeded.
                         if (sigmaProject == null && !string.IsNullOrEmpty(message))
                         {
+                            RevitUtilities.EnableTypeCoding(commandData.Application);
                             return Result.Failed;
                         }
                     }
