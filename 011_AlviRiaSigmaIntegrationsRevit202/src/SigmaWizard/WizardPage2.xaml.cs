@@ -66,11 +66,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                 }
             }
             // Delete unused rows
-            for (int i = gridCBS.RowDefinitions.Count; i > row; i -= 1)
+            for (int i = gridCBS.RowDefinitions.Count - 1; i >= row && i > 0; i -= 1)
             {
-                // DeleteLink_Click only acts on a Hyperlink sender, so a plain Label passes this
-                // call and nothing is removed; rows beyond the loaded ones stay in the grid.
-                var fakeLabel = new Label();
+                // DeleteLink_Click only acts on a Hyperlink sender, so a Hyperlink tagged with the
+                // row is passed; rows beyond the loaded ones are removed, the fixed first row stays.
+                var fakeLabel = new Hyperlink();
                 fakeLabel.Tag = i;
                 DeleteLink_Click(fakeLabel, null);
             }
