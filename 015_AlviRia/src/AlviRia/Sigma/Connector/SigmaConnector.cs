@@ -352,11 +352,11 @@ namespace AlviRia.Sigma.Connector
         {
             SigmaConnectorEventSink currentEventSink = null;
 
-            // Unlike Subscribe, this ignores IsRunning and takes the last sink for the project,
-            // which is the newest one added.
+            // Like Subscribe, this prefers a running sink for the project; a stopped sink is only
+            // used when no running one exists.
             foreach (SigmaConnectorEventSink eventSink in eventSinkCollection)
             {
-                if (eventSink.Project == Project)
+                if (eventSink.Project == Project && (currentEventSink == null || eventSink.IsRunning))
                 {
                     currentEventSink = eventSink;
                 }
