@@ -110,7 +110,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 							var area = 0.0;
 							GeometryElement geomElement1 = _element.get_Geometry(geomOptions1);
 							var enumerator1 = geomElement1?.GetEnumerator(); enumerator1?.Reset();
-							if (geomElement1 != null && enumerator1.Current != null)
+							if (geomElement1 != null)
 							{
 								foreach (GeometryObject geomObj in geomElement1)
 								{
@@ -141,7 +141,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 						if (geomElement != null)
 						{
 							var enumerator = geomElement.GetEnumerator(); enumerator.Reset();
-							if (geomElement != null && enumerator.Current != null)
+							if (geomElement != null)
 							{
 								foreach (GeometryObject geomObj in geomElement)
 								{
@@ -172,7 +172,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 						if (geomElement2 != null)
 						{
 							var enumerator2 = geomElement2.GetEnumerator(); enumerator2.Reset();
-							if (geomElement2 != null && enumerator2.Current != null)
+							if (geomElement2 != null)
 							{
 								foreach (GeometryObject geomObj in geomElement2)
 								{
