@@ -247,7 +247,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 					return ExportFormulaResult.UnknownParameter;
 				}
 
-				double quantity = Calculator.ConvertRevitQuantityToRealQuantity(RevitParameter.AsDouble(), RevitParameter.GetUnitTypeId());
+				// Parameters without a measurable unit (integer, yes/no) are used as they are.
+				double quantity = UnitUtils.IsMeasurableSpec(RevitParameter.Definition.GetDataType())
+					? Calculator.ConvertRevitQuantityToRealQuantity(RevitParameter.AsDouble(), RevitParameter.GetUnitTypeId())
+					: (RevitParameter.StorageType == StorageType.Integer ? RevitParameter.AsInteger() : RevitParameter.AsDouble());
 
 				// Every parameter after the first must be preceded by an operator.
 				if (i > 1 && string.IsNullOrEmpty(currentOperator))
