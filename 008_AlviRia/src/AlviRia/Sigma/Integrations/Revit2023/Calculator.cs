@@ -74,6 +74,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 return quantity * System.Math.Pow(footInYards, 3);
             }
 
+            // Internal angles are radians, so π gives 180.
+            if ((displayUnitType == UnitTypeId.Degrees) || (displayUnitType == UnitTypeId.SlopeDegrees))
+            {
+                return quantity * (180.0 / System.Math.PI);
+            }
+
             return quantity;
         }
 
@@ -126,6 +132,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             if (displayUnitType == UnitTypeId.CubicMeters)
             {
                 return quantity / System.Math.Pow(footInMeters, 3);
+            }
+
+            if (displayUnitType == UnitTypeId.CubicYards)
+            {
+                return quantity / System.Math.Pow(footInYards, 3);
             }
 
             // Both degree kinds become radians here, so 180 gives π.
