@@ -148,7 +148,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                 if (RevitUtilities.SetParameterValue(currentElement, "Description", sigmaElement.Name.Value)) elementUpdated = true;
                             }
 
-                            if (_config.UpdateStandardDeviation)
+                            if (_config.UpdateStandardDeviation && sigmaElement.StdSpread != null)
                             {
                                 if (RevitUtilities.SetParameterValue(currentElement, _config.StandardDeviationParameter, sigmaElement.StdSpread.Value.ToString())) elementUpdated = true;
                             }
