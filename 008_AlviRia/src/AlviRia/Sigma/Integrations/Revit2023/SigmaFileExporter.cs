@@ -1034,8 +1034,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                                         "Revit_Level", "Level", room.Level);
 
                                                     var roomHeightParameter =
-                                                        wall.get_Parameter(BuiltInParameter.ROOM_HEIGHT);
-                                                    // ROOM_HEIGHT is read from the wall. When the wall
+                                                        room.get_Parameter(BuiltInParameter.ROOM_HEIGHT);
+                                                    // ROOM_HEIGHT is read from the room. When the room
                                                     // has no such parameter, no height field is written.
                                                     if (roomHeightParameter != null)
                                                     {
@@ -1170,7 +1170,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                         // With grouping text hidden, everything from "; Type Name=" onward is cut
                         // from the name, for example "Door; Type Name=D1; Width=0.9" becomes
                         // "Door".
-                        if (currentComponent.Name.Value.Contains("Type Name"))
+                        if (currentComponent.Name.Value.Contains("; Type Name="))
                         {
                             var substringPosition = currentComponent.Name.Value.IndexOf("; Type Name=");
                             currentComponent.Name.Value = currentComponent.Name.Value.Substring(0, substringPosition);
@@ -1492,11 +1492,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 if (mapping.Value.ToUpper() == "ID")
                 {
                     instanceValue = element.Id.IntegerValue.ToString();
-                    existingComponent.CustomFieldValues
+                    var idCustomFieldValue = existingComponent.CustomFieldValues
                         .Find
-                        (cfv => cfv.DefinitionId == "Revit_ElementID")
-                        .Value
-                        += $", {instanceValue}";
+                        (cfv => cfv.DefinitionId == "Revit_ElementID");
+                    if (idCustomFieldValue != null)
+                        idCustomFieldValue.Value += $", {instanceValue}";
                 }
                 else
                 {
