@@ -14,6 +14,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
     public class WizardCategoryConfigurationForm : Form
     {
         private IContainer components = null;
+        private bool _searching = false;
         private TreeGridView treeGridView1;
         private Button btnOK;
         private Button btnCancel;
@@ -453,6 +454,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
             {
                 return;
             }
+            _searching = true;
             foreach (var row in GetAllGridRows())
             {
                 string cellText = row.Cells[treeColumn.Index].Value == null ? "" : (string)row.Cells[treeColumn.Index].Value;
@@ -479,6 +481,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                     }
                 }
             }
+            _searching = false;
         }
 
         /// <summary>
@@ -505,6 +508,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
         /// </summary>
         private void TreeGridView1_NodeExpanding(object sender, ExpandingEventArgs e)
         {
+            // Search expands the ancestors of matches itself; the rows it hid stay hidden.
+            if (_searching)
+                return;
             foreach (DataGridViewRow row in e.Node.Nodes)
             {
                 row.Visible = true;
