@@ -124,6 +124,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             {
                 // Every failure is turned into a command result here, so Revit never receives an
                 // unhandled exception.
+                RevitUtilities.EnableTypeCoding(commandData.Application);
                 return RevitUtilities.ExternalCommandExceptionHandler(ex, ref message);
             }
         }
