@@ -90,6 +90,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                             }
                         }
                     }
+
+                    if (cmb.SelectedItem == null)
+                    {
+                        continue;
+                    }
                 }
 
                 if (txt != null)
@@ -236,9 +241,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                     {
                         AdjustWindowHeight(GridElementSize);
                     }
-                    // Also removes the matching saved grouping, whose index is the grid row minus
-                    // the header row; failures in this block are swallowed.
-                    _exportObjectType.ParameterGroupings.RemoveAt(rowIndex - 1);
                 }
                 catch (Exception)
                 {
@@ -557,7 +559,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Grouping
                     throw new Exception("Character of type \";\" are not allowed in an interval");
                 }
 
-                if (interval.Count(c => c == ',') > 1)
+                if (interval.Split('-', '<', '>', '=').Any(p => p.Count(c => c == ',') > 1))
                 {
                     throw new Exception("Only one comma allowed in a number");
                 }
