@@ -188,10 +188,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                     {
                         // add adjacent element node to tree
                         var adjacentNode = new TreeGridNode();
+                        objectTypeNode.Nodes.Add(adjacentNode);
                         adjacentNode.Cells[0].Value = $"Adjacent: {adjacentElement.Name}";
                         adjacentNode.Cells[this.exportColumn.Index].Value = adjacentElement.Export;
                         adjacentNode.Tag = adjacentElement;
-                        objectTypeNode.Nodes.Add(adjacentNode);
 
                         // if adjacent element should be exported, expand objecttype node
                         if (adjacentElement.Export && objectTypeNode.DataGridView != null)
