@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using AlviRia.Sigma.Integrations.Revit2026.ImportElement;
@@ -12,6 +13,23 @@ namespace AlviRia.Sigma.Integrations.Revit2026
   /// </summary>
   public static class ElementFactory
   {
+    // The configured quantity field, unit and rule id of each object type, as they were before a
+    // measurement rule first rewrote them.
+    private static readonly ConditionalWeakTable<ExportObjectType, Action> OriginalSettings = new ConditionalWeakTable<ExportObjectType, Action>();
+
+    private static Action CaptureSettings(ExportObjectType exportObjectType)
+    {
+      var quantityField = exportObjectType.ExportQuantityField;
+      var unit = exportObjectType.ExportUnit;
+      var customFieldValue = exportObjectType.MeasurementRuleCustomFieldValue;
+      return () =>
+      {
+        exportObjectType.ExportQuantityField = quantityField;
+        exportObjectType.ExportUnit = unit;
+        exportObjectType.MeasurementRuleCustomFieldValue = customFieldValue;
+      };
+    }
+
     /// <summary>
     /// Shorthand for the non-library case, so whether each element is itemized depends only on the
     /// object type's Grouping flag.
@@ -89,12 +107,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026
     }
 
     /// <summary>
-    /// Writes the rule's quantity, unit and id into the shared object type, so every later element
-    /// using that type sees the change.
+    /// Writes the rule's quantity, unit and id into the shared object type, after putting back its
+    /// configured values, so a rule found for one element does not carry over to the next.
     /// </summary>
     private static void AdjustAccordingToMeasurementRules(Element revitElement, ExportConfiguration.ExportConfiguration config,
       Document doc, ExportObjectType exportObjectType)
     {
+      OriginalSettings.GetValue(exportObjectType, CaptureSettings)();
       // Find measurement rule (instance parameter, type parameter)
       // Get instance parameter from element
       Parameter irParam = revitElement?.GetParameters(config.MeasurementRuleInstanceParameter).FirstOrDefault();
