@@ -7,6 +7,7 @@ using AlviRia.Sigma.Data;
 using AlviRia.Sigma.Integrations.Revit2026;
 using AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration;
 using AlviRia.Sigma.Integrations.Revit2026.ImportElement;
+using AlviRia.Sigma.Integrations.Revit2026.MeasurementRules;
 using AlviRia.Sigma.Model;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using Autodesk.Revit.DB;
@@ -40,7 +41,7 @@ namespace Sigma.Integrations.Revit.Tests
                 "material; id=20; Name=Concrete; Description=Concrete C30/37; Keynote=M-01",
                 "type; id=10; Category=Walls; Family=Basic Wall; Name=Brick 300; Description=Cavity wall; Keynote=21.1; Cost:currency=0",
                 "type; id=11; Category=Floors; Family=Floor; Name=Slab 200; Description=Slab; Keynote=23.1; Cost:currency=0",
-                "element; id=100; Category=Walls; Type=10; Level=1; Length=8 m; Height=2.5 m; Area:readonly=20 m2; Volume:readonly=6 m3; Comments=South; Fire Rating=none; Materials=20 20 m2 6 m3; Solid=40 m2 6 m3",
+                "element; id=100; Category=Walls; Type=10; Level=1; Length=8 m; Height=2.5 m; Area:readonly=20 m2; Volume:readonly=6 m3; Comments=South; Fire Rating=none; Count:integer=3; Materials=20 20 m2 6 m3; Solid=40 m2 6 m3",
                 "element; id=101; Category=Walls; Type=10; Level=1; Length=6 m; Height=2.5 m; Area:readonly=15 m2; Volume:readonly=4.5 m3; Comments=East; Fire Rating=none; Solid=30 m2 4.5 m3",
                 "element; id=102; Category=Floors; Type=11; Level=1; Area:readonly=48 m2; Volume:readonly=9.6 m3; Solid=96 m2 9.6 m3",
             });
@@ -130,6 +131,21 @@ namespace Sigma.Integrations.Revit.Tests
         }
 
         [Fact]
+        public void AnItemWithoutASpreadValueIsImported()
+        {
+            ExportConfig config = StoredConfiguration();
+            config.SigmaFileName = SigmaFile("P-7", ("100", "Brick wall, facing", 120, null));
+            SigmaFile file = _repository.Load(new XmlFileDataProvider(config.SigmaFileName));
+            file.RootComponent.Components[0].StdSpread = null;
+            _repository.Save(new XmlFileDataProvider(config.SigmaFileName), file);
+            (config.UpdateDescription, config.UpdateStandardDeviation, config.StandardDeviationParameter) = (true, true, "Comments");
+
+            Assert.Equal(1, Import(config));
+            Assert.Equal("Brick wall, facing", Value(10, "Description"));
+            Assert.Equal("South", Value(100, "Comments"));
+        }
+
+        [Fact]
         public void ASigmaFileOfAnotherModelIsRefusedAndTheModelLeftAlone()
         {
             ExportConfig config = StoredConfiguration();
@@ -207,12 +223,64 @@ namespace Sigma.Integrations.Revit.Tests
             (walls.ExportQuantityField, walls.ExportFormula, walls.ExportUnit) = ("Formula", "[Length]*[Height]/2", ExportUnits.m2);
             component = Populate(config, 100);
             Assert.Equal(("m2", 10.0, true), (component.Unit, Math.Round(component.GetRegulatedQuantity(), 9), component.HasFormula));
+            // A whole number is used as it is.
+            walls.ExportFormula = "[Area]*[Count]";
+            Assert.Equal(60.0, Math.Round(Populate(config, 100).GetRegulatedQuantity(), 9));
+            // No unit to compute the formula in: one piece.
             walls.ExportUnit = ExportUnits.Default;
-            Assert.Equal(0, Populate(config, 100).GetRegulatedQuantity());
+            Assert.Equal(("Pcs", 1.0), (Populate(config, 100).Unit, Populate(config, 100).GetRegulatedQuantity()));
+
+            // No parameter is named "volume": the quantity is measured from the element's solid.
+            (walls.ExportQuantityField, walls.ExportUnit) = ("volume", ExportUnits.m3);
+            Assert.Equal(("m3", 6.0), (Populate(config, 100).Unit, Math.Round(Populate(config, 100).GetRegulatedQuantity(), 9)));
 
             walls.ExportQuantityField = "Pcs";
             Assert.IsType<SingleQuantityElement>(ElementFactory.GetImportElement(Element(100), config, _document));
             Assert.Equal(("pcs", 1.0), (Populate(config, 101).Unit, Populate(config, 101).GetRegulatedQuantity()));
+        }
+
+        [Fact]
+        public void AMeasurementRuleMeasuresOnlyTheElementsThatNameIt()
+        {
+            ExportConfig config = StoredConfiguration();
+            (config.UseMeasurementRules, config.MeasurementRuleInstanceParameter) = (true, "Comments");
+            MeasurementRulesData.MeasurementRules["South"] = new MeasurementRule { Id = "W-LEN", Quantity = "Length", Unit = ExportUnits.m };
+            try
+            {
+                Assert.Equal(("m", 8.0), (Populate(config, 100).Unit, Math.Round(Populate(config, 100).GetRegulatedQuantity(), 9)));
+                // Wall 101 names no rule: its type's own quantity.
+                Assert.Equal(("m2", 15.0), (Populate(config, 101).Unit, Math.Round(Populate(config, 101).GetRegulatedQuantity(), 9)));
+                // A type without settings is not exported, rule or not.
+                config.Categories[(int)BuiltInCategory.OST_Walls].ObjectTypes.Remove(10);
+                Assert.Null(ElementFactory.GetImportElement(Element(100), config, _document));
+            }
+            finally
+            {
+                MeasurementRulesData.MeasurementRules.Clear();
+            }
+        }
+
+        [Fact]
+        public void AnglesAndCubicYardsAreConvertedBothWays()
+        {
+            Assert.Equal(180.0, Calculator.ConvertRevitQuantityToRealQuantity(Math.PI, UnitTypeId.Degrees), 9);
+            double cubicFeet = Calculator.ConvertRealQuantityToRevitQuantity(1.0, UnitTypeId.CubicYards);
+            Assert.Equal(1.0, Calculator.ConvertRevitQuantityToRealQuantity(cubicFeet, UnitTypeId.CubicYards), 9);
+        }
+
+        [Fact]
+        public void TheSettingsStillLoadAfterTheElementTheirParametersWereReadFromIsDeleted()
+        {
+            ExportConfig config = StoredConfiguration();
+            WallType(config).ParameterGroupings.Add((Element(100).LookupParameter("Length"), new List<string> { "0-5", "5-10" }));
+            var provider = new ExternalDataProvider();
+            config.SaveForProvider(provider);
+
+            string model = Path.Combine(_folder, "house.model");
+            File.WriteAllLines(model, File.ReadAllLines(model).Where(line => !line.StartsWith("element; id=100;")));
+            var loaded = new ExportConfig();
+            loaded.LoadFromProvider(provider, new UIApplication(new Application()).OpenAndActivateDocument(model).Document);
+            Assert.Equal(("Brick 300", 0), (WallType(loaded).Name, WallType(loaded).ParameterGroupings.Count));
         }
 
         [Fact]
