@@ -230,7 +230,7 @@ namespace AlviRia.Sigma.Integrations.Revit2023.SigmaTypeCoding
 				if (!string.IsNullOrEmpty(element.Unit))
 					sb.AppendFormat(" [{0}]", element.Unit);
 
-				// 0.7.0.19 issue 109
+				// add unit cost if assigned
 				if (Math.Abs(element.UnitCost) > double.Epsilon)
 					sb.AppendFormat(" [{0}]", element.UnitCost.ToString("F2"));
 
