@@ -1533,7 +1533,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
             {
                 value = Calculator.ConvertRevitQuantityToRealQuantity(parameter.AsDouble(), RevitUtilities.GetDisplayUnitTypeForParameter(parameter))
                     .ToString(CultureInfo.InvariantCulture);
-                if (double.TryParse((string)value, NumberStyles.Any, CultureInfo.InvariantCulture, out var roundValue))
+                if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var roundValue))
                 {
                     value = Math.Round(roundValue, 2).ToString();
                 }
