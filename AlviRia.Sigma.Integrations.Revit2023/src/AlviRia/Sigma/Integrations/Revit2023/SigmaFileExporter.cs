@@ -952,16 +952,16 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                                         $"{externalId}_{boundedSegment.ElementId.IntegerValue}";
 
                                                     // Search for a wall finish code value: It has priority
-                                                    var navisWorksCodeValue = "";
+                                                    var wallFinishCode = "";
 
                                                     // A code set on the room itself takes priority over
                                                     // the code configured for the adjacent element.
-                                                    navisWorksCodeValue = RevitUtilities.GetParameterValue(
+                                                    wallFinishCode = RevitUtilities.GetParameterValue(
                                                         room, "Wall Finish Code");
 
                                                     // Get user value if it's empty
-                                                    if (string.IsNullOrEmpty(navisWorksCodeValue))
-                                                        navisWorksCodeValue = exportAdjacentElement.Code;
+                                                    if (string.IsNullOrEmpty(wallFinishCode))
+                                                        wallFinishCode = exportAdjacentElement.Code;
 
                                                     ComponentElement wallComponent = null;
                                                     var wallFindComponentResult = _repository.FindComponentByExternalId(
@@ -978,7 +978,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                                         // as the number for pattern-based levels.
                                                         var wallParent = FindOrCreateParentComponent(revitDocument,
                                                             room,
-                                                            dataSource, navisWorksCodeValue, false, result);
+                                                            dataSource, wallFinishCode, false, result);
 
                                                         wallComponent = _repository.CreateComponent(wallParent);
                                                         wallComponent.SetQuantity(0);
@@ -1002,7 +1002,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                                         wallComponent.SetQuantity(0);
                                                     }
 
-                                                    wallComponent.Number.Value = navisWorksCodeValue;
+                                                    wallComponent.Number.Value = wallFinishCode;
                                                     wallComponent.Category =
                                                         RevitUtilities.GetParameterValueFromElementOrType(wall,
                                                             _config.CategoryParameter);
@@ -1060,17 +1060,17 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                         var externalIdFloor = $"Floor_{externalId}";
 
                                         // Search for a floor finish code value: It has priority
-                                        var navisWorksFloorCodeValue = "";
+                                        var floorFinishCode = "";
 
                                         // The room's own floor finish code takes priority. The
                                         // configured code is only used when the room leaves it
                                         // empty.
-                                        navisWorksFloorCodeValue = RevitUtilities.GetParameterValue(
+                                        floorFinishCode = RevitUtilities.GetParameterValue(
                                             floorRoom, "Floor Finish Code");
 
                                         // Get user value if it's empty
-                                        if (string.IsNullOrEmpty(navisWorksFloorCodeValue))
-                                            navisWorksFloorCodeValue = exportAdjacentElement.Code;
+                                        if (string.IsNullOrEmpty(floorFinishCode))
+                                            floorFinishCode = exportAdjacentElement.Code;
 
                                         ComponentElement floorComponent = null;
                                         var floorFindComponentResult = _repository.FindComponentByExternalId(
@@ -1083,7 +1083,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                         else
                                         {
                                             var floorParent = FindOrCreateParentComponent(revitDocument, floorRoom,
-                                                dataSource, navisWorksFloorCodeValue, false, result);
+                                                dataSource, floorFinishCode, false, result);
 
                                             floorComponent = _repository.CreateComponent(floorParent);
                                             floorComponent.SetQuantity(0);
@@ -1105,7 +1105,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                             floorComponent.SetQuantity(0);
                                         }
 
-                                        floorComponent.Number.Value = navisWorksFloorCodeValue;
+                                        floorComponent.Number.Value = floorFinishCode;
                                         floorComponent.Category =
                                             RevitUtilities.GetParameterValueFromElementOrType(floorRoom,
                                                 _config.CategoryParameter);
