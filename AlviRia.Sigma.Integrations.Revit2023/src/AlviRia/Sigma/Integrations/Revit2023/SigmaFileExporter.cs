@@ -2101,10 +2101,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 case GroupByParameterType.Undefined:
                     return null;
                 case GroupByParameterType.Level:
-                    var elementName = LabelUtils.GetLabelFor(BuiltInCategory.OST_Stairs);
+                    var stairsCategoryName = LabelUtils.GetLabelFor(BuiltInCategory.OST_Stairs);
                     // Stairs are recognised by their localised category label and take their level
                     // from the base level parameter.
-                    if (string.Compare(element.Category.Name, elementName, StringComparison.InvariantCultureIgnoreCase) == 0)
+                    if (string.Compare(element.Category.Name, stairsCategoryName, StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
                         // Stairs keep their level in the base level parameter:
                         var label = LabelUtils.GetLabelFor(BuiltInParameter.STAIRS_BASE_LEVEL);
