@@ -1913,25 +1913,25 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 
                         // The delimiter is the first of these tokens that occurs exactly once in
                         // the variation. "<=" is listed before "<", so "10<=20" splits on "<=".
-                        var dash = "";
-                        var designsStringValues = new List<string>() { "-", "<=", ">=", "<", ">" };
+                        var delimiter = "";
+                        var delimiters = new List<string>() { "-", "<=", ">=", "<", ">" };
 
-                        foreach (var d in designsStringValues)
+                        foreach (var d in delimiters)
                         {
                             if (new Regex(Regex.Escape(d)).Matches(variation).Count == 1)
                             {
-                                dash = d;
+                                delimiter = d;
                                 break;
                             }
                         }
 
-                        var s = variation.Split(new[] { dash }, StringSplitOptions.None);
+                        var s = variation.Split(new[] { delimiter }, StringSplitOptions.None);
 
                         var condition = false;
                         string from;
                         string to;
 
-                        switch (dash)
+                        switch (delimiter)
                         {
                             // "-" and "<=" define an inclusive range: "10-20" matches 10 ≤ value ≤
                             // 20, "*-20" matches value ≤ 20, and "10-*" matches value ≥ 10.
