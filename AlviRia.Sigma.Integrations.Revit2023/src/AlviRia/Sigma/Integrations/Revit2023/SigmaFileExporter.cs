@@ -687,7 +687,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                             // Apply to ObjectType grouping
                             if (elementToImport.ObjectType.AvailableGroupingParameters.Any())
                             {
-                                component.Name.Value += FindOrCreateParentComponent(revitDocument, element, component,
+                                component.Name.Value += BuildGroupingIntervalMatch(revitDocument, element, component,
                                     elementToImport.ObjectType);
                             }
                             // Grouped components are matched by both name and unit under the cost
@@ -1831,7 +1831,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// Type Name=D1; Width=0.8-1.0; ". The first variation that matches a parameter wins, and
         /// "No match" is used when none does.
         /// </summary>
-        private string FindOrCreateParentComponent(Document document, Element element, ComponentElement component, ExportObjectType objectType)
+        private string BuildGroupingIntervalMatch(Document document, Element element, ComponentElement component, ExportObjectType objectType)
         {
             var name = "; ";
             for (var j = 0; j < objectType.ParameterGroupings.Count; ++j)
