@@ -178,7 +178,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// the model is used; in selected mode only categories of exported types, or of exported
         /// categories, are used and the result is further limited to the matching type ids.
         /// </summary>
-        private IEnumerable<Element> GetFilteredElementsInModel(Document _document, ExportConfiguration.ExportConfiguration config, bool retrieveSelectedExportElementsOnly)
+        private IEnumerable<Element> GetFilteredElementsInModel(Document document, ExportConfiguration.ExportConfiguration config, bool retrieveSelectedExportElementsOnly)
         {
             // Collect all elements present in Revit Model that satisfy categories and type configuration setup for Sigma integration
             // 1. Collect unique categories and types in Model (quering distinct for >37.000 elements takes about 1 minute in collecting elements (discovered while doing performance profiling) )
@@ -247,18 +247,18 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 filter = new LogicalOrFilter(categoryFilter.ToList<ElementFilter>());
                 // LogicalOrFilter needs at least one filter; if the model scan also yields no
                 // category, no elements are returned above.
-                return new FilteredElementCollector(_document).WhereElementIsNotElementType().WherePasses(filter).ToElements();
+                return new FilteredElementCollector(document).WhereElementIsNotElementType().WherePasses(filter).ToElements();
             }
 
             if (!retrieveSelectedExportElementsOnly)
             {
-                return new FilteredElementCollector(_document).WhereElementIsNotElementType().WherePasses(filter).ToElements();
+                return new FilteredElementCollector(document).WhereElementIsNotElementType().WherePasses(filter).ToElements();
             }
             else
             {
                 // The type check runs in memory after collection, and List.Contains is linear, so
                 // the cost grows with elements times selected type ids.
-                return new FilteredElementCollector(_document).WhereElementIsNotElementType().WherePasses(filter).ToElements().Where(e => objTypeIds.Contains(e.GetTypeId()));
+                return new FilteredElementCollector(document).WhereElementIsNotElementType().WherePasses(filter).ToElements().Where(e => objTypeIds.Contains(e.GetTypeId()));
             }
         }
 
