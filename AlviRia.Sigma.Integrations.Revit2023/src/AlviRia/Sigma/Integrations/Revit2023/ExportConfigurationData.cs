@@ -135,8 +135,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                 // The first element of the category decides whether it still exists in the model;
                 // when none is found, the whole category, with its object types and codes, is
                 // dropped from the config.
-                var cache = new FilteredElementCollector(_document).WherePasses(new ElementCategoryFilter((BuiltInCategory)category.Id)).FirstElement();
-                if (cache == null)
+                var firstElement = new FilteredElementCollector(_document).WherePasses(new ElementCategoryFilter((BuiltInCategory)category.Id)).FirstElement();
+                if (firstElement == null)
                 {
                     config.Categories.Remove(cat.Key);
                 }
@@ -158,7 +158,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                         var ot = category.ObjectTypes.Add(new ExportObjectType(-1, category) { Name = "Default " + category.Name, Description = "", Code = "" });
                         if (ot.AvailableGroupingParameters.Count == 0)
                         {
-                            ot.SetTypeParameters(cache);
+                            ot.SetTypeParameters(firstElement);
                         }
             
                         if (string.IsNullOrEmpty(ot.ExportQuantityField))
