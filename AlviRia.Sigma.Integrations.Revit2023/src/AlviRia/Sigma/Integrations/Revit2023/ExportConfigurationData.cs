@@ -315,36 +315,36 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         public void InsertElement(Element revitElement, ExportConfiguration.ExportConfiguration config, bool groupingActive, bool SetIsPresentInModel)
         {
             int revitCatId = revitElement.Category == null ? -1 : revitElement.Category.Id.IntegerValue;
-            ExportCategory Scategory;
+            ExportCategory exportCategory;
             if (config.Categories.ContainsKey(revitCatId))
             {
-                Scategory = config.Categories[revitCatId];
+                exportCategory = config.Categories[revitCatId];
             }
             else
             {
-                Scategory = new ExportCategory(revitCatId, revitElement.Category == null ? "(No category)" : revitElement.Category.Name);
-                config.Categories.Add(Scategory);
+                exportCategory = new ExportCategory(revitCatId, revitElement.Category == null ? "(No category)" : revitElement.Category.Name);
+                config.Categories.Add(exportCategory);
             }
 
             if (SetIsPresentInModel)
             {
-                Scategory.IsPresentInModel = true;
+                exportCategory.IsPresentInModel = true;
             }
 
             Element revitType = revitElement.Document.GetElement(revitElement.GetTypeId()) as ElementType;
             int revitTypeId = revitType == null ? -1 : revitType.Id.IntegerValue;
             ExportObjectType productType;
-            if (Scategory.ObjectTypes.ContainsKey(revitTypeId))
+            if (exportCategory.ObjectTypes.ContainsKey(revitTypeId))
             {
-                productType = Scategory.ObjectTypes[revitTypeId];
+                productType = exportCategory.ObjectTypes[revitTypeId];
             }
             else
             {
-                productType = new ExportObjectType(revitTypeId, Scategory)
+                productType = new ExportObjectType(revitTypeId, exportCategory)
                 {
                     Grouping = groupingActive
                 };
-                Scategory.ObjectTypes.Add(productType);
+                exportCategory.ObjectTypes.Add(productType);
             }
 
             if (SetIsPresentInModel)
@@ -370,7 +370,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
 
             // Export is switched on when the category exports but never switched off here, so a
             // type stays exported once set.
-            if (Scategory.Export)
+            if (exportCategory.Export)
             {
                 productType.Export = true;
             }
@@ -677,13 +677,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026
                                     // The value is read by material id; the null check covers a
                                     // material missing from the config only if the indexer returns
                                     // null rather than throwing.
-                                    var Smat = ot.Materials[key];
-                                    if (Smat != null)
+                                    var exportMaterial = ot.Materials[key];
+                                    if (exportMaterial != null)
                                     {
                                         RevitUtilities.SetParameterValue(mat, new GroupByParameter("Keynote"),
-                                            Smat.Code);
+                                            exportMaterial.Code);
                                         RevitUtilities.SetParameterValue(mat, new GroupByParameter("Description"),
-                                            Smat.Description);
+                                            exportMaterial.Description);
                                     }
                                 }
                             }
