@@ -567,8 +567,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         {
             // The object type id is used as a model element id, so stub types with id -1 find no
             // element.
-            ElementId ot_element_id = new ElementId(objectType.Id);
-            Element e = _document.GetElement(ot_element_id);
+            Element e = _document.GetElement(new ElementId(objectType.Id));
             Parameter param = RevitUtilities.GetParameterByName(e, groupByParameter.ToString());
             if (param == null)
             {
@@ -586,8 +585,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// </summary>
         public LookupFileForm DisplayElementPropertyLookupForm(ExportObjectType objectType, GroupByParameter groupByParameter, string value)
         {
-            ElementId ot_element_id = new ElementId(objectType.Id);
-            Element e = _document.GetElement(ot_element_id);
+            Element e = _document.GetElement(new ElementId(objectType.Id));
             Parameter comparisionDataParameter = RevitUtilities.GetParameterByName(e, groupByParameter.ToString());
             if (comparisionDataParameter == null)
             {
@@ -614,8 +612,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026
         /// </summary>
         public LookupFileForm DisplayElementPropertyLookupForm(ExportMaterial material, string value)
         {
-            ElementId ot_element_id = new ElementId(material.Id);
-            Element e = _document.GetElement(ot_element_id);
+            Element e = _document.GetElement(new ElementId(material.Id));
 
             // Use the keynote parameter for materials
             var nameParameter = BuiltInParameter.KEYNOTE_PARAM;
