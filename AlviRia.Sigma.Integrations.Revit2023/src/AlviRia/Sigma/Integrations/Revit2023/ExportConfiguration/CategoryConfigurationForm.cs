@@ -709,7 +709,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                 bool export = row.Cells[exportColumn.Index].Value != null && (bool)row.Cells[exportColumn.Index].Value;
                 string quantityField = row.Cells[quantityFieldColumn.Index].Value == null ? "" : (string)row.Cells[quantityFieldColumn.Index].Value;
 
-                if (export && String.IsNullOrEmpty(quantityField) && IsObjectTypeOrElementAtRow(row))
+                if (export && String.IsNullOrEmpty(quantityField) && IsObjectTypeOrMaterialAtRow(row))
                 {
                     var treeText = (string)row.Cells[treeColumn.Index].Value;
                     if (MessageBox.Show($"'{treeText}' is exported, but there is no quantity field specified. Elements of this type will therefore not be exported to Sigma.\n\nContinue anyway?", "Sigma Revit Integration", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -725,7 +725,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
             return true;
         }
 
-        private bool IsObjectTypeOrElementAtRow(DataGridViewRow row)
+        private bool IsObjectTypeOrMaterialAtRow(DataGridViewRow row)
         {
             var tag = row.Tag;
 
