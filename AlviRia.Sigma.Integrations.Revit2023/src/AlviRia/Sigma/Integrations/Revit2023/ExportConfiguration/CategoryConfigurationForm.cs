@@ -546,7 +546,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                 using (LookupForm dialog = new LookupForm())
                 {
                     DataGridViewTextBoxCell cell = dataGridViewRow.Cells[quantityFieldColumn.Index] as DataGridViewTextBoxCell;
-                    DataGridViewTextBoxCell cell2 = dataGridViewRow.Cells[unitColumn.Index] as DataGridViewTextBoxCell;
+                    DataGridViewTextBoxCell unitCell = dataGridViewRow.Cells[unitColumn.Index] as DataGridViewTextBoxCell;
 
                     Cursor = Cursors.WaitCursor;
                     try
@@ -584,7 +584,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         // to "Area" keeps the unit.
                         if (String.Compare(cell.Value?.ToString(), dialog.SelectedText, StringComparison.InvariantCultureIgnoreCase) != 0)
                         {
-                            cell2.Value = "Default";
+                            unitCell.Value = "Default";
                         }
 
                         cell.Value = dialog.SelectedText;
