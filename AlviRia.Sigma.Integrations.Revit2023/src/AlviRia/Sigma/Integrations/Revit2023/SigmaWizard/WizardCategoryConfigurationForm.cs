@@ -471,12 +471,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaWizard
                 else
                 {
                     // show all rows up to the row
-                    for (var firstCell = row; firstCell != null; firstCell = firstCell.Parent)
+                    for (var node = row; node != null; node = node.Parent)
                     {
-                        firstCell.Visible = true;
+                        node.Visible = true;
                         if (!string.IsNullOrEmpty(searchFor))
                         {
-                            this.ExpandNodeRecursivelyFromTop(firstCell);
+                            this.ExpandNodeRecursivelyFromTop(node);
                         }
                     }
                 }
