@@ -38,7 +38,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.SigmaDashboard
         public void SetupDockablePane(DockablePaneProviderData data)
         {
             // Set up a data.FrameworkElement (deemed the "content" of this window) => (this) 
-            data.FrameworkElement = this as FrameworkElement;
+            data.FrameworkElement = this;
 
             // Set up sigma dashboard panel tabbed behind the Properties window 
             data.InitialState.DockPosition = DockPosition.Tabbed;
