@@ -467,7 +467,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 					// Int32.Parse throws when the id attribute is missing or is not a whole
 					// number. GetAttribute returns an empty string for a missing attribute.
 					int categoryId = Int32.Parse(categoryElem.GetAttribute("id"));
-					string categoryName = (string)categoryElem.GetAttribute("name");
+					string categoryName = categoryElem.GetAttribute("name");
 
 					ExportCategory exportCategory = this.Categories.Add(new ExportCategory(categoryId, categoryName));
 					string isExport = categoryElem.GetAttribute("export");
@@ -495,7 +495,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         }
 						string exportUnit = objectTypeElem.GetAttribute("exportUnit");
 						string grouping = objectTypeElem.GetAttribute("grouping");
-						string name = (string)objectTypeElem.GetAttribute("name");
+						string name = objectTypeElem.GetAttribute("name");
 
 						ExportObjectType exportObjectType = exportCategory.ObjectTypes.Add(new ExportObjectType(categoryId, exportCategory));
 						exportObjectType.Export = (isExport != "0");
@@ -587,9 +587,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 							isExport = materialElem.GetAttribute("export");
 							exportQuantityField = materialElem.GetAttribute("exportQuantityField");
 							exportUnit = materialElem.GetAttribute("exportUnit");
-							string materialName = (string)materialElem.GetAttribute("name");
-							string materialDescription = (string)materialElem.GetAttribute("description");
-							string materialCode = (string)materialElem.GetAttribute("code");
+							string materialName = materialElem.GetAttribute("name");
+							string materialDescription = materialElem.GetAttribute("description");
+							string materialCode = materialElem.GetAttribute("code");
 
 							ExportMaterial exportMaterial = exportObjectType.Materials.Add(new ExportMaterial(categoryId));
 							exportMaterial.Export = (isExport != "0");
@@ -635,9 +635,9 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 							isExport = adjacentElementElem.GetAttribute("export");
 							exportQuantityField = adjacentElementElem.GetAttribute("exportQuantityField");
 							exportUnit = adjacentElementElem.GetAttribute("exportUnit");
-							string adjacentElementName = (string)adjacentElementElem.GetAttribute("name");
-							string adjacentElementDescription = (string)adjacentElementElem.GetAttribute("description");
-							string adjacentElementCodeNode = (string)adjacentElementElem.GetAttribute("code");
+							string adjacentElementName = adjacentElementElem.GetAttribute("name");
+							string adjacentElementDescription = adjacentElementElem.GetAttribute("description");
+							string adjacentElementCodeNode = adjacentElementElem.GetAttribute("code");
 
 							ExportAdjacentElement exportAdjacentElement = exportObjectType.AdjacentElements.Add(new ExportAdjacentElement(categoryId));
 							exportAdjacentElement.Export = (isExport != "0");
