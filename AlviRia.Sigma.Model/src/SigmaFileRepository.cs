@@ -193,8 +193,7 @@ namespace AlviRia.Sigma.Model
         /// <returns>new component</returns>
         public ComponentElement CreateComponent()
         {
-            ComponentElement component = SigmaFileRepository.CreateNewComponent();
-            return component;
+            return SigmaFileRepository.CreateNewComponent();
         }
 
         /// <summary>
