@@ -444,9 +444,9 @@ namespace AlviRia.Sigma.Model
 
             if (sourceComponent.Components != null)
             {
-                foreach (ComponentElement childData2 in sourceComponent.Components)
+                foreach (ComponentElement childComponent in sourceComponent.Components)
                 {
-                    FindComponentByExternalIdRecursively(dataSourceId, externalId, childData2, sourceComponent, result);
+                    FindComponentByExternalIdRecursively(dataSourceId, externalId, childComponent, sourceComponent, result);
                     // The shared result object doubles as the stop flag that ends the whole
                     // recursion after the first hit.
                     if (result.Component != null)
