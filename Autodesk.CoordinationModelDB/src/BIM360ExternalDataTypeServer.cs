@@ -271,8 +271,7 @@ namespace Autodesk.CoordinationModelDB
             MultiServerService serviceCenter = ExternalServiceRegistry.GetService(ExternalServices.BuiltInExternalServices.ExternalDataTypeService) as MultiServerService;
             if (serviceCenter != null)
             {
-                Guid serverId = Id;
-                bim360Server = serviceCenter.GetServer(serverId) as BIM360ExternalDataTypeServer;
+                bim360Server = serviceCenter.GetServer(Id) as BIM360ExternalDataTypeServer;
             }
 
             return bim360Server;
@@ -1081,8 +1080,7 @@ namespace Autodesk.CoordinationModelDB
             // GetLatestExternalDataAsync catches its own.
             ExternalDataType latestData = Task.Run(async () => 
             {
-                ExternalDataType res = await GetLatestExternalDataAsync(currData);
-                return res;    
+                return await GetLatestExternalDataAsync(currData);
             }).Result;
 
             return latestData;
@@ -2345,8 +2343,7 @@ namespace Autodesk.CoordinationModelDB
         public ExternalDataType CreateExternalDataTypeFromSourceId(Document doc, string sourceId)
         {
             ViewData viewData = CreateViewData(doc, sourceId);
-            ExternalDataType externalData = CreateExternalDataInstanceFromDataSource(doc, _id, viewData);
-            return externalData;
+            return CreateExternalDataInstanceFromDataSource(doc, _id, viewData);
         }
         /// <summary>
         /// Called when creating a ExternalDataType instance from source id string value.
