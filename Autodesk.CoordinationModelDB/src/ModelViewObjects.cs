@@ -189,8 +189,7 @@ namespace Autodesk.CoordinationModelDB
             // get sync
             modelViewProps = Task.Run(async () =>
             {
-               var temp = await this.GetObjectsProperties(projectId, projectRegion, itemId, versionLabel, viewName);
-               return temp;
+               return await this.GetObjectsProperties(projectId, projectRegion, itemId, versionLabel, viewName);
             }).Result;
          }
          if (modelViewProps != null)
