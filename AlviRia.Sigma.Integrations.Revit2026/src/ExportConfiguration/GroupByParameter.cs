@@ -146,11 +146,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                 case GroupByParameterType.NamedParameter:
                     return Value;
                 case GroupByParameterType.FixedText:
-                    return string.Format("\"{0}\"", (object) Value);
+                    return string.Format("\"{0}\"", Value);
                 case GroupByParameterType.RegEx:
-                    return string.Format("RegEx({0})", (object) Value);
+                    return string.Format("RegEx({0})", Value);
                 case GroupByParameterType.RegExAdv:
-                    return string.Format("RegExAdv({0})", (object) Value);
+                    return string.Format("RegExAdv({0})", Value);
                 default:
                     return ParameterType.ToString();
             }
