@@ -18,12 +18,12 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
             bool isCorrect = true;
             // Bit flags: 1 means the pattern holds '?', 2 means it holds '*', so 3 means both.
             byte useWild = 0;
-            char[] textString, pattern, tmp1, tmp2;
+            char[] textString, pattern, reversedTextMiddle, reversedPatternMiddle;
             int posS = 0;
             int posE = 0;
             int posSOK = 0;
             int posEOK = 0;
-            List<char[]> tmp3 = new List<char[]>();
+            List<char[]> patternRuns = new List<char[]>();
 
             if (text == null || wildcardString == null)
             {
@@ -134,33 +134,33 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
 
                     // The middle parts between the outer stars are copied reversed, so the segment
                     // search below runs from the end of the text towards the start.
-                    tmp1 = new char[textString.Length - posS - posE];
-                    tmp2 = new char[pattern.Length - posS - posE];
+                    reversedTextMiddle = new char[textString.Length - posS - posE];
+                    reversedPatternMiddle = new char[pattern.Length - posS - posE];
 
-                    for (int i = 0; i < tmp1.Length; i++)
+                    for (int i = 0; i < reversedTextMiddle.Length; i++)
                     {
-                        tmp1[i] = textString[textString.Length - (i + 1) - posE];
+                        reversedTextMiddle[i] = textString[textString.Length - (i + 1) - posE];
                     }
-                    for (int i = 0; i < tmp2.Length; i++)
+                    for (int i = 0; i < reversedPatternMiddle.Length; i++)
                     {
-                        tmp2[i] = pattern[pattern.Length - (i + 1) - posE];
+                        reversedPatternMiddle[i] = pattern[pattern.Length - (i + 1) - posE];
                     }
 
                     // Splits the reversed middle into the literal runs found between stars; empty
                     // runs from adjacent stars are skipped.
-                    for (int i = 0; i < tmp2.Length; i++)
+                    for (int i = 0; i < reversedPatternMiddle.Length; i++)
                     {
-                        if (tmp2[i] == '*')
+                        if (reversedPatternMiddle[i] == '*')
                         {
                             if (i - posSOK > 0)
                             {
                                 char[] _tmp = new char[i - posSOK];
                                 for (int j = 0; j < _tmp.Length; j++)
                                 {
-                                    _tmp[j] = tmp2[posSOK + j];
+                                    _tmp[j] = reversedPatternMiddle[posSOK + j];
                                 }
 
-                                tmp3.Add(_tmp);
+                                patternRuns.Add(_tmp);
                             }
 
                             posSOK = i + 1;
@@ -170,16 +170,16 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
 
                     // Each run is searched at increasing offsets, and the next run starts after
                     // the previous match, so runs must appear in order.
-                    for (int i = 0; i < tmp3.Count; i++)
+                    for (int i = 0; i < patternRuns.Count; i++)
                     {
-                        for (int j = 0; j < tmp3[i].Length; j++)
+                        for (int j = 0; j < patternRuns[i].Length; j++)
                         {
-                            if (tmp3[i].Length - 1 - j > tmp1.Length - 1 - posEOK)
+                            if (patternRuns[i].Length - 1 - j > reversedTextMiddle.Length - 1 - posEOK)
                             {
                                 return false;
                             }
 
-                            if (tmp3[i][j] != tmp1[posEOK + j])
+                            if (patternRuns[i][j] != reversedTextMiddle[posEOK + j])
                             {
 
                                 // On a mismatch the search window moves one character and the run
@@ -187,10 +187,10 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
                                 posEOK += 1;
                                 j = -1;
                             }
-                            else if (j == tmp3[i].Length - 1)
+                            else if (j == patternRuns[i].Length - 1)
                             {
 
-                                posEOK += tmp3[i].Length;
+                                posEOK += patternRuns[i].Length;
                             }
                         }
                     }
@@ -229,31 +229,31 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
                         }
                     }
 
-                    tmp1 = new char[textString.Length - posS - posE];
-                    tmp2 = new char[pattern.Length - posS - posE];
+                    reversedTextMiddle = new char[textString.Length - posS - posE];
+                    reversedPatternMiddle = new char[pattern.Length - posS - posE];
 
-                    for (int i = 0; i < tmp1.Length; i++)
+                    for (int i = 0; i < reversedTextMiddle.Length; i++)
                     {
-                        tmp1[i] = textString[textString.Length - (i + 1) - posE];
+                        reversedTextMiddle[i] = textString[textString.Length - (i + 1) - posE];
                     }
-                    for (int i = 0; i < tmp2.Length; i++)
+                    for (int i = 0; i < reversedPatternMiddle.Length; i++)
                     {
-                        tmp2[i] = pattern[pattern.Length - (i + 1) - posE];
+                        reversedPatternMiddle[i] = pattern[pattern.Length - (i + 1) - posE];
                     }
 
-                    for (int i = 0; i < tmp2.Length; i++)
+                    for (int i = 0; i < reversedPatternMiddle.Length; i++)
                     {
-                        if (tmp2[i] == '*')
+                        if (reversedPatternMiddle[i] == '*')
                         {
                             if (i - posSOK > 0)
                             {
                                 char[] _tmp = new char[i - posSOK];
                                 for (int j = 0; j < _tmp.Length; j++)
                                 {
-                                    _tmp[j] = tmp2[posSOK + j];
+                                    _tmp[j] = reversedPatternMiddle[posSOK + j];
                                 }
 
-                                tmp3.Add(_tmp);
+                                patternRuns.Add(_tmp);
                             }
 
                             posSOK = i + 1;
@@ -261,27 +261,27 @@ namespace AlviRia.Sigma.Integrations.Revit2026.Helpers
                     }
 
 
-                    for (int i = 0; i < tmp3.Count; i++)
+                    for (int i = 0; i < patternRuns.Count; i++)
                     {
-                        for (int j = 0; j < tmp3[i].Length; j++)
+                        for (int j = 0; j < patternRuns[i].Length; j++)
                         {
-                            if (tmp3[i].Length - 1 - j > tmp1.Length - 1 - posEOK)
+                            if (patternRuns[i].Length - 1 - j > reversedTextMiddle.Length - 1 - posEOK)
                             {
                                 return false;
                             }
 
                             // Same search as the star-only case, except that '?' in a run matches
                             // any character.
-                            if (tmp3[i][j] != '?' && tmp3[i][j] != tmp1[posEOK + j])
+                            if (patternRuns[i][j] != '?' && patternRuns[i][j] != reversedTextMiddle[posEOK + j])
                             {
 
                                 posEOK += 1;
                                 j = -1;
                             }
-                            else if (j == tmp3[i].Length - 1)
+                            else if (j == patternRuns[i].Length - 1)
                             {
 
-                                posEOK += tmp3[i].Length;
+                                posEOK += patternRuns[i].Length;
                             }
                         }
                     }
