@@ -109,7 +109,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 							geomOptions1.ComputeReferences = true;
 							var area = 0.0;
 							GeometryElement geomElement1 = _element.get_Geometry(geomOptions1);
-							var enumerator1 = geomElement1?.GetEnumerator(); enumerator1?.Reset();
 							if (geomElement1 != null)
 							{
 								foreach (GeometryObject geomObj in geomElement1)
@@ -140,7 +139,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 						GeometryElement geomElement = _element.get_Geometry(geomOptions);
 						if (geomElement != null)
 						{
-							var enumerator = geomElement.GetEnumerator(); enumerator.Reset();
 							if (geomElement != null)
 							{
 								foreach (GeometryObject geomObj in geomElement)
@@ -171,7 +169,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ImportElement
 						GeometryElement geomElement2 = _element.get_Geometry(geomOptions2);
 						if (geomElement2 != null)
 						{
-							var enumerator2 = geomElement2.GetEnumerator(); enumerator2.Reset();
 							if (geomElement2 != null)
 							{
 								foreach (GeometryObject geomObj in geomElement2)
