@@ -27,12 +27,15 @@ public class CloudLinkTests : HostTest
 
         List<DerivativeResourceInfo> found = DerivativeManifestsUtils.FindRelevantResources(manifest);
         Assert.Equal(new[] { "tower.svf", "objects_attrs.json.gz", "objects_vals.json.gz", "objects_avs.json.gz", "objects_offs.json.gz",
-            "objects_ids.json.gz", "preview.png", "3d.pf" }, found.Select(r => r.LocalFileName));
+            "objects_ids.json.gz", "3d.pf" }, found.Select(r => r.LocalFileName));
         Assert.Equal("urn:viewing:" + Version2 + "/output/0/objects_ids.json.gz", found[5].Urn);
         Assert.Equal("3D", found.Last().ViewableName);
 
-        // One file outside the svf's folder keeps every name of that derivative whole.
+        // A thumbnail outside the svf's folder is not cached and leaves the names short; a
+        // graphics file there keeps every name of that derivative whole.
         manifest.Derivatives[0].Children.Add(new DerivativeResource { Role = DerivativeItem.DerivativeItemRole.thumbnail, Urn = "urn:viewing:" + Version2 + "/thumbs/big.png" });
+        Assert.Equal(found.Select(r => r.LocalFileName), DerivativeManifestsUtils.FindRelevantResources(manifest).Select(r => r.LocalFileName));
+        ((DerivativeGeometry)manifest.Derivatives[0].Children[2]).Children.Add(new DerivativeGeometryChild { Role = "graphics", Urn = "urn:viewing:" + Version2 + "/shared/1.pf" });
         Assert.Equal("/output/0/tower.svf", DerivativeManifestsUtils.FindRelevantResources(manifest)[0].LocalFileName);
     }
 

@@ -125,14 +125,7 @@ namespace Autodesk.CoordinationModelDB.ForgeUtils
                             break;
 
                         case DerivativeItem.DerivativeItemRole.thumbnail:
-                            if (child is DerivativeResource thumbChild)
-                            {
-                                string localPath = ExtractLocalPath(thumbChild.Urn, strProjectBaseUrn);
-                                if (!string.IsNullOrEmpty(localPath))
-                                {
-                                    results.Add(new DerivativeResourceInfo() { Urn = thumbChild.Urn, LocalFileName = localPath });
-                                }
-                            }
+                            // Thumbnails are not part of the cache.
                             break;
 
                         case DerivativeItem.DerivativeItemRole.graphicsresource:
