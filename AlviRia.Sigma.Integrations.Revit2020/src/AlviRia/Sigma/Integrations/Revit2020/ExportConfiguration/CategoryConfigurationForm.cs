@@ -760,9 +760,17 @@ namespace AlviRia.Sigma.Integrations.Revit2020.ExportConfiguration
         private void Search(string searchfor)
         {
             // The filter text is a regular expression, not a literal. "(" alone is an invalid
-            // pattern and throws, and "." matches any character. Empty text matches every row, so
-            // all rows are shown again and nothing is expanded.
-            Regex regex = new Regex(searchfor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            // pattern and filters nothing, and "." matches any character. Empty text matches every
+            // row, so all rows are shown again and nothing is expanded.
+            Regex regex;
+            try
+            {
+                regex = new Regex(searchfor, RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            }
+            catch (ArgumentException)
+            {
+                return;
+            }
 
             List<TreeGridNode> nodes = GetAllGridRows();
             foreach (TreeGridNode node in nodes)
