@@ -197,6 +197,20 @@ namespace Sigma.Integrations.Revit.Tests
             Assert.Equal(("Area", ExportUnits.m2, false), (floors.ExportQuantityField, floors.ExportUnit, floors.Export));
         }
 
+        [Fact]
+        public void GroupNoneInTheCategoryFormDropsTheFileToUpdate()
+        {
+            ExportConfig config = StoredConfiguration();
+            WallType(config).Grouping = true;
+            (config.SigmaFileName, config.UpdateSigmaFile) = ("house.sig", true);
+            using (var form = new CategoryConfigurationForm(config, new ExportConfigurationData(_document, _storage)))
+            {
+                ConnectSettingsTests.Field<ToolStripMenuItem>(form, "menuItemizeNone").PerformClick();
+                form.UpdateConfigurationFromForm(config);
+            }
+            Assert.Equal((false, "", false), (WallType(config).Grouping, config.SigmaFileName, config.UpdateSigmaFile));
+        }
+
         private ComponentElement Populate(ExportConfig config, int id)
         {
             ComponentElement component = _repository.CreateComponent();

@@ -984,8 +984,18 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
             if(exType != null)
             {
                 // Grouping is written to the object as soon as the box changes, not only when the
-                // form's values are applied.
-                exType.Grouping = (bool)groupingCell.Value;
+                // form's values are applied, so a change drops the Sigma file to update here.
+                if (exType.Grouping != (bool)groupingCell.Value)
+                {
+                    exType.Grouping = (bool)groupingCell.Value;
+
+                    //If adding grouping or removing grouping, remove the sigma file parameters in the config so that they're regenerated in the future
+                    if (_config.UpdateSigmaFile)
+                    {
+                        _config.SigmaFileName = string.Empty;
+                        _config.UpdateSigmaFile = false;
+                    }
+                }
 
                 DataGridViewTextBoxCell groupingTextCell = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                 if ((bool)groupingCell.Value)
@@ -1210,12 +1220,23 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
                     if (groupingCell != null)
                     {
                         // Unlike switching off one type, this greys the grouped-by text but keeps
-                        // it. Grouping is set on the object immediately.
+                        // it. Grouping is set on the object immediately, and a change drops the
+                        // Sigma file to update.
                         groupingCell.Value = false;
                         ExportObjectType exObjType = data as ExportObjectType;
                         if (exObjType != null)
                         {
-                            exObjType.Grouping = (bool)groupingCell.Value;
+                            if (exObjType.Grouping != (bool)groupingCell.Value)
+                            {
+                                exObjType.Grouping = (bool)groupingCell.Value;
+
+                                //If adding grouping or removing grouping, remove the sigma file parameters in the config so that they're regenerated in the future
+                                if (_config.UpdateSigmaFile)
+                                {
+                                    _config.SigmaFileName = string.Empty;
+                                    _config.UpdateSigmaFile = false;
+                                }
+                            }
                             var groupingTextCell = row.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                             groupingTextCell.Style.BackColor = SystemColors.Control;
                         }

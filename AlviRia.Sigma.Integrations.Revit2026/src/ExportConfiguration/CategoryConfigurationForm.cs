@@ -647,9 +647,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
 
         private void Search(string searchFor) {
             // The filter text is used as a case-insensitive regular expression. Characters such as
-            // '.' or '(' keep their regex meaning, and a pattern Regex cannot parse throws
-            // ArgumentException.
-            Regex regEx = new Regex(searchFor, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            // '.' or '(' keep their regex meaning, and a pattern Regex cannot parse filters
+            // nothing.
+            Regex regEx;
+            try {
+                regEx = new Regex(searchFor, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            } catch (ArgumentException) {
+                return;
+            }
 
             List<TreeGridNode> rows = GetAllGridRows();
             // Rows come parent first. A category hidden for not matching is shown again when a
@@ -751,6 +756,11 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
             TreeGridNode node = FindCategoryNode(treeGridView1.CurrentRow);
 
             ToggleNodesExportSelection(node, true, false);
+            foreach (TreeGridNode child in node.Nodes) {
+                if (child.Tag is ExportObjectType) {
+                    ToggleNodesExportSelection(child, true, false);
+                }
+            }
         }
 
         private void CategoryObjectTypesAndMaterialsToolStripMenuItem_Click(object sender, EventArgs e) {
@@ -787,8 +797,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
 
         /// <summary>
         /// Sets the Export box of this node. With recurse false nothing else changes. With recurse
-        /// on a category, each object type under it gets the same value, but materials and adjacent
-        /// elements are never reached.
+        /// on a category, each object type under it gets the same value, and checking also checks
+        /// their materials; adjacent elements are never reached.
         /// </summary>
         private void ToggleNodesExportSelection(TreeGridNode node, bool checkValue, bool recurse) {
             object tag = node.Tag;
@@ -805,6 +815,13 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
                     // Unchecking a type clears its category's box, and unchecking a material
                     // clears its type's box. The parent's other children are left as they are.
                     ToggleNodesExportSelection(node.Parent, checkValue, false);
+                }
+                if (tag is ExportObjectType && checkValue) {
+                    foreach (TreeGridNode child in node.Nodes) {
+                        if (child.Tag is ExportMaterial) {
+                            ToggleNodesExportSelection(child, checkValue, false);
+                        }
+                    }
                 }
             } else {
                 foreach (TreeGridNode child in node.Nodes) {
@@ -834,7 +851,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
 
         /// <summary>
         /// Materials and adjacent elements have no grouping and are skipped. For an object type,
-        /// the model's Grouping is written at once rather than on OK. On a category with recurse,
+        /// the model's Grouping is written at once rather than on OK, and a change drops the Sigma
+        /// file to update, as UpdateConfigurationFromForm does. On a category with recurse,
         /// child types get their cell and "Grouped by" text, but their Grouping flag is left for
         /// UpdateConfigurationFromForm to read from the cell.
         /// </summary>
@@ -849,7 +867,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
                 chkCell.Value = checkValue;
             }
             if (node.Tag is ExportObjectType objectType) {
-                objectType.Grouping = (bool)chkCell.Value;
+                if (objectType.Grouping != (bool)chkCell.Value) {
+                    objectType.Grouping = (bool)chkCell.Value;
+                    // Force Sigma configuration file to (re)generate.
+                    if (_config.UpdateSigmaFile) {
+                        _config.SigmaFileName = string.Empty;
+                        _config.UpdateSigmaFile = false;
+                    }
+                }
                 DataGridViewTextBoxCell cell = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                 if ((bool)chkCell.Value) {
                     if (objectType.ParameterGroupings.Any()) {
@@ -1022,8 +1047,8 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
         }
 
         /// <summary>
-        /// Grouping off is written to the model at once. The "Grouped by" text stays, and only its
-        /// background turns grey.
+        /// Grouping off is written to the model at once, and a change drops the Sigma file to
+        /// update. The "Grouped by" text stays, and only its background turns grey.
         /// </summary>
         private void MenuGroupNone_Click(object sender, EventArgs e) {
             foreach (DataGridViewRow row in GetAllGridRows()) {
@@ -1034,7 +1059,14 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
                         chkCell.Value = false;
 
                         if (tag is ExportObjectType objectType) {
-                            objectType.Grouping = (bool)chkCell.Value;
+                            if (objectType.Grouping != (bool)chkCell.Value) {
+                                objectType.Grouping = (bool)chkCell.Value;
+                                // Force Sigma configuration file to (re)generate.
+                                if (_config.UpdateSigmaFile) {
+                                    _config.SigmaFileName = string.Empty;
+                                    _config.UpdateSigmaFile = false;
+                                }
+                            }
                             DataGridViewTextBoxCell cell = row.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
 
                             cell.Style.BackColor = System.Drawing.SystemColors.Control;

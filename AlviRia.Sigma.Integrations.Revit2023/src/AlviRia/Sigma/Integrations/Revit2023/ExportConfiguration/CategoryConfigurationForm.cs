@@ -1231,7 +1231,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
 
         /// <summary>
         /// Turns grouping off in the model and greys the text, but keeps the listed names and the
-        /// ParameterGroupings.
+        /// ParameterGroupings. A change drops the Sigma file to update, as the Group box does.
         /// </summary>
         private void MenuGroupNone_Click(object sender, EventArgs e)
         {
@@ -1248,7 +1248,17 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration
                         ExportObjectType objectType = tag as ExportObjectType;
                         if (objectType != null)
                         {
-                            objectType.Grouping = (bool)checkBoxCell.Value;
+                            if (objectType.Grouping != (bool)checkBoxCell.Value)
+                            {
+                                objectType.Grouping = (bool)checkBoxCell.Value;
+
+                                // Force Sigma configuration file to (re)generate.
+                                if (_config.UpdateSigmaFile)
+                                {
+                                    _config.SigmaFileName = String.Empty;
+                                    _config.UpdateSigmaFile = false;
+                                }
+                            }
                             DataGridViewTextBoxCell parametersGrouping = node.Cells[groupedByColumn.Index] as DataGridViewTextBoxCell;
                             parametersGrouping.Style.BackColor = SystemColors.Control;
                         }
