@@ -44,11 +44,14 @@ namespace AlviRia.Sigma.Integrations.Revit2020.ImportElement
             component.Name.Value = RevitUtilities.GetElementName(_element, config.TextFieldParameter);
 
             // Formula types get no quantity while a library is being built; only the name is set
-            // in that case.
+            // in that case. A formula that can't be computed gives one piece.
             if (ObjectType.IsFormula)
             {
-                if (!buildLibrary)
-                    PopulateSigmaComponentFromFormula(component, ObjectType.ExportFormula);
+                if (!buildLibrary && PopulateSigmaComponentFromFormula(component, ObjectType.ExportFormula) != ExportFormulaResult.IsValid)
+                {
+                    component.Unit = "Pcs";
+                    component.SetQuantity(1);
+                }
             }
             else
             {
@@ -110,10 +113,9 @@ namespace AlviRia.Sigma.Integrations.Revit2020.ImportElement
                                     double area = 0;
 
                                     GeometryElement geomElement = _element.get_Geometry(options);
-                                    // The enumerator is taken before the null check, so the later
-                                    // check on the geometry element cannot guard this call.
-                                    IEnumerator<GeometryObject> e = geomElement.GetEnumerator();
-                                    e.Reset();
+                                    // Without geometry there is no enumerator, and the area stays 0.
+                                    IEnumerator<GeometryObject> e = geomElement?.GetEnumerator();
+                                    e?.Reset();
 
                                     if (geomElement != null)
                                     {
