@@ -257,6 +257,7 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
 
         private void Run()
         {
+            ExternalEvent ownEvent = _event;
             try
             {
                 //
@@ -298,8 +299,8 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
                     ExecuteEvent(SigmaDashboardAction.Finalize, null, null, null);
 
                     // Waits for Execute to handle Finalize and clear the tabs before the finally
-                    // block disposes the event.
-                    while (dockablePane.HasActiveTabs == true)
+                    // block disposes the event, unless a new Start has replaced the event.
+                    while (dockablePane.HasActiveTabs == true && ReferenceEquals(_event, ownEvent))
                     {
                         System.Threading.Thread.Sleep(_intervalMs);
                     }
@@ -318,12 +319,15 @@ namespace AlviRia.Sigma.Integrations.Revit2020.SigmaDashboard
             }
             finally
             {
-                // Dispose may throw if the event was already disposed by Start; failures are
-                // ignored so _event and _project are still reset.
-                try { _event.Dispose(); } catch { }
+                // Only this thread's own event is disposed and reset; after a new Start, the event
+                // and project belong to the new thread.
+                if (ReferenceEquals(_event, ownEvent))
+                {
+                    try { _event.Dispose(); } catch { }
 
-                _event = null;
-                _project = null;
+                    _event = null;
+                    _project = null;
+                }
             }
         }
 
