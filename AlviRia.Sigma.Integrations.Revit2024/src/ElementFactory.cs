@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using AlviRia.Sigma.Integrations.Revit2024.ExportConfiguration;
 using AlviRia.Sigma.Integrations.Revit2024.ImportElement;
@@ -13,6 +14,23 @@ namespace AlviRia.Sigma.Integrations.Revit2024;
 /// </summary>
 public static class ElementFactory
 {
+    // The configured quantity field, unit and rule id of each object type, as they were before a
+    // measurement rule first rewrote them.
+    private static readonly ConditionalWeakTable<ExportObjectType, Action> OriginalSettings = new();
+
+    private static Action CaptureSettings(ExportObjectType exportObjectType)
+    {
+        var quantityField = exportObjectType.ExportQuantityField;
+        var unit = exportObjectType.ExportUnit;
+        var customFieldValue = exportObjectType.MeasurementRuleCustomFieldValue;
+        return () =>
+        {
+            exportObjectType.ExportQuantityField = quantityField;
+            exportObjectType.ExportUnit = unit;
+            exportObjectType.MeasurementRuleCustomFieldValue = customFieldValue;
+        };
+    }
+
     public static IRevitImportElement GetImportElement(Element revitElement, ExportConfiguration.ExportConfiguration config, Document doc)
     {
         return GetImportElement(revitElement, config, false, doc);
@@ -41,9 +59,8 @@ public static class ElementFactory
                 expCat.ObjectTypes.TryGetValue(-1, out expObjType);
             }
 
-            // This runs before the null check, so with measurement rules on and no matching object
-            // type, the rule lookup receives a null object type.
-            if (config.UseMeasurementRules)
+            // This runs before the null check below, so it is guarded against a null object type here.
+            if (config.UseMeasurementRules && expObjType != null)
                 AdjustAccordingToMeasurementRules(revitElement, config, doc, expObjType);
             if (expObjType == null)
                 return null;
@@ -68,10 +85,12 @@ public static class ElementFactory
     /// <summary>
     /// The instance parameter takes priority over the type parameter, and the type is read only
     /// when the instance value matches no rule. A matching rule overwrites the shared
-    /// ExportObjectType, so every element of that type sees the change.
+    /// ExportObjectType after its configured values are put back, so a rule found for one element
+    /// does not carry over to the next.
     /// </summary>
     private static void AdjustAccordingToMeasurementRules(Element revitElement, ExportConfiguration.ExportConfiguration config, Document doc, ExportObjectType exportObjectType)
     {
+        OriginalSettings.GetValue(exportObjectType, CaptureSettings)();
         var instanceMeasurementInstanceParam = revitElement?.GetParameters(config.MeasurementRuleInstanceParameter)
             .FirstOrDefault();
         // A missing parameter or null string becomes "" and is looked up like any other key.
