@@ -140,6 +140,7 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
                     foreach (ExportAdjacentElement adjacentElement in exportType.AdjacentElements.Values.OrderByDescending(o => o.Name))
                     {
                         TreeGridNode materialNode = new TreeGridNode();
+                        typeNode.Nodes.Add(materialNode);
 
                         materialNode.Cells[0].Value = string.Format("Adjacent: {0}", adjacentElement.Name);
                         materialNode.Cells[descriptionColumn.Index].Value = adjacentElement.Description;
@@ -148,7 +149,6 @@ namespace AlviRia.Sigma.Integrations.Revit2022.ExportConfiguration
                         materialNode.Cells[quantityFieldColumn.Index].Value = adjacentElement.ExportQuantityField.ToString();
                         materialNode.Cells[unitColumn.Index].Value = adjacentElement.ExportUnit;
                         materialNode.Tag = adjacentElement;
-                        typeNode.Nodes.Add(materialNode);
 
 
                         if (adjacentElement.Export)

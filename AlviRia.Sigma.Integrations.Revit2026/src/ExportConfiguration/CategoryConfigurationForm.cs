@@ -166,6 +166,7 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
                     }
                     foreach (ExportAdjacentElement adjacentElement in objectType.AdjacentElements.Values.OrderByDescending((ae) => ae.Name)) {
                         TreeGridNode subnode = new TreeGridNode();
+                        node.Nodes.Add(subnode);
                         subnode.Cells[0].Value = string.Format("Adjacent: {0}", adjacentElement.Name);
                         subnode.Cells[descriptionColumn.Index].Value = adjacentElement.Description;
                         subnode.Cells[primaryCodeColumn.Index].Value = adjacentElement.Code;
@@ -173,8 +174,6 @@ namespace AlviRia.Sigma.Integrations.Revit2026.ExportConfiguration {
                         subnode.Cells[quantityFieldColumn.Index].Value = adjacentElement.ExportQuantityField.ToString();
                         subnode.Cells[unitColumn.Index].Value = adjacentElement.ExportUnit;
                         subnode.Tag = adjacentElement;
-
-                        node.Nodes.Add(subnode);
 
                         if (adjacentElement.Export) {
                             if (node.DataGridView != null) {
